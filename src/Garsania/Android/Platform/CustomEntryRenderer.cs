@@ -1,0 +1,26 @@
+using Android.Content;
+using Android.Graphics;
+using Xamarin.Forms.Platform.Android;
+
+namespace Garsania.Android.Platform
+{
+    public class CustomEntryRenderer : EntryRenderer
+    {
+        public CustomEntryRenderer(Context context)
+          : base(context)
+        {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Entry> e)
+        {
+            base.OnElementChanged(e);
+
+            if (Control != null)
+            {
+                // A transparent background hides the native underline and box, so the Forms
+                // element's styling shows through.
+                Control.SetBackgroundColor(Color.Transparent);
+            }
+        }
+    }
+}

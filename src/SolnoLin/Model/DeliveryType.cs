@@ -1,0 +1,10 @@
+namespace SolnoLin.Model
+{
+    public enum DeliveryType
+    {
+        /// <summary>
+        /// The explicit value is 4, so a zero default matches no member.
+        /// </summary>
+        InStorePickup = 4
+    }
+}
