@@ -1,6 +1,7 @@
 using NControl;
 using NGraphics;
 using Xamarin.Forms;
+using Color = Xamarin.Forms.Color;
 
 namespace Garsania.UI.Controls
 {

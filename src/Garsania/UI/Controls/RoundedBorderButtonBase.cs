@@ -4,6 +4,10 @@ using NGraphics;
 
 
 using Xamarin.Forms;
+using Color = Xamarin.Forms.Color;
+using Rect = NGraphics.Rect;
+using Brush = NGraphics.Brush;
+using Point = NGraphics.Point;
 
 namespace Garsania.UI.Controls
 {

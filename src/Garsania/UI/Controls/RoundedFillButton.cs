@@ -3,6 +3,7 @@ using NGraphics;
 using Xamarin.Forms;
 using Brush = NGraphics.Brush;
 using Point = NGraphics.Point;
+using Rect = NGraphics.Rect;
 
 namespace Garsania.UI.Controls
 {

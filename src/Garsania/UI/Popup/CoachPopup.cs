@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using NGraphics;
 using NControl.Abstractions;
 using Garsania.UI;
+using Rect = NGraphics.Rect;
 
 namespace Garsania.UI.Popup
 {
