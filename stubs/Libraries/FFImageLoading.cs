@@ -53,8 +53,9 @@ namespace FFImageLoading.Forms
         public void ReloadImage()
         {
             var id = Interlocked.Increment(ref load);
-            if (Source != null)
-                _ = Load(Source, id);
+            var source = Source;
+            if (source != null)
+                Task.Run(() => Load(source, id));
         }
 
         async Task Load(ImageSource source, int id)

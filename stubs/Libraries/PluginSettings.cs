@@ -48,7 +48,6 @@ namespace Plugin.Settings
             lock (values)
             {
                 values[key] = JsonValue.Create(value);
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, values.ToJsonString());
             }
             return true;
