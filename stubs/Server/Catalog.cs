@@ -10,7 +10,7 @@ namespace Server
 {
     public sealed partial class Host
     {
-        public class Product
+        class Product
         {
             public int Id { get; set; }
             public string Name { get; set; }
@@ -20,7 +20,7 @@ namespace Server
             public string GameName { get; set; }
         }
 
-        public class Sku
+        class Sku
         {
             public int Id { get; set; }
             public int ProductId { get; set; }
