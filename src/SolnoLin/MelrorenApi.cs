@@ -715,7 +715,7 @@ namespace SolnoLin
         
         public async Task<string[]> GetReadyToShipOrderIdsForStore(string storeKey)
         {
-	        int[] orderStatusIds = {(int) OrderStatusType.ReadyForShipping};
+	        int[] orderStatusIds = {(int) OrderStatusType.ReadyToShip};
 	        
             return (await ApiGetRequest<MelrorenResponse<string>>("/stores/" + storeKey + "/orders?orderStatusIds=" + String.Join(",", orderStatusIds) + "&sort=OrderDate desc", forceRefresh: true)).results; 
         }

@@ -1,6 +1,5 @@
 using System;
 using FalconS3;
-using FalconEye;
 using System.Net;
 using System.Net.Http;
 using System.Collections.Generic;

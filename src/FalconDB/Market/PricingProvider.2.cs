@@ -12,6 +12,7 @@ namespace FalconDB.Market
         ElreFenLow,
         ElreFenMarketSpecific,
         ElreFenMarketGeneral,
-        ElreFenDirectLow
+        ElreFenDirectLow,
+        ElreFenTradeInHigh
     }
 }

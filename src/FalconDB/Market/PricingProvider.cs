@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using static FalconDB.ViewModel.MarketView;
 
 namespace FalconDB.Market
 {
@@ -26,6 +25,8 @@ namespace FalconDB.Market
                     return ProviderMelrorenDirectLow.Instance;
                 case PricingProvider.ElreFenMarketGeneral:
                     return ProviderMelrorenMarketGeneral.Instance;
+                case PricingProvider.ElreFenTradeInHigh:
+                    return ProviderMelrorenTradeInHigh.Instance;
                 default:
                     return null;
             }
@@ -48,6 +49,7 @@ namespace FalconDB.Market
         private const string SET_ELREFEN_MKT = "ElreFenMarket";
         private const string SET_ELREFEN_DLW = "ElreFenDirectLow";
         private const string SET_ELREFEN_MKG = "ElreFenMarketGeneral";
+        private const string SET_ELREFEN_TIH = "ElreFenTradeInHigh";
 
         /// <summary>
         /// Display labels also drive parsing in GetFromDisplayString, so each must stay unique and
@@ -58,6 +60,7 @@ namespace FalconDB.Market
         private const string DISP_ELREFEN_MKT = "Market Price";
         private const string DISP_ELREFEN_DLW = "Direct Low";
         private const string DISP_ELREFEN_MKG = "Market Price (General Condition)";
+        private const string DISP_ELREFEN_TIH = "Trade-In High";
 
         /// <summary>
         ///     Returns a string meant for display in the pricing provider UI selection boxes.
@@ -78,6 +81,8 @@ namespace FalconDB.Market
                     return DISP_ELREFEN_DLW;
                 case PricingProvider.ElreFenMarketGeneral:
                     return DISP_ELREFEN_MKG;
+                case PricingProvider.ElreFenTradeInHigh:
+                    return DISP_ELREFEN_TIH;
                 default:
                     // Unmapped providers get an empty label, which GetFromDisplayString reads back
                     // as the market-specific provider.
@@ -104,6 +109,8 @@ namespace FalconDB.Market
                     return PricingProvider.ElreFenDirectLow;
                 case DISP_ELREFEN_MKG:
                     return PricingProvider.ElreFenMarketGeneral;
+                case DISP_ELREFEN_TIH:
+                    return PricingProvider.ElreFenTradeInHigh;
                 default:
                     // Any unrecognised or null label falls back to the market-specific provider
                     // instead of failing.
@@ -130,6 +137,8 @@ namespace FalconDB.Market
                     return SET_ELREFEN_DLW;
                 case PricingProvider.ElreFenMarketGeneral:
                     return SET_ELREFEN_MKG;
+                case PricingProvider.ElreFenTradeInHigh:
+                    return SET_ELREFEN_TIH;
                 default:
                     // Unmapped providers store an empty string, which GetFromSetting reads back as
                     // the market-specific provider.
@@ -155,6 +164,8 @@ namespace FalconDB.Market
                     return PricingProvider.ElreFenDirectLow;
                 case SET_ELREFEN_MKG:
                     return PricingProvider.ElreFenMarketGeneral;
+                case SET_ELREFEN_TIH:
+                    return PricingProvider.ElreFenTradeInHigh;
                 default:
                     return PricingProvider.ElreFenMarketSpecific;
             }

@@ -1,4 +1,3 @@
-using FalconDB.Settings;
 using FalconDB.ViewModel;
 using NLog;
 using Garsania.Utils;

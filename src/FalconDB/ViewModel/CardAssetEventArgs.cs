@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using Rg.Plugins.Popup.Services;
 using FalconDB;
 
 namespace FalconDB.ViewModel

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Garsania.Utils;
 using FalconDB;
-using FalconDB.Persistent;
 using SQLite;
 using NLog;
 

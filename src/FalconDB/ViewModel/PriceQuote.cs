@@ -17,7 +17,8 @@ namespace FalconDB.ViewModel
             Fetching = 0,
             OK = 1,
             NoPrice = 2,
-            Error = 3
+            Error = 3,
+            Unknown = 4
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using FalconDB;
-using FalconDB.Persistent;
 using Newtonsoft.Json;
 using Garsania.Utils;
 using System.Linq;

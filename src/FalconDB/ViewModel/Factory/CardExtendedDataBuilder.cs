@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using FalconDB.ViewModel;
-using FalconDB.Model;
 
 using Xamarin.Forms;
 

@@ -1,4 +1,3 @@
-using FalconDB.Model;
 using NLog;
 using Garsania.Utils;
 using System;

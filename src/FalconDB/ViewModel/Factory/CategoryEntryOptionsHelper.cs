@@ -6,7 +6,6 @@ using System.Linq;
 using Xamarin.Forms;
 using NLog;
 using Garsania.Utils;
-using FalconDB.Model;
 
 namespace FalconDB.ViewModel.Factory
 {

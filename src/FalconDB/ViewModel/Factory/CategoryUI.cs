@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using FalconDB.Model;
-
 using Xamarin.Forms;
 
 namespace FalconDB.ViewModel.Factory

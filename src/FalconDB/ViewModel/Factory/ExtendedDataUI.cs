@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using FalconDB.Model;
 using NLog;
 using Garsania.Utils;
 

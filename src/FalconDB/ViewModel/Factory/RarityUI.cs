@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using FalconDB;
-using FalconDB.Model;
 
 using SQLite;
 
