@@ -58,12 +58,12 @@ create table CardPrinting(Id integer primary key, MetaCardId integer, SetId inte
  CollectorNumber text, MultiverseId integer, SimilarPrintingGroupId integer, Rarity integer,
  PI63 integer not null default 0, PO63 integer not null default 0);
 insert into CardPrinting values
- (1001, 1, 101, 'Ember Drake', '12', 40112, 1, 3, 0, 0),
- (1002, 2, 102, 'Frost Warden', '7', 40207, 2, 2, 0, 0),
- (1003, 3, 201, 'Abyss Knight', 'LOA-001', 0, 3, 5, 0, 0),
- (1004, 4, 202, 'Titan Golem', 'ROT-042', 0, 4, 1, 0, 0),
- (1005, 5, 301, 'Sparkmouse', '25/102', 0, 5, 6, 0, 0),
- (1006, 6, 302, 'Leaf Sprite', '61/98', 0, 6, 1, 0, 0),
+ (1001, 1, 101, 'Ember Drake', '12', 40112, 1, 3, 8952627260821856752, 0),
+ (1002, 2, 102, 'Frost Warden', '7', 40207, 2, 2, 9223371968135299072, 0),
+ (1003, 3, 201, 'Abyss Knight', 'LOA-001', 0, 3, 5, 8555070488576, 0),
+ (1004, 4, 202, 'Titan Golem', 'ROT-042', 0, 4, 1, 544688225398847736, 0),
+ (1005, 5, 301, 'Sparkmouse', '25/102', 0, 5, 6, 1010807969918251064, 0),
+ (1006, 6, 302, 'Leaf Sprite', '61/98', 0, 6, 1, 8954319415671808, 0),
  (1007, 1, 102, 'Ember Drake', '88', 40288, 1, 4, 0, 0),
  (1008, 5, 302, 'Sparkmouse', '12/98', 0, 5, 1, 0, 0);
 
