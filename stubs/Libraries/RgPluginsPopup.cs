@@ -52,8 +52,8 @@ namespace Rg.Plugins.Popup.Animations
 
 namespace Rg.Plugins.Popup.Extensions
 {
-    /// <summary>The namespace callers import; none of its extensions is called.</summary>
-    public static class NavigationExtensions { }
+    /// <summary>Only its namespace is imported.</summary>
+    internal static class NavigationExtensions { }
 }
 
 namespace Rg.Plugins.Popup.Pages
