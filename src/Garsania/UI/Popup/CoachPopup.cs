@@ -20,7 +20,7 @@ namespace Garsania.UI.Popup
         /// Read once per process, so every instance uses the density seen at first use. Drawing
         /// values are in pixels, so dp sizes are multiplied by this.
         /// </summary>
-        private static double density = Android.App.Application.Context.Resources.DisplayMetrics.Density;
+        private static double density = global::Android.App.Application.Context.Resources.DisplayMetrics.Density;
 
         private NControlView background;
         private ContentView coachContent;
