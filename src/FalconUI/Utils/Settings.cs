@@ -5,7 +5,6 @@ using FalconDB.Market;
 using FalconDB.ViewModel;
 using FalconDB.ViewModel.Factory;
 using Garsania.Utils;
-using Garsania.Web;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using FalconEye;

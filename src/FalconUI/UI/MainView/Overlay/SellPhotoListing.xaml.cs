@@ -16,7 +16,6 @@ using FalconUI.UI.Popup;
 using FalconUI.Services;
 using FalconUI.Utils;
 using FalconDB.Market;
-using Garsania.Tools;
 
 namespace FalconUI.UI.MainView.Overlay
 {

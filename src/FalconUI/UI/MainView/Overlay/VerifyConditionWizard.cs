@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Garsania.Phone;
-using Garsania.PopUp;
 using Garsania.UI.Controls;
 using FalconDB.ViewModel;
 using FalconDB.ViewModel.Factory;
