@@ -1,5 +1,4 @@
 using System;
-using FalconEye.Graphics;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
