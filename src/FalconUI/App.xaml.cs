@@ -3,7 +3,6 @@ using NLog;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FalconUI.UI;
-using FalconDB.Utils;
 using Firebase.Messaging;
 using Microsoft.AppCenter;
 using FalconUI.Utils;

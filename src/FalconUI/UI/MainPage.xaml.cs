@@ -26,7 +26,7 @@ namespace FalconUI.UI
 
         ShopView shopView;
         ScanView scanView;
-        CollectionView collectionView;
+        MainView.CollectionView collectionView;
         SellView sellView;
         YouView youView;
         
@@ -76,7 +76,7 @@ namespace FalconUI.UI
 
             shopView = new ShopView(this);
             scanView = new ScanView(this);
-            collectionView = new CollectionView(this);
+            collectionView = new MainView.CollectionView(this);
             sellView = new SellView(this);
             youView = new YouView(this);
             

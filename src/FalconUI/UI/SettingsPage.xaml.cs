@@ -461,7 +461,6 @@ namespace FalconUI.UI
                 // The picker index is cast straight to the enum, which relies on the item order
                 // set in the constructor.
                 Settings.AutoUpdatePreference = (Settings.AutoUpdatePreferenceOptions)pickerAutoUpdatePreference.SelectedIndex;
-                Analytics.SetUserProperty(Analytics.UserProperty.AppOutputFormat, SettingsUtils.GetOutputSettingsValue(Settings.AppOutputFormat));
             }
         }
 		

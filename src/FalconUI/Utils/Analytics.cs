@@ -278,7 +278,7 @@ namespace FalconUI.Utils {
             }
         }
 
-        public static void LogTabChanged(MainView.ViewTab targetTab, int timeSpentMs) {
+        public static void LogTabChanged(UI.MainView.ViewTab targetTab, int timeSpentMs) {
             var stringParams = new Dictionary<string, string>();
             var intParams = new Dictionary<string, int>();
             stringParams.Add("tab", targetTab.ToString());

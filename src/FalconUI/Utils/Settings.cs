@@ -5,7 +5,6 @@ using FalconDB.Market;
 using FalconDB.ViewModel;
 using FalconDB.ViewModel.Factory;
 using Garsania.Utils;
-using Garsania.Web;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using FalconEye;
@@ -133,7 +132,7 @@ namespace FalconUI.Utils
         /// <summary>
         /// Fallback for the main tab when the stored name is missing or does not parse.
         /// </summary>
-        const MainView.ViewTab DEFAULT_MAIN_VIEW = MainView.ViewTab.Scan;
+        const UI.MainView.ViewTab DEFAULT_MAIN_VIEW = UI.MainView.ViewTab.Scan;
 
         /// <summary>
         /// These initializers only matter before LoadSavedSettings runs; it overwrites every one of
@@ -190,7 +189,7 @@ namespace FalconUI.Utils
 
         static bool showAimingReticle = false;
 
-        static MainView.ViewTab mainViewTab = MainView.ViewTab.Scan;
+        static UI.MainView.ViewTab mainViewTab = UI.MainView.ViewTab.Scan;
 
         static int latestDBVersion = 0;
 
@@ -628,7 +627,7 @@ namespace FalconUI.Utils
             set { showAimingReticle = value; AppSettings.AddOrUpdateValue(KEY_ShowAimingReticle, value); }
         }
 
-        public static MainView.ViewTab MainViewTab
+        public static UI.MainView.ViewTab MainViewTab
         {
 			get { return mainViewTab; }
 			// Saved as the member name rather than its number, matching the Enum.TryParse in

@@ -7,7 +7,6 @@ using FalconUI.UI;
 using Garsania.UI.Controls;
 using Garsania.Services;
 using Garsania.Utils;
-using MelrorenApiModel.Common;
 using MelrorenApiModel.Store;
 using SolnoLin;
 using Xamarin.Forms;
@@ -318,7 +317,7 @@ namespace FalconUI.ViewModel
                         { "photoId", photoId },
                         { "environment", Utils.Settings.APIEnvironmentOverride },
                     });
-                    return MainView.ShopView.GetURLForProductId(ProductId);
+                    return UI.MainView.ShopView.GetURLForProductId(ProductId);
                 }
             }
 

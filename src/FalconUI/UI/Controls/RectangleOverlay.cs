@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FalconEye;
-using FalconUI.Data;
 using FalconUI.UI.Controls;
 using FalconUI.Utils;
 using NControl.Abstractions;

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using FalconUI.Utils;
-using FalconUI.Utils.Analytics;
+using static FalconUI.Utils.Analytics;
 
 namespace FalconUI.UI.MainView
 {

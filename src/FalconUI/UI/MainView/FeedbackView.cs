@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 
 using FalconUI.Utils;
-using FalconUI.Utils.Analytics;
+using static FalconUI.Utils.Analytics;
 
 using Xamarin.Forms;
 

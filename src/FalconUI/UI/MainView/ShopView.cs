@@ -4,7 +4,7 @@ using FalconDB.ViewModel;
 using FalconDB.ViewModel.Factory;
 using FalconUI.UI.Controls;
 using FalconUI.Utils;
-using FalconUI.Utils.Analytics;
+using static FalconUI.Utils.Analytics;
 using FalconUI.ViewModel;
 using Garsania.UI.Popup;
 
@@ -24,13 +24,13 @@ namespace FalconUI.UI.MainView
         public override void OnGoBack()
         {
             base.OnGoBack();
-            Analytics.Analytics.LogEventWithScreen(Event.WebGoBack, Screen.Shop);
+            Analytics.LogEventWithScreen(Event.WebGoBack, Screen.Shop);
         }
 
         public override void OnGoForward()
         {
             base.OnGoForward();
-            Analytics.Analytics.LogEventWithScreen(Event.WebGoForward, Screen.Shop);
+            Analytics.LogEventWithScreen(Event.WebGoForward, Screen.Shop);
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace FalconUI.UI.MainView
             // without a message.
             if (card == null) return;
 
-            Analytics.Analytics.LogCardScanEvent(Screen.Shop, card.MelrorenName, CategoryUI.GetAbbreviation(card.CategoryId),
+            Analytics.LogCardScanEvent(Screen.Shop, card.MelrorenName, CategoryUI.GetAbbreviation(card.CategoryId),
                                                  product.CurrentFrameMs, false);
 
             await ToastPopup.ShowToast("Searching for " + card.MelrorenName + "...", 2500);

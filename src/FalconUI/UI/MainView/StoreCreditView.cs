@@ -1,6 +1,5 @@
-using FalconUI.Controls;
 using FalconUI.Utils;
-using FalconUI.Utils.Analytics;
+using static FalconUI.Utils.Analytics;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 

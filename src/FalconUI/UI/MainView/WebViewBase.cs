@@ -1,5 +1,4 @@
 using Garsania.UI.Controls;
-using FalconUI.UI.MainView.Buy;
 using FalconUI.Utils;
 using Newtonsoft.Json;
 using Garsania.UI.Platform;
@@ -291,7 +290,7 @@ namespace FalconUI.UI.MainView
           {
             // Navigate tab actions
             case "gotoShopTab":
-              await this.mainPage.ShowMainView(ViewTab.Shop, showWebScanPopup: false);
+              await this.mainPage.ShowMainView(ViewTab.Shop);
               break;
             case "gotoScanTab":
               await this.mainPage.ShowMainView(ViewTab.Scan);

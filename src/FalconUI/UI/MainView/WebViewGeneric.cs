@@ -1,5 +1,4 @@
-using FalconUI.Controls;
-using FalconUI.Utils.Analytics;
+using static FalconUI.Utils.Analytics;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 

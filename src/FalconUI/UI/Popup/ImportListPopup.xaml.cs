@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using FalconDB.DataModel;
-using FalconDB.ViewModel.App;
 using FalconDB.ViewModel.Factory;
 using FalconUI.Services;
 using FalconUI.Utils;

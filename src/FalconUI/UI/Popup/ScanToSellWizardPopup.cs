@@ -47,12 +47,12 @@ namespace FalconUI.UI.Popup
     private ScanToSellView CreateScanToSellView()
     {
       return new ScanToSellView(
-          showVerifyCardSet: async (item, fromScanner) =>
+          cardReady: async (item, fromScanner) =>
           {
             // Wizard forward to VerifyCardSet
             await this.ShowScreen(Screen.VerifyCardSet, item, wizardForward: true, useZoomAnimation: fromScanner);
           },
-          dismissPopup: async () =>
+          clickClose: async () =>
           {
             // X Button dismisses popup and sets no listing card selected.
             await this.Close();
@@ -84,17 +84,17 @@ namespace FalconUI.UI.Popup
             var verifyCardSetView = new VerifyCardSetWizard(
                 mainPage,
                 card,
-                onWizardNext: async () =>
+                clickNext: async () =>
                 {
                   // Wizard forward to VerifyLanguage
                   await this.ShowScreen(Screen.VerifyLanguage, card, wizardForward: true);
                 },
-                onWizardBack: async () =>
+                clickBack: async () =>
                 {
                   // Wizard back to ScanToSell
                   await this.ShowScreen(Screen.ScanToSell, card, wizardForward: false);
                 },
-                dismissPopup: async () =>
+                clickClose: async () =>
                 {
                   // X Button dismisses popup and sets no listing card selected.
                   await this.Close();
@@ -112,17 +112,17 @@ namespace FalconUI.UI.Popup
             var verifyLanguageView = new VerifyLanguageWizard(
                 mainPage,
                 card,
-                onWizardNext: async () =>
+                clickNext: async () =>
                 {
                   // Wizard forward to VerifyPrinting
                   await this.ShowScreen(Screen.VerifyPrinting, card, wizardForward: true);
                 },
-                onWizardBack: async () =>
+                clickBack: async () =>
                 {
                   // Wizard back to VerifyCardSet
                   await this.ShowScreen(Screen.VerifyCardSet, card, wizardForward: false);
                 },
-                dismissPopup: async () =>
+                clickClose: async () =>
                 {
                   // X Button dismisses popup and sets no listing card selected.
                   await this.Close();
@@ -148,17 +148,17 @@ namespace FalconUI.UI.Popup
             var verifyPrintingView = new VerifyPrintingWizard(
                 mainPage,
                 card,
-                onWizardNext: async () =>
+                clickNext: async () =>
                 {
                   // Wizard forward to VerifyCondition
                   await this.ShowScreen(Screen.VerifyCondition, card, wizardForward: true);
                 },
-                onWizardBack: async () =>
+                clickBack: async () =>
                 {
                   // Wizard back to VerifyLanguage
                   await this.ShowScreen(Screen.VerifyLanguage, card, wizardForward: false);
                 },
-                dismissPopup: async () =>
+                clickClose: async () =>
                 {
                   // X Button dismisses popup and sets no listing card selected.
                   await this.Close();
@@ -179,16 +179,16 @@ namespace FalconUI.UI.Popup
           var verifyConditionView = new VerifyConditionWizard(
               mainPage,
               card,
-              onSelected: async () =>
+              clickNext: async () =>
               {
                 await this.SelectListo(card);
               },
-              onWizardBack: async () =>
+              clickBack: async () =>
               {
                 // Wizard back to VerifyPrinting
                 await this.ShowScreen(Screen.VerifyPrinting, card, wizardForward: false);
               },
-              dismissPopup: async () =>
+              clickClose: async () =>
               {
                 // X Button dismisses popup and sets no listing card selected.
                 await this.Close();

@@ -13,7 +13,6 @@ using Garsania.UI.Controls;
 using Rg.Plugins.Popup.Pages;
 using FalconUI.ViewModel;
 using FalconUI.UI.MainView.Overlay;
-using FalconUI.ViewModel.Config;
 
 namespace FalconUI.UI.Popup
 {

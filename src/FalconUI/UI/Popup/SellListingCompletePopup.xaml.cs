@@ -13,7 +13,6 @@ using FalconUI.ViewModel;
 using FFImageLoading.Forms;
 
 using Garsania.UI.Popup;
-using Garsania.UI.Utils;
 using Garsania.UI.Platform;
 using Garsania.UI.Controls;
 

@@ -13,7 +13,6 @@ using FalconUI.ViewModel;
 using Garsania.UI.Controls;
 using Garsania.Utils.Enumerations;
 
-using PlaceLib = FalconProtocol.Place;
 
 namespace FalconUI.UI.Popup
 {

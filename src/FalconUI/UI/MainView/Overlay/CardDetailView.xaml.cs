@@ -14,7 +14,6 @@ using Garsania.UI.Controls;
 using FalconDB.ViewModel;
 using FalconDB.ViewModel.Factory;
 using FalconUI.Services;
-using FalconUI.UI.Elements;
 using FalconUI.UI.Popup;
 using FalconUI.UI.Controls;
 using FalconUI.Utils;

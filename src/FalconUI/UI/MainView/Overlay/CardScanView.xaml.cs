@@ -641,7 +641,7 @@ namespace FalconUI.UI.MainView.Overlay
 
             if (coachHelper != null)
             {
-                await coachHelper.Close(isDismissedDefault: true);
+                await coachHelper.Close(withAnimation: true);
                 coachHelper = null;
             }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Garsania.UI.Extensions;
 using Garsania.UI.Controls;
 using Xamarin.Forms;
 using FalconUI.UI.Controls;

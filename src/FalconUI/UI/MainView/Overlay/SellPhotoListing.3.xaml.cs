@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Garsania.UI;
-using static Falcon.App;
 using FalconEye;
 using Plugin.Settings;
 using Garsania.UI.Controls;
@@ -10,8 +9,6 @@ using FFImageLoading.Forms;
 using FalconUI.UI.MainView.Overlay;
 using Xamarin.Essentials;
 using Newtonsoft.Json.Linq;
-using static FalconApi.App;
-using FalconApi.OCR;
 
 namespace FalconUI.UI.MainView.Overlay
 {

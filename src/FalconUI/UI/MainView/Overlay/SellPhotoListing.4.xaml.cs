@@ -1,15 +1,10 @@
 using FalconDB.ViewModel;
-using FalconDB.ViewModel.Builder;
 using FalconDB.ViewModel.Factory;
-using FalconUI.Data;
 using FalconUI.UI.MainView.Overlay;
 using FalconUI.UI.Popup;
 using FalconUI.Utils;
-using Garsania.Phone;
-using Garsania.PopUp;
 using Garsania.UI.Controls;
 using Garsania.UI.Popup;
-using Garsania.UI.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ExceptionServices;
 using System.Threading.Tasks;
 using FalconUI.ViewModel;
 using Garsania.UI.Controls;
@@ -16,7 +15,6 @@ using FalconUI.UI.Popup;
 using FalconUI.Services;
 using FalconUI.Utils;
 using FalconDB.Market;
-using Garsania.Tools;
 
 namespace FalconUI.UI.MainView.Overlay
 {

@@ -24,13 +24,10 @@ namespace FalconUI.UI.MainView.Overlay
     {
         private static NLog.Logger Log = NLog.LogManager.GetCurrentClassLogger();
 
-        public TradeInView(MainPage parent) : base(parent, Analytics.Screen.TradeIn, false, true, false)
+        public TradeInView(MainPage parent) : base(parent, Analytics.Screen.TradeIn, false)
         {
             webView.Navigated += WebView_Navigated;
             ShowNavigationButtons = false;
-            // Signing in reloads the initial page, which swaps the placeholder for the real
-            // trade-in page.
-            signinAction = WebViewBase.SigninActionEnum.LoadInitialPage;
         }
 
         public override void LoadInitialPage()

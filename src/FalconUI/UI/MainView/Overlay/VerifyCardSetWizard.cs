@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Garsania.Phone;
 using Xamarin.Forms;
 using Garsania.UI.Controls;
 using System.ComponentModel;
-using Garsania.PopUp;
 using Garsania.UI.Popup;
 using FalconUI.Utils;
 using FalconDB.ViewModel;

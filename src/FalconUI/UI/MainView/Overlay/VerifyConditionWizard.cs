@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Garsania.Phone;
-using Garsania.PopUp;
 using Garsania.UI.Controls;
 using FalconDB.ViewModel;
 using FalconDB.ViewModel.Factory;
 using FalconUI.UI.Controls;
 using Garsania.UI.Popup;
-using FalconDB.ViewModel.Builder;
 using FalconUI.Utils;
 using Xamarin.Forms;
 

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Garsania.Phone;
-using Garsania.PopUp;
 using Garsania.UI.Controls;
 using Xamarin.Forms;
 using FalconDB.ViewModel;
 using FalconDB.ViewModel.Factory;
 using FalconUI.UI.Controls;
-using Garsania.UI.Utils;
 using Garsania.UI.Popup;
-using FalconDB.ViewModel.Builder;
 using FalconUI.Utils;
 
 namespace FalconUI.UI.MainView.Overlay

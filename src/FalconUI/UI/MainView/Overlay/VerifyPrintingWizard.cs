@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using FalconDB.ViewModel;
-using FalconDB.ViewModel.Builder;
 using FalconDB.ViewModel.Factory;
 using FalconUI.Utils;
-using Garsania.Phone;
-using Garsania.PopUp;
 using Garsania.UI.Controls;
 using Garsania.UI.Popup;
 using Xamarin.Forms;
 using FalconUI.UI.Controls;
-using Garsania.UI.Utils;
 
 namespace FalconUI.UI.MainView.Overlay
 {

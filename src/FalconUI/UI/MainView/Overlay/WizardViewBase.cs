@@ -1,4 +1,3 @@
-using Garsania.UI.Extensions;
 using Garsania.UI.Controls;
 using Xamarin.Forms;
 
