@@ -31,7 +31,7 @@ namespace FalconUI.Utils {
             WebGoBack, WebGoForward, WebAddedItemToCart, WebOrderComplete, 
             PushNotificationClicked, BackgroundUpdateChecked, BackgroundUpdateInitiated,
 
-            CameraActivePaused, CameraActiveResumed,
+            CameraActivePaused, CameraActiveResumed, ScanPauseWithTimeBetweenLastAction, ScanUnpauseWithTimeBetweenLastAction,
             ScanViewListExpanded, ScanViewListContracted,
             CameraActivePausedListExpanded, CameraActiveResumedListContracted,
             
