@@ -14,6 +14,8 @@ namespace FalconUI.UI.MainView.Overlay
 {
 	public partial class CardDetailView : ContentView
 	{
+		private static Logger Log = LogManager.GetCurrentClassLogger();
+
 		/// <param name="replacements">If there are no replacements found in the list, this function will return null. It is up to the calling function to decide to do anything in this case.</param>
 		private string GetItemDetailDisplayString(string value, Dictionary<string, string> replacements)
 		{

@@ -7,6 +7,19 @@ namespace FalconUI.UI.MainView.Overlay
 {
     public partial class CardDetailView : ContentView
     {
+        ScrollView scrollView;
+        BoxView iOSPaddingBox;
+        RoundedOutlineButton buttonClose;
+        Label labelCardName, labelPriceEach, labelPricingProviderEach, labelPriceAtQuantity, labelQuantity, labelQuantityInInventory;
+        FallbackImage imageArtClip;
+        RoundedFillButton setSelectionButton, buttonShop, buttonSell;
+        RoundedFillButtonPicker pickerVariant, pickerCondition, pickerLanguage;
+        CircularButtonControl buttonDecreaseQuantity, buttonIncreaseQuantity;
+        Garsania.UI.Controls.TabBar pricingProviderTabs;
+        LoadingIndicatorDots loadingIndicator;
+        StackLayout stackItemDetails;
+        ShopSimilarScroller scrollerAlsoPurchased;
+
         /// <summary>
         /// Builds the overlay in code; resource keys must exist locally or in application
         /// resources.
