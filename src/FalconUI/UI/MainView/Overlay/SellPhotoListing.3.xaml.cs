@@ -14,6 +14,18 @@ namespace FalconUI.UI.MainView.Overlay
 {
 	public partial class SellPhotoListing : ContentView
 	{
+        RoundedOutlineButton buttonClose;
+        RoundedFillButton buttonPublish, setSelectionButton;
+        ScrollView scrollView;
+        Grid gridCardData, layoutPhotos, layoutTitle, layoutDescription, layoutPrice;
+        FallbackImage imageCardArt;
+        Label labelCardName, labelTitle, labelDescription;
+        FontAwesomeLabel labelTitleChevron, labelDescriptionChevron;
+        RoundedFillButtonPicker pickerVariant, pickerCondition, pickerLanguage;
+        StackLayout stackPhotos;
+        RowDefinition rowPrice;
+        Entry entryPrice;
+
         /// <summary>
         /// Stays empty within this view; nothing shown here assigns it.
         /// </summary>
