@@ -11,7 +11,6 @@ using FalconUI.Utils;
 using FalconUI.ViewModel;
 
 using Garsania.UI.Controls;
-using Garsania.Utils.Enumerations;
 
 
 namespace FalconUI.UI.Popup
