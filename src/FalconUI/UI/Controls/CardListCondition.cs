@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using FalconDB.ViewModel;
+using Factory = FalconDB.ViewModel.Factory;
 
 namespace FalconUI.UI.Controls
 {
@@ -40,9 +41,9 @@ namespace FalconUI.UI.Controls
 			TextColor = condition.Color;
 			FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label));
 			HorizontalTextAlignment = TextAlignment.Start;
-			HorizontalOptions = new LayoutOptions(LayoutAlignment.Start);
+			HorizontalOptions = new LayoutOptions(LayoutAlignment.Start, false);
 			VerticalTextAlignment = TextAlignment.Center;
-			VerticalOptions = new LayoutOptions(LayoutAlignment.Center);
+			VerticalOptions = new LayoutOptions(LayoutAlignment.Center, false);
 		}
 	}
 }

@@ -105,7 +105,7 @@ namespace FalconUI.UI.Controls
 
 			buttonBacklight = new CircularButtonControl();
 			buttonBacklight.AutomationId = "scannerButtonBacklight";
-			buttonBacklight.HorizontalOptions = new LayoutOptions(LayoutAlignment.Center);
+			buttonBacklight.HorizontalOptions = new LayoutOptions(LayoutAlignment.Center, false);
 			buttonBacklight.FillColor = Color.Transparent;
 			buttonBacklight.BorderColor = Color.Transparent;
 			buttonBacklight.FontSize = 26.0;
@@ -115,7 +115,7 @@ namespace FalconUI.UI.Controls
 
 			buttonPauseResume = new CircularButtonControl();
 			buttonPauseResume.AutomationId = "scannerButtonPauseResume";
-			buttonPauseResume.HorizontalOptions = new LayoutOptions(LayoutAlignment.Center);
+			buttonPauseResume.HorizontalOptions = new LayoutOptions(LayoutAlignment.Center, false);
 			buttonPauseResume.FillColor = Color.Transparent;
 			buttonPauseResume.BorderColor = Color.Transparent;
 			buttonPauseResume.FontSize = 28.0;
@@ -129,8 +129,8 @@ namespace FalconUI.UI.Controls
 			labelFPS.Margin = new Thickness(0.0, 0.0, 5.0, 0.0);
 			labelFPS.TextColor = Color.White;
 			labelFPS.Text = "";
-			labelFPS.HorizontalOptions = new LayoutOptions(LayoutAlignment.End);
-			labelFPS.VerticalOptions = new LayoutOptions(LayoutAlignment.Start);
+			labelFPS.HorizontalOptions = new LayoutOptions(LayoutAlignment.End, false);
+			labelFPS.VerticalOptions = new LayoutOptions(LayoutAlignment.Start, false);
 
 			labelPaused = new Label();
 			labelPaused.AutomationId = "scannerLabelPaused";

@@ -67,7 +67,7 @@ namespace FalconUI.UI.Popup {
 			});
 
 			buttonClose.Command = new Command(async () => {
-				await Close(animate: true);
+				await Close(withAnimation: true);
 			});
 		}
 
@@ -93,7 +93,7 @@ namespace FalconUI.UI.Popup {
 		async Task OnSeeListing() {
 			Analytics.LogEvent(Analytics.Event.SellListingPublishedViewListing);
 			await mainPage.OpenShopForListo(listo);
-			await Close(animate: true);
+			await Close(withAnimation: true);
 		}
 
 		async Task OnSeeInAdminPanel() {

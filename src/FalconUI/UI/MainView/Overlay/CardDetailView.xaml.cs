@@ -207,8 +207,8 @@ namespace FalconUI.UI.MainView.Overlay
 				buttonShop.Invalidate();
 				buttonSell.Invalidate();
 			});
-			var scaleTo = ScaleTo(1, 100);
-			var fadeTo = FadeTo(1, 100, Easing.CubicIn);
+			var scaleTo = this.ScaleTo(1, 100);
+			var fadeTo = this.FadeTo(1, 100, Easing.CubicIn);
 			await Task.WhenAll(scaleTo, fadeTo);
 
 			// Start some visual feedback we're processing
@@ -332,8 +332,8 @@ namespace FalconUI.UI.MainView.Overlay
 			{
 				loadingIndicator.StopAnimation();
 				Card.PropertyChanged -= Card_PropertyChanged;
-				var scaleTo = ScaleTo(0.5, 50);
-				var fadeTo = FadeTo(0, 50);
+				var scaleTo = this.ScaleTo(0.5, 50);
+				var fadeTo = this.FadeTo(0, 50);
 				await Task.WhenAll(scaleTo, fadeTo);
 				IsVisible = false;
 				taskCompletionSource.SetResult(true);
