@@ -182,7 +182,7 @@ namespace FalconUI.UI
 
         /// <summary>
         /// One card a line in the form the importer reads back, e.g.
-        /// "3 Lightning Bolt [M10] (Normal, Near Mint, English) - $1.50 ($0.50 ea)".
+        /// "3 Card Name [SET] (Normal, Near Mint, English) - $1.50 ($0.50 ea)".
         /// </summary>
         public static string ExportText(CardAssetList cardList)
         {
@@ -251,7 +251,7 @@ namespace FalconUI.UI
                 foreach (var card in cardList)
                 {
                     foreach (var column in columns)
-                        csv.WriteField(column.value(card));
+                        csv.WriteField(System.Convert.ToString(column.value(card), CultureInfo.InvariantCulture));
                     csv.NextRecord();
                 }
             }
