@@ -12,7 +12,6 @@ using FalconUI.ViewModel;
 
 using Garsania.UI.Controls;
 
-using PlaceLib = FalconProtocol.Place;
 
 namespace FalconUI.UI.Popup
 {

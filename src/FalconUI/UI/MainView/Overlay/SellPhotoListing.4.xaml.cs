@@ -1,7 +1,5 @@
 using FalconDB.ViewModel;
-using FalconDB.ViewModel.Builder;
 using FalconDB.ViewModel.Factory;
-using FalconUI.Data;
 using FalconUI.UI.MainView.Overlay;
 using FalconUI.UI.Popup;
 using FalconUI.Utils;

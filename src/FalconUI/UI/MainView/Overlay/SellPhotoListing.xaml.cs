@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ExceptionServices;
 using System.Threading.Tasks;
 using FalconUI.ViewModel;
 using Garsania.UI.Controls;

@@ -5,7 +5,6 @@ using FalconDB.ViewModel;
 using FalconDB.ViewModel.Factory;
 using FalconUI.UI.Controls;
 using Garsania.UI.Popup;
-using FalconDB.ViewModel.Builder;
 using FalconUI.Utils;
 using Xamarin.Forms;
 

@@ -7,7 +7,6 @@ using FalconDB.ViewModel;
 using FalconDB.ViewModel.Factory;
 using FalconUI.UI.Controls;
 using Garsania.UI.Popup;
-using FalconDB.ViewModel.Builder;
 using FalconUI.Utils;
 
 namespace FalconUI.UI.MainView.Overlay

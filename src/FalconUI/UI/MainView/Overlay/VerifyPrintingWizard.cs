@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using FalconDB.ViewModel;
-using FalconDB.ViewModel.Builder;
 using FalconDB.ViewModel.Factory;
 using FalconUI.Utils;
 using Garsania.UI.Controls;
