@@ -22,7 +22,7 @@ namespace FalconAndroid
 		NoHistory = true,
 		Exported = true,
 		Name = "com.elrefen.elrefen.SplashActivity")]
-    public class SplashActivity : Activity
+    public class SplashActivity : Android.App.Activity
     {
 		public static Stopwatch appStartupStopwatch;
 

@@ -33,7 +33,7 @@ namespace Android
 
 namespace Android.App
 {
-    public class Application : Context
+    public partial class Application : Context
     {
         public static Context Context { get; } = new Application();
 

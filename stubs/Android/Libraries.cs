@@ -337,14 +337,14 @@ namespace Rg.Plugins.Popup
         /// backPressedHandler runs. True when a popup took it.</summary>
         public static bool SendBackPressed(Action backPressedHandler = null)
         {
-            var stack = Services.PopupNavigation.Instance.PopupStack;
+            var stack = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
             if (stack.Count == 0)
             {
                 backPressedHandler?.Invoke();
                 return false;
             }
             var top = stack[stack.Count - 1];
-            if (!top.SendBackButtonPressed()) _ = Services.PopupNavigation.Instance.RemovePageAsync(top);
+            if (!top.SendBackButtonPressed()) _ = Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(top);
             return true;
         }
     }

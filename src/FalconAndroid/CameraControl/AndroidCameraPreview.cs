@@ -484,7 +484,7 @@ namespace FalconAndroid.CameraControl
             }
         }
 
-        protected override void OnVisibilityChanged(View view, ViewStates visibility)
+        protected override void OnVisibilityChanged(Android.Views.View view, ViewStates visibility)
         {
             base.OnVisibilityChanged(view, visibility);
             // Any state other than Visible releases the camera. Becoming visible restarts it only

@@ -11,6 +11,7 @@ using Garsania.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(FalconUI.Camera.CameraPreview), typeof(FalconAndroid.CameraControl.CameraPreviewRenderer))]
 namespace FalconAndroid.CameraControl
 {
 	/// <summary>

@@ -25,6 +25,7 @@ using AndroidSwipeLayout.Adapters;
 using AndroidSwipeLayout.Util;
 
 
+[assembly: ExportRenderer(typeof(FalconUI.UI.Controls.CardListView), typeof(FalconAndroid.CardListViewControl.CardListViewRenderer))]
 namespace FalconAndroid.CardListViewControl
 {
 	public class CardListViewRenderer : ListViewRenderer
@@ -37,7 +38,7 @@ namespace FalconAndroid.CardListViewControl
 		}
 
 
-		protected override void OnElementChanged(ElementChangedEventArgs<ListView> e)
+		protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.ListView> e)
 		{
 			base.OnElementChanged(e);
 

@@ -16,6 +16,7 @@ using System.ComponentModel;
 using System.Collections.ObjectModel;
 
 
+[assembly: ExportRenderer(typeof(FalconUI.UI.Controls.UserListsListView), typeof(FalconAndroid.UserListsListViewControl.UserListsListViewRenderer))]
 namespace FalconAndroid.UserListsListViewControl
 {
 	public class UserListsListViewRenderer : ListViewRenderer
@@ -33,7 +34,7 @@ namespace FalconAndroid.UserListsListViewControl
 		/// Handlers are detached from the old element before a new adapter is built, so a reused
 		/// renderer never holds subscriptions for two lists.
 		/// </summary>
-		protected override void OnElementChanged(ElementChangedEventArgs<ListView> e)
+		protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.ListView> e)
 		{
 			base.OnElementChanged(e);
 

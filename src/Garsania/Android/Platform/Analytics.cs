@@ -5,6 +5,7 @@ using Garsania.UI.Platform.Firebase;
 using System.Collections.Generic;
 using Android.App;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Garsania.Android.Platform.Analytics))]
 namespace Garsania.Android.Platform
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using Android.App;
 using Garsania.UI.Platform;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Garsania.Android.Platform.AppInfo))]
 namespace Garsania.Android.Platform
 {
     public class AppInfo : IAppInfo

@@ -4,6 +4,7 @@ using Android.Content.Res;
 using Android.Media;
 using Garsania.UI.Platform;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Garsania.Android.Platform.Audio))]
 namespace Garsania.Android.Platform
 {
     /// <summary>

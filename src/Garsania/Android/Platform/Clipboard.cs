@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using Garsania.UI.Platform;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Garsania.Android.Platform.Clipboard))]
 namespace Garsania.Android.Platform
 {
     public class Clipboard : IClipboard

@@ -6,6 +6,7 @@ using NLog;
 using Garsania.UI.Platform;
 using Garsania.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Garsania.Android.Platform.CropPercentTransformation))]
 namespace Garsania.Android.Platform
 {
     /// <summary>

@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Graphics;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Garsania.UI.Controls.CustomEntry), typeof(Garsania.Android.Platform.CustomEntryRenderer))]
 namespace Garsania.Android.Platform
 {
     public class CustomEntryRenderer : EntryRenderer

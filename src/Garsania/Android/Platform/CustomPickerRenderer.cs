@@ -12,6 +12,7 @@ using View = Android.Views.View;
 using GradientDrawable = Android.Graphics.Drawables.GradientDrawable;
 using AndroidX.VectorDrawable.Graphics.Drawable;
 
+[assembly: ExportRenderer(typeof(Garsania.UI.Controls.CustomPicker), typeof(Garsania.Android.Platform.CustomPickerRenderer))]
 namespace Garsania.Android.Platform
 {
     public class CustomPickerRenderer : PickerRenderer

@@ -9,6 +9,7 @@ using Garsania;
 using Garsania.UI.Platform;
 using Garsania.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Garsania.Android.Platform.Downloader))]
 namespace Garsania.Android.Platform
 {
     /// <summary>

@@ -8,6 +8,7 @@ using Garsania.UI.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Garsania.UI.Controls.FalconWebView), typeof(Garsania.Android.Platform.FalconWebViewRenderer))]
 namespace Garsania.Android.Platform
 {
     /// <summary>

@@ -6,6 +6,7 @@ using Garsania.UI.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Garsania.UI.Controls.FontAwesomeLabel), typeof(Garsania.Android.Platform.FontAwesomeLabelRenderer))]
 namespace Garsania.Android.Platform
 {
 	/// <summary>

@@ -9,6 +9,6 @@ namespace Garsania.Android.Platform
         /// <summary>
         /// Saves text content under the given file name and returns its Uri.
         /// </summary>
-        Task<Uri> SaveFile(string fileName, string content);
+        Task<global::Android.Net.Uri> SaveFile(string fileName, string content);
     }
 }

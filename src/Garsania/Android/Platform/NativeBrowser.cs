@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Android.Content;
 using Garsania.UI.Platform;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Garsania.Android.Platform.NativeBrowser))]
 namespace Garsania.Android.Platform
 {
 	/// <summary>

@@ -9,6 +9,7 @@ using Garsania.UI.Platform;
 
 using AndroidPermission = Android.Content.PM.Permission;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Garsania.Android.Platform.Permission))]
 namespace Garsania.Android.Platform
 {
     /// <summary>

@@ -2,6 +2,7 @@ using Android.OS;
 using Android.Views;
 using Garsania.UI.Platform;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Garsania.Android.Platform.StatusBar))]
 namespace Garsania.Android.Platform
 {
     public class StatusBar : IStatusBar
