@@ -1,0 +1,132 @@
+// Stand-in for the phone's main thread (its looper): one UI thread with a queue and timers, run by
+// the device stand-in (stubs/Device). Until a device runs it, posted work runs at once.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+
+namespace Xamarin.Forms.Platform.Android
+{
+	public sealed class UiThread : SynchronizationContext
+	{
+		static readonly object gate = new object();
+		static readonly Queue<Action> work = new Queue<Action>();
+		static readonly List<(long due, Action act)> timers = new List<(long, Action)>();
+		static readonly Stopwatch clock = Stopwatch.StartNew();
+		static long lastWork;
+
+		public static readonly UiThread Instance = new UiThread();
+		public static Thread Thread { get; private set; }
+		public static TextWriter Out = Console.Out;
+		public static bool QuitRequested;
+		// Runs after each work item, so the platform can tell pages they appear.
+		public static event Action Ran;
+		// Tells how many requests or jobs outside the UI thread are still running.
+		public static Func<int> Busy;
+
+		public static bool IsUiThread => Thread == null || Thread == Thread.CurrentThread;
+
+		// Makes the calling thread the UI thread.
+		public static void Attach()
+		{
+			Thread = Thread.CurrentThread;
+			SetSynchronizationContext(Instance);
+		}
+
+		public static void Detach()
+		{
+			Thread = null;
+			lock (gate) { work.Clear(); timers.Clear(); }
+		}
+
+		public static void Say(string line) => Out.WriteLine(line);
+
+		public static void Run(Action action)
+		{
+			if (Thread == null) { action(); return; }
+			lock (gate) { work.Enqueue(action); lastWork = clock.ElapsedMilliseconds; Monitor.PulseAll(gate); }
+		}
+
+		// A timer: its running does not keep the thread from settling.
+		public static void After(TimeSpan delay, Action action)
+		{
+			if (Thread == null) { ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(delay); action(); }); return; }
+			lock (gate) { timers.Add((clock.ElapsedMilliseconds + (long)delay.TotalMilliseconds, action)); Monitor.PulseAll(gate); }
+		}
+
+		public override void Post(SendOrPostCallback d, object state) => Run(() => d(state));
+
+		public override void Send(SendOrPostCallback d, object state)
+		{
+			if (IsUiThread) { d(state); return; }
+			var done = new ManualResetEventSlim();
+			Exception error = null;
+			Run(() => { try { d(state); } catch (Exception e) { error = e; } finally { done.Set(); } });
+			done.Wait();
+			if (error != null) throw error;
+		}
+
+		public override SynchronizationContext CreateCopy() => this;
+
+		// Async void methods begun on this thread (event handlers, OnAppearing) that have not ended.
+		public static int Pending;
+		public override void OperationStarted() => Interlocked.Increment(ref Pending);
+		public override void OperationCompleted() { Interlocked.Decrement(ref Pending); Run(() => { }); }
+
+		// Runs queued work and due timers until the given time; false when it ran out of time.
+		static bool Step(long until)
+		{
+			Action next = null;
+			lock (gate)
+			{
+				while (next == null)
+				{
+					long now = clock.ElapsedMilliseconds;
+					if (work.Count > 0) next = work.Dequeue();
+					else
+					{
+						int i = timers.FindIndex(t => t.due <= now);
+						if (i >= 0) { next = timers[i].act; timers.RemoveAt(i); }
+						else
+						{
+							if (now >= until || QuitRequested) return false;
+							long wake = until;
+							foreach (var t in timers) wake = Math.Min(wake, t.due);
+							Monitor.Wait(gate, (int)Math.Max(1, Math.Min(wake - now, 50)));
+						}
+					}
+				}
+			}
+			try { next(); }
+			catch (Exception e) { Say("! " + e.GetType().Name + ": " + e.Message); Trace.WriteLine(e.ToString()); }
+			Ran?.Invoke();
+			return true;
+		}
+
+		// Runs the thread for the given time.
+		public static void RunFor(int ms)
+		{
+			long until = clock.ElapsedMilliseconds + ms;
+			while (Step(until) || clock.ElapsedMilliseconds < until && !QuitRequested) { }
+		}
+
+		// Runs the thread until nothing ran for quietMs (longer while async handlers are still going,
+		// unless a dialog waits for the user), or for maxMs.
+		public static void Settle(int quietMs = 300, int maxMs = 15000)
+		{
+			long end = clock.ElapsedMilliseconds + maxMs;
+			long quietSince = clock.ElapsedMilliseconds;
+			while (!QuitRequested)
+			{
+				long now = clock.ElapsedMilliseconds;
+				if (now >= end) return;
+				ThreadPool.GetAvailableThreads(out int free, out _);
+				ThreadPool.GetMaxThreads(out int max, out _);
+				if (max - free > 0 || (Busy?.Invoke() ?? 0) > 0 || lastWork > quietSince) quietSince = now;
+				if (now - quietSince >= (Pending > 0 && HeadlessPlatform.Dialogs.Count == 0 ? quietMs * 5 : quietMs)) return;
+				Step(Math.Min(end, now + 20));
+			}
+		}
+	}
+}
