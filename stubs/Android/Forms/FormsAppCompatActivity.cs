@@ -8,6 +8,7 @@ namespace Xamarin.Forms.Platform.Android
 	{
 		protected void LoadApplication(Application application)
 		{
+			HeadlessPlatform.Activity = this;
 			Application.SetCurrentApplication(application);
 			application.SendStart();
 			HeadlessPlatform.Update();

@@ -113,7 +113,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		// Runs the thread until nothing ran for quietMs (longer while async handlers are still going,
 		// unless a dialog waits for the user), or for maxMs.
-		public static void Settle(int quietMs = 300, int maxMs = 15000)
+		public static void Settle(int quietMs = 300, int maxMs = 15000, bool patient = true)
 		{
 			long end = clock.ElapsedMilliseconds + maxMs;
 			long quietSince = clock.ElapsedMilliseconds;
@@ -124,7 +124,7 @@ namespace Xamarin.Forms.Platform.Android
 				ThreadPool.GetAvailableThreads(out int free, out _);
 				ThreadPool.GetMaxThreads(out int max, out _);
 				if (max - free > 0 || (Busy?.Invoke() ?? 0) > 0 || lastWork > quietSince) quietSince = now;
-				if (now - quietSince >= (Pending > 0 && HeadlessPlatform.Dialogs.Count == 0 ? quietMs * 5 : quietMs)) return;
+				if (now - quietSince >= (patient && Pending > 0 && HeadlessPlatform.Dialogs.Count == 0 ? quietMs * 5 : quietMs)) return;
 				Step(Math.Min(end, now + 20));
 			}
 		}

@@ -1,0 +1,158 @@
+// The device stand-in: launches the app as the phone's launcher does (SplashActivity, which starts
+// MainActivity), runs its UI thread, prints the screen as text after each action and takes typed
+// touches, one a line.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace DeviceStandIn
+{
+	public static class Phone
+	{
+		static string shown;
+
+		public static int Main(string[] args)
+		{
+			string data = "data", script = null;
+			for (int i = 0; i < args.Length; i++)
+				if (args[i] == "--data") data = args[++i];
+				else script = args[i];
+			var input = script == null ? Console.In : new StreamReader(script);
+			Start(data);
+			string line;
+			while (!UiThread.QuitRequested && (line = ReadLine(input)) != null)
+				Do(line);
+			return 0;
+		}
+
+		// Reads a line while the UI thread runs, printing the screen when it changes by itself.
+		static string ReadLine(TextReader input)
+		{
+			string line = null;
+			var done = new ManualResetEventSlim();
+			var reader = new Thread(() => { line = input.ReadLine(); done.Set(); }) { IsBackground = true };
+			reader.Start();
+			while (!done.IsSet && !UiThread.QuitRequested)
+			{
+				UiThread.Settle(300, 1000);
+				Show(false);
+			}
+			return line;
+		}
+
+		// Makes the folder the app's own data folder (SpecialFolder.Personal) and launches the app.
+		public static void Start(string data)
+		{
+			data = Path.GetFullPath(data);
+			Directory.CreateDirectory(data);
+			Environment.SetEnvironmentVariable("HOME", data);
+			UiThread.QuitRequested = false;
+			UiThread.Attach();
+			UiThread.Run(() =>
+			{
+				var splash = new FalconAndroid.SplashActivity();
+				typeof(FalconAndroid.SplashActivity).GetMethod("OnCreate", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(splash, new object[] { null });
+			});
+			UiThread.Settle(300, 5000, false);
+			Show(true);
+			UiThread.Settle(500, 60000);
+			Show(false);
+		}
+
+		static void Show(bool always)
+		{
+			var text = Screen.Print();
+			if (!always && text == shown) return;
+			shown = text;
+			UiThread.Say(text);
+			UiThread.Say("");
+		}
+
+		// Does one touch and prints the screen; a touch that finds nothing says so.
+		public static void Do(string line)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) return;
+			UiThread.Say("> " + line);
+			var word = line.Split(' ')[0];
+			var rest = line.Substring(word.Length).Trim();
+			if (word == "quit") { UiThread.QuitRequested = true; return; }
+			if (word == "wait")
+			{
+				if (!int.TryParse(rest, out int ms)) { UiThread.Say("wait takes milliseconds: " + rest); return; }
+				UiThread.RunFor(ms);
+				Show(true);
+				return;
+			}
+			string error = null;
+			UiThread.Run(() => error = Touch(word, rest));
+			if (error != null) { UiThread.Settle(0, 1); UiThread.Say(error); return; }
+			UiThread.Settle();
+			Show(true);
+		}
+
+		static Item Find(List<Item> items, string name, Func<Item, bool> can)
+		{
+			var usable = items.Where(can).ToList();
+			return usable.FirstOrDefault(i => i.Names.Any(n => string.Equals(n.Trim(), name, StringComparison.OrdinalIgnoreCase)))
+				?? usable.FirstOrDefault(i => i.Names.Any(n => n.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0));
+		}
+
+		static string Touch(string word, string rest)
+		{
+			var items = Screen.Build();
+			switch (word)
+			{
+				case "tap":
+					var tap = Find(items, rest, i => i.Tap != null);
+					if (tap == null) return "nothing to tap: " + rest;
+					tap.Tap();
+					return null;
+				case "type":
+					// The field is the longest start of the words that names a field; the rest is typed.
+					var words = rest.Split(' ');
+					for (int n = words.Length - 1; n >= 1; n--)
+					{
+						var field = Find(items, string.Join(" ", words.Take(n)), i => i.Type != null);
+						if (field == null) continue;
+						field.Type(string.Join(" ", words.Skip(n)));
+						return null;
+					}
+					return "no field to type in: " + rest;
+				case "swipe":
+					var side = rest.Split(' ').Last();
+					var name = rest.Substring(0, Math.Max(0, rest.Length - side.Length)).Trim();
+					var row = side == "left" || side == "right" ? Find(items, name, i => i.Swipe != null) : null;
+					if (row == null) return "nothing to swipe: " + rest;
+					row.Swipe(side == "left");
+					return null;
+				case "back":
+					var dialog = HeadlessPlatform.Dialogs.LastOrDefault();
+					if (dialog != null) dialog.Choose(dialog.Buttons.LastOrDefault());
+					else HeadlessPlatform.Activity?.OnBackPressed();
+					return null;
+				default:
+					return Hardware.Do(word, rest);
+			}
+		}
+
+		// Runs the app in this process on a folder of its own with the given touches; gives all it printed.
+		public static string Run(string data, params string[] touches)
+		{
+			var output = new StringWriter();
+			var saved = UiThread.Out;
+			UiThread.Out = output;
+			try
+			{
+				Start(data);
+				foreach (var t in touches) { if (UiThread.QuitRequested) break; Do(t); }
+			}
+			finally { UiThread.Out = saved; UiThread.Detach(); }
+			return output.ToString();
+		}
+	}
+}

@@ -1,0 +1,243 @@
+// Part of the device stand-in: what the phone's screen shows, as lines of text, and what each line
+// does when touched.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace DeviceStandIn
+{
+	public class Item
+	{
+		public string Line;
+		public int Depth;
+		public List<string> Names = new List<string>();
+		public Action Tap;
+		public Action<string> Type;
+		public Action<bool> Swipe;
+	}
+
+	public static class Screen
+	{
+		static readonly ConditionalWeakTable<VisualElement, object> renderers = new ConditionalWeakTable<VisualElement, object>();
+		// Adds the native rows and text of a renderer's view (set by the device for the phone's views).
+		public static Action<List<Item>, object, int> Native = (items, renderer, depth) => { };
+		static List<Item> items;
+		static string lastLabel;
+
+		public static List<Item> Build()
+		{
+			items = new List<Item>();
+			lastLabel = null;
+			var dialog = HeadlessPlatform.Dialogs.LastOrDefault();
+			if (dialog != null)
+			{
+				Add("<< " + dialog.Title + " >>", 0);
+				if (!string.IsNullOrEmpty(dialog.Message)) Add(dialog.Message, 1);
+				if (dialog.Input != null) Add("Input: " + dialog.Input + "_", 1).Type = t => dialog.Input = t;
+				foreach (var b in dialog.Buttons) Add("[" + b + "]", 1, b).Tap = () => dialog.Choose(b);
+				return items;
+			}
+			var pages = HeadlessPlatform.Visible();
+			var popup = HeadlessPlatform.Popups().LastOrDefault();
+			if (popup != null) pages = new List<Page> { popup };
+			foreach (var page in pages)
+			{
+				if (page is TabbedPage tabs)
+				{
+					var line = Add("Tabs: " + string.Join("  ", tabs.Children.Select(c => c == tabs.CurrentPage ? "[" + c.Title + "]" : c.Title)), 0);
+					line.Tap = null;
+					foreach (var child in tabs.Children) Add(null, 0, child.Title).Tap = () => tabs.CurrentPage = child;
+				}
+				else if (page is NavigationPage nav && nav.Navigation.NavigationStack.Count > 1) Add("< back", 0);
+				foreach (var t in page.ToolbarItems) Add("[" + t.Text + "]", 0, t.Text).Tap = ((IMenuItemController)t).Activate;
+				if (page is ContentPage cp)
+				{
+					Add("== " + (string.IsNullOrEmpty(cp.Title) ? cp.GetType().Name : cp.Title) + (popup == cp ? " (popup)" : "") + " ==", 0);
+					Walk(cp.Content, 1);
+				}
+			}
+			return items;
+		}
+
+		public static string Print() => string.Join("\n", Build().Where(i => i.Line != null).Select(i => new string(' ', i.Depth * 2) + i.Line));
+
+		static Item Add(string line, int depth, params string[] names)
+		{
+			var item = new Item { Line = line, Depth = depth };
+			item.Names.AddRange(names.Where(n => !string.IsNullOrEmpty(n)));
+			if (line != null) item.Names.Add(line);
+			items.Add(item);
+			return item;
+		}
+
+		// The nearest tap gesture on the element or its parents.
+		static Action Tapper(Element e)
+		{
+			for (; e is View v; e = e.Parent)
+				foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>())
+				{
+					var view = v;
+					return () => g.SendTapped(view);
+				}
+			return null;
+		}
+
+		static void Walk(Element e, int depth)
+		{
+			if (e == null || e is VisualElement ve && !ve.IsVisible) return;
+			if (e is View view && Renderer(view) is object renderer)
+			{
+				int before = items.Count;
+				Native(items, renderer, depth);
+				if (items.Count > before) return;
+			}
+			switch (e)
+			{
+				case Label l:
+					var text = l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
+					if (string.IsNullOrWhiteSpace(text)) return;
+					Add(text, depth).Tap = Tapper(l);
+					lastLabel = text;
+					return;
+				case Button b:
+					Add("[" + b.Text + "]", depth, b.Text, b.AutomationId).Tap = () => { ((IButtonController)b).SendPressed(); ((IButtonController)b).SendReleased(); ((IButtonController)b).SendClicked(); };
+					return;
+				case ImageButton ib:
+					Add("[" + (ib.AutomationId ?? "image") + "]", depth, ib.AutomationId).Tap = () => { ((IButtonController)ib).SendPressed(); ((IButtonController)ib).SendReleased(); ((IButtonController)ib).SendClicked(); };
+					return;
+				case SearchBar sb:
+					Add("Search " + sb.Placeholder + ": " + sb.Text + "_", depth, sb.Placeholder, sb.AutomationId, lastLabel).Type = t => { sb.Text = t; ((ISearchBarController)sb).OnSearchButtonPressed(); };
+					return;
+				case Entry en:
+					Add((en.Placeholder ?? lastLabel ?? "Entry") + ": " + (en.IsPassword ? new string('*', (en.Text ?? "").Length) : en.Text) + "_", depth, en.Placeholder, en.AutomationId, lastLabel).Type = t => { en.Text = t; en.SendCompleted(); };
+					return;
+				case Editor ed:
+					Add((ed.Placeholder ?? lastLabel ?? "Editor") + ": " + ed.Text + "_", depth, ed.Placeholder, ed.AutomationId, lastLabel).Type = t => { ed.Text = t; ed.SendCompleted(); };
+					return;
+				case Picker p:
+					var names = p.Items.ToList();
+					var pi = Add((p.Title ?? lastLabel ?? "Picker") + ": " + (p.SelectedIndex >= 0 && p.SelectedIndex < names.Count ? names[p.SelectedIndex] : "") + " v", depth, p.Title, p.AutomationId, lastLabel);
+					pi.Type = t => { int i = names.FindIndex(n => string.Equals(n, t, StringComparison.OrdinalIgnoreCase)); if (i < 0) throw new ArgumentException("no choice " + t); p.SelectedIndex = i; };
+					pi.Tap = () => Choose(p.Title, names, i => p.SelectedIndex = i);
+					return;
+				case DatePicker dp:
+					Add((lastLabel ?? "Date") + ": " + dp.Date.ToString(dp.Format), depth, lastLabel, dp.AutomationId).Type = t => dp.Date = DateTime.Parse(t);
+					return;
+				case Switch sw:
+					var si = Add("Switch " + (lastLabel ?? "") + ": " + (sw.IsToggled ? "on" : "off"), depth, lastLabel, sw.AutomationId);
+					si.Tap = () => sw.IsToggled = !sw.IsToggled;
+					return;
+				case CheckBox cb:
+					Add((cb.IsChecked ? "[x] " : "[ ] ") + lastLabel, depth, lastLabel, cb.AutomationId).Tap = () => cb.IsChecked = !cb.IsChecked;
+					return;
+				case Slider sl:
+					Add("Slider " + lastLabel + ": " + sl.Value, depth, lastLabel, sl.AutomationId).Type = t => sl.Value = double.Parse(t);
+					return;
+				case Stepper st:
+					Add("Stepper " + lastLabel + ": " + st.Value, depth, lastLabel, st.AutomationId).Type = t => st.Value = double.Parse(t);
+					return;
+				case ActivityIndicator ai:
+					if (ai.IsRunning) Add("(working...)", depth);
+					return;
+				case ProgressBar pb:
+					Add("Progress " + Math.Round(pb.Progress * 100) + "%", depth);
+					return;
+				case WebView wv:
+					Add("Web " + (wv.Source as UrlWebViewSource)?.Url, depth);
+					return;
+				case ListView lv:
+					Rows(lv, depth);
+					return;
+				case ItemsView iv:
+					Collection(iv, depth);
+					return;
+			}
+			foreach (var child in ((IElementController)e).LogicalChildren) Walk(child, depth + (e is Layout && !(e is StackLayout) && !(e is Grid) ? 1 : 0));
+			if (e is View && !(e is Layout) && !(e is ContentView) && !(e is ScrollView) && ((IElementController)e).LogicalChildren.Count == 0 && !(e is Image) && !(e is BoxView))
+				Add("(" + e.GetType().Name + ")", depth);
+		}
+
+		static void Choose(string title, List<string> names, Action<int> chosen)
+		{
+			var dialog = new Dialog { Title = title, Buttons = names.ToArray() };
+			dialog.Choose = b => { HeadlessPlatform.Dialogs.Remove(dialog); chosen(names.IndexOf(b)); };
+			HeadlessPlatform.Dialogs.Add(dialog);
+		}
+
+		// One line a row; the views of a row can be touched by their text too.
+		static void Row(Element content, int depth, Action tap, IList<MenuItem> actions)
+		{
+			var saved = items;
+			items = new List<Item>();
+			if (content is TextCell tc) Add(tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " | " + tc.Detail), 0);
+			else if (content is SwitchCell sc) Add(sc.Text + ": " + (sc.On ? "on" : "off"), 0);
+			else if (content is ViewCell vc) Walk(vc.View, 0);
+			else Walk(content, 0);
+			var inner = items;
+			items = saved;
+			var row = Add("- " + string.Join(" | ", inner.Where(i => i.Line != null).Select(i => i.Line)), depth, inner.SelectMany(i => i.Names).ToArray());
+			row.Tap = tap;
+			if (actions?.Count > 0) row.Swipe = left => Choose("Actions", actions.Select(a => a.Text).ToList(), i => ((IMenuItemController)actions[i]).Activate());
+			foreach (var i in inner.Where(i => i.Tap != null || i.Type != null)) { i.Line = null; i.Depth = depth + 1; items.Add(i); }
+		}
+
+		static void Rows(ListView lv, int depth)
+		{
+			Walk(((IListViewController)lv).HeaderElement, depth);
+			var list = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
+			if (lv.IsGroupingEnabled)
+				for (int g = 0; g < list.Count; g++)
+				{
+					Add("# " + (list[g] is TextCell h ? h.Text : ((IListViewController)lv).GetDisplayTextFromGroup(list[g])), depth);
+					var group = list.GetGroup(g);
+					for (int i = 0; i < group.Count; i++)
+					{
+						int gi = g, ii = i;
+						var cell = group[i];
+						Row(cell, depth, () => lv.NotifyRowTapped(gi, ii, cell), cell.ContextActions);
+					}
+				}
+			else
+				for (int i = 0; i < list.Count; i++)
+				{
+					int ii = i;
+					var cell = list[i];
+					Row(cell, depth, () => lv.NotifyRowTapped(ii, cell), cell.ContextActions);
+				}
+			Walk(((IListViewController)lv).FooterElement, depth);
+		}
+
+		static void Collection(ItemsView iv, int depth)
+		{
+			if (iv.ItemsSource == null) return;
+			foreach (var item in iv.ItemsSource)
+			{
+				var template = iv.ItemTemplate is DataTemplateSelector s ? s.SelectTemplate(item, iv) : iv.ItemTemplate;
+				var view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
+				view.BindingContext = item;
+				view.Parent = iv;
+				Row(view, depth, iv is SelectableItemsView sel ? () => sel.SelectedItem = item : (Action)null, null);
+			}
+		}
+
+		// The renderer registered in the app for the view, created once and kept attached.
+		public static object Renderer(View view)
+		{
+			if (renderers.TryGetValue(view, out var r)) return r;
+			var type = Registrar.Registered.GetHandlerTypeForObject(view);
+			if (type == null || type.Assembly == typeof(Forms).Assembly) r = null;
+			else
+			{
+				r = Activator.CreateInstance(type, Forms.Context);
+				type.GetMethod("SetElement", new[] { typeof(VisualElement) })?.Invoke(r, new object[] { view });
+			}
+			renderers.Add(view, r);
+			return r;
+		}
+	}
+}
