@@ -15,17 +15,23 @@ namespace DeviceStandIn
 	{
 		static string shown;
 
+		static Server.Host server;
+
+		// Device [--data DIR] [--port N] [TOUCHES-FILE]: touches come from the file or standard input.
 		public static int Main(string[] args)
 		{
 			string data = "data", script = null;
+			int port = 5080;
 			for (int i = 0; i < args.Length; i++)
 				if (args[i] == "--data") data = args[++i];
+				else if (args[i] == "--port") port = int.Parse(args[++i]);
 				else script = args[i];
 			var input = script == null ? Console.In : new StreamReader(script);
-			Start(data);
+			Start(data, port);
 			string line;
 			while (!UiThread.QuitRequested && (line = ReadLine(input)) != null)
 				Do(line);
+			Stop();
 			return 0;
 		}
 
@@ -44,23 +50,33 @@ namespace DeviceStandIn
 			return line;
 		}
 
-		// Makes the folder the app's own data folder (SpecialFolder.Personal) and launches the app.
-		public static void Start(string data)
+		// Makes the folder the app's own data folder (SpecialFolder.Personal), starts the server beside
+		// it, points the app at it (settings not set yet) and launches the app as the launcher does.
+		public static void Start(string data, int port = 0)
 		{
 			data = Path.GetFullPath(data);
 			Directory.CreateDirectory(data);
 			Environment.SetEnvironmentVariable("HOME", data);
+			server = Server.Host.Start(port, data + ".server");
+			var settings = Plugin.Settings.CrossSettings.Current;
+			foreach (var kv in Server.Host.AppSettings(server.BaseUrl))
+				if (settings.GetValueOrDefault(kv.Key, (string)null) == null) settings.AddOrUpdateValue(kv.Key, kv.Value);
+			UiThread.Say("[server] " + server.BaseUrl + ", app data in " + data);
 			UiThread.QuitRequested = false;
 			UiThread.Attach();
-			UiThread.Run(() =>
-			{
-				var splash = new FalconAndroid.SplashActivity();
-				typeof(FalconAndroid.SplashActivity).GetMethod("OnCreate", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(splash, new object[] { null });
-			});
+			Hardware.Attach();
+			UiThread.Run(() => Android.App.Application.Context.StartActivity(new Android.Content.Intent(Android.App.Application.Context, typeof(FalconAndroid.SplashActivity))));
 			UiThread.Settle(300, 5000, false);
 			Show(true);
 			UiThread.Settle(500, 60000);
 			Show(false);
+		}
+
+		public static void Stop()
+		{
+			UiThread.Detach();
+			server?.Dispose();
+			server = null;
 		}
 
 		static void Show(bool always)
@@ -88,9 +104,9 @@ namespace DeviceStandIn
 				Show(true);
 				return;
 			}
-			string error = null;
-			UiThread.Run(() => error = Touch(word, rest));
-			if (error != null) { UiThread.Settle(0, 1); UiThread.Say(error); return; }
+			var error = Touch(word, rest);
+			HeadlessPlatform.Update();
+			if (error != null) { UiThread.Say(error); return; }
 			UiThread.Settle();
 			Show(true);
 		}
@@ -133,7 +149,8 @@ namespace DeviceStandIn
 				case "back":
 					var dialog = HeadlessPlatform.Dialogs.LastOrDefault();
 					if (dialog != null) dialog.Choose(dialog.Buttons.LastOrDefault());
-					else HeadlessPlatform.Activity?.OnBackPressed();
+					else Android.App.Activity.Stack.LastOrDefault()?.OnBackPressed();
+					if (Android.App.Activity.Stack.Count == 0) { UiThread.Say("[launcher] the app closed"); UiThread.QuitRequested = true; }
 					return null;
 				default:
 					return Hardware.Do(word, rest);
@@ -151,7 +168,7 @@ namespace DeviceStandIn
 				Start(data);
 				foreach (var t in touches) { if (UiThread.QuitRequested) break; Do(t); }
 			}
-			finally { UiThread.Out = saved; UiThread.Detach(); }
+			finally { UiThread.Out = saved; Stop(); }
 			return output.ToString();
 		}
 	}

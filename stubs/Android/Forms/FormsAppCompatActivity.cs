@@ -1,19 +1,27 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: LoadApplication makes the
-// app current and starts it; the back key goes to its pages first.
+// app current, OnStart starts it; the back key goes to its pages first.
+using System;
 using AndroidX.AppCompat.App;
 
 namespace Xamarin.Forms.Platform.Android
 {
 	public class FormsAppCompatActivity : AppCompatActivity
 	{
+		Application application;
+
 		protected void LoadApplication(Application application)
 		{
-			HeadlessPlatform.Activity = this;
+			this.application = application;
 			Application.SetCurrentApplication(application);
-			application.SendStart();
-			HeadlessPlatform.Update();
 		}
 
+		protected override void OnStart()
+		{
+			base.OnStart();
+			application?.SendStart();
+		}
+
+		[Obsolete]
 		public override void OnBackPressed()
 		{
 			if (!HeadlessPlatform.SendBackButtonPressed()) base.OnBackPressed();

@@ -19,8 +19,6 @@ namespace Xamarin.Forms.Platform.Android
 		public static readonly List<Dialog> Dialogs = new List<Dialog>();
 		// The popups shown over the pages (set by the popup library).
 		public static Func<IEnumerable<Page>> Popups = () => Enumerable.Empty<Page>();
-		// The activity that loaded the app; the back key goes to it.
-		public static FormsAppCompatActivity Activity;
 		static List<Page> shown = new List<Page>();
 		static bool started;
 

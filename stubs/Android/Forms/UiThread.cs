@@ -11,7 +11,9 @@ namespace Xamarin.Forms.Platform.Android
 	public sealed class UiThread : SynchronizationContext
 	{
 		static readonly object gate = new object();
-		static readonly Queue<Action> work = new Queue<Action>();
+		static readonly Queue<(Action act, bool chatter)> work = new Queue<(Action, bool)>();
+		// Set while timers and what they start run: their work does not keep the thread from settling.
+		static readonly AsyncLocal<bool> chatter = new AsyncLocal<bool>();
 		static readonly List<(long due, Action act)> timers = new List<(long, Action)>();
 		static readonly Stopwatch clock = Stopwatch.StartNew();
 		static long lastWork;
@@ -45,7 +47,7 @@ namespace Xamarin.Forms.Platform.Android
 		public static void Run(Action action)
 		{
 			if (Thread == null) { action(); return; }
-			lock (gate) { work.Enqueue(action); lastWork = clock.ElapsedMilliseconds; Monitor.PulseAll(gate); }
+			lock (gate) { work.Enqueue((action, chatter.Value)); if (!chatter.Value) lastWork = clock.ElapsedMilliseconds; Monitor.PulseAll(gate); }
 		}
 
 		// A timer: its running does not keep the thread from settling.
@@ -71,19 +73,20 @@ namespace Xamarin.Forms.Platform.Android
 
 		// Async void methods begun on this thread (event handlers, OnAppearing) that have not ended.
 		public static int Pending;
-		public override void OperationStarted() => Interlocked.Increment(ref Pending);
-		public override void OperationCompleted() { Interlocked.Decrement(ref Pending); Run(() => { }); }
+		public override void OperationStarted() { if (!chatter.Value) Interlocked.Increment(ref Pending); }
+		public override void OperationCompleted() { if (!chatter.Value) { Interlocked.Decrement(ref Pending); Run(() => { }); } }
 
 		// Runs queued work and due timers until the given time; false when it ran out of time.
 		static bool Step(long until)
 		{
 			Action next = null;
+			bool isChatter = true;
 			lock (gate)
 			{
 				while (next == null)
 				{
 					long now = clock.ElapsedMilliseconds;
-					if (work.Count > 0) next = work.Dequeue();
+					if (work.Count > 0) (next, isChatter) = work.Dequeue();
 					else
 					{
 						int i = timers.FindIndex(t => t.due <= now);
@@ -98,8 +101,10 @@ namespace Xamarin.Forms.Platform.Android
 					}
 				}
 			}
+			chatter.Value = isChatter;
 			try { next(); }
 			catch (Exception e) { Say("! " + e.GetType().Name + ": " + e.Message); Trace.WriteLine(e.ToString()); }
+			chatter.Value = false;
 			Ran?.Invoke();
 			return true;
 		}
@@ -121,9 +126,7 @@ namespace Xamarin.Forms.Platform.Android
 			{
 				long now = clock.ElapsedMilliseconds;
 				if (now >= end) return;
-				ThreadPool.GetAvailableThreads(out int free, out _);
-				ThreadPool.GetMaxThreads(out int max, out _);
-				if (max - free > 0 || (Busy?.Invoke() ?? 0) > 0 || lastWork > quietSince) quietSince = now;
+				if ((Busy?.Invoke() ?? 0) > 0 || lastWork > quietSince) quietSince = now;
 				if (now - quietSince >= (patient && Pending > 0 && HeadlessPlatform.Dialogs.Count == 0 ? quietMs * 5 : quietMs)) return;
 				Step(Math.Min(end, now + 20));
 			}
