@@ -14,8 +14,10 @@ using Android.Content;
 using Android.OS;
 using Xamarin.Forms.Internals;
 
-namespace Xamarin.Forms.Platform.Android
+namespace Xamarin.Forms
 {
+	using Xamarin.Forms.Platform.Android;
+
 	public static class Forms
 	{
 		public static Context Context { get; private set; }
@@ -36,6 +38,10 @@ namespace Xamarin.Forms.Platform.Android
 		}
 	}
 
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
 	class HeadlessPlatformServices : IPlatformServices
 	{
 		static readonly HttpClient http = new HttpClient();
