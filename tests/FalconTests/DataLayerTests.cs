@@ -272,6 +272,40 @@ namespace FalconTests
             Assert.Equal(2, api.Requests.Count(r => r.Contains("/pricing/sku/5010")));
         }
 
+        [Fact]
+        public async Task CatalogUpdateIsDownloadedIndexedAndMovedIntoPlace()
+        {
+            string built = DB.MakePath("built.sqlite");
+            using (var db = new SQLiteConnection(built))
+            {
+                db.Execute("create table CardPrinting(Id, MetaCardId, SimilarPrintingGroupId)");
+                db.Execute("create table ProductCondition(Id, ProductId)");
+            }
+            using var host = new LocalApi();
+            host.Answer = path => path == "/latest.json" ? "{\"Version\":20261202,\"MinimumAppVersion\":0}" : path == "/20261202.sqlite" ? File.ReadAllBytes(built) : null;
+            // A copy left in the cache folder by an earlier download is removed.
+            string cached = Path.Combine(Android.App.Application.Context.CacheDir.AbsolutePath, "fresh.sqlite");
+            File.WriteAllText(cached, "old");
+            var progress = new List<string>();
+            try
+            {
+                var meta = await DB.GetLatestVersionMeta(host.Url);
+                Assert.True(await DB.DownloadDB(host.Url, meta.Version, "fresh.sqlite", "download.sqlite", (label, percent) => progress.Add(label + percent)));
+            }
+            finally
+            {
+                // Indexing resets sqlite-net's connection pool, so the app opens its database again.
+                DB.Close();
+                DB.Load();
+                await DB.LoadUserDataAsync();
+            }
+            Assert.False(File.Exists(cached));
+            Assert.False(DB.Exists("download.sqlite"));
+            Assert.Equal(new[] { "Starting download0", "Indexing90", "Indexing99", "Indexing100", "Complete100" }, progress.Where(p => !p.StartsWith("Downloading")).Distinct());
+            using (var db = new SQLiteConnection(DB.MakePath("fresh.sqlite")))
+                Assert.Equal(3, db.ExecuteScalar<int>("select count(*) from sqlite_master where type = 'index'"));
+        }
+
         /// <summary>
         /// An HTTP answer on 127.0.0.1 for the API: a token, then Answer(path) as JSON (null: an
         /// empty 500). The API base URL is the environment setting the app passes to MelrorenApi.
@@ -280,18 +314,19 @@ namespace FalconTests
         {
             readonly HttpListener listener = new HttpListener();
             public readonly List<string> Requests = new List<string>();
-            public Func<string, string> Answer;
+            public Func<string, object> Answer;
+            public readonly string Url;
 
             public LocalApi()
             {
                 var port = new TcpListener(IPAddress.Loopback, 0);
                 port.Start();
-                string url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}";
+                Url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
                 port.Stop();
-                listener.Prefixes.Add(url + "/");
+                listener.Prefixes.Add(Url);
                 listener.Start();
                 Task.Run(Serve);
-                new MelrorenApi("public", "private", null, url);
+                new MelrorenApi("public", "private", null, Url.TrimEnd('/'));
             }
 
             async Task Serve()
@@ -302,11 +337,11 @@ namespace FalconTests
                     try { context = await listener.GetContextAsync(); } catch (Exception) { return; }
                     string path = context.Request.Url.AbsolutePath;
                     lock (Requests) Requests.Add($"{context.Request.HttpMethod} {path} {context.Request.Headers["Authorization"]}");
-                    string body = path.EndsWith("/token")
+                    object body = path.EndsWith("/token")
                         ? "{\"access_token\":\"tok\",\"token_type\":\"Bearer\",\".expires\":\"" + DateTime.Now.AddHours(1).ToString("o") + "\"}"
                         : Answer(path);
                     context.Response.StatusCode = body == null ? 500 : 200;
-                    byte[] bytes = Encoding.UTF8.GetBytes(body ?? "");
+                    byte[] bytes = body as byte[] ?? Encoding.UTF8.GetBytes((string)body ?? "");
                     await context.Response.OutputStream.WriteAsync(bytes);
                     context.Response.Close();
                 }
