@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using FalconDB;
@@ -15,7 +14,6 @@ using Garsania.UI.Platform.Firebase;
 using Garsania.Utils;
 using SolnoLin;
 using SQLite;
-using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace FalconTests
@@ -41,9 +39,7 @@ namespace FalconTests
             using (var db = new SQLiteConnection(DB.MakePath("falcon.sqlite")))
                 Assert.Equal(0, SQLitePCL.raw.sqlite3_exec(db.Handle, File.ReadAllText(Path.Combine(dir.FullName, "stubs", "Server", "catalog.sql"))));
             Logging.Init();
-            // DependencyService needs a platform for its assembly list; the rest of it is unused here.
-            try { _ = Xamarin.Forms.Device.PlatformServices; }
-            catch (InvalidOperationException) { Xamarin.Forms.Device.PlatformServices = DispatchProxy.Create<IPlatformServices, AssembliesOnly>(); }
+            Xamarin.Forms.Platform.Android.Forms.Init(new Android.App.Activity(), null);
             Xamarin.Forms.DependencyService.RegisterSingleton<IAnalytics>(new RecordingAnalytics(Events));
             DB.Load();
             Assert.True(await DB.LoadUserDataAsync());
@@ -61,12 +57,6 @@ namespace FalconTests
             DB.Close();
             Directory.Delete(home, true);
             return Task.CompletedTask;
-        }
-
-        public class AssembliesOnly : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo method, object[] args) =>
-                method.Name == "GetAssemblies" ? AppDomain.CurrentDomain.GetAssemblies() : throw new NotSupportedException(method.Name);
         }
 
         class RecordingAnalytics : IAnalytics
