@@ -5,7 +5,7 @@ namespace SolnoLin.Model
         /// <summary>
         /// The explicit value is 4, so a zero default matches no member.
         /// </summary>
-        ShipToHome = 1,
-        InStorePickup = 4
+        InStorePickup = 4,
+        ShipToHome = 1
     }
 }
