@@ -33,10 +33,8 @@ namespace Android
 
 namespace Android.App
 {
-    public partial class Application : Context
+    public partial class Application
     {
-        public static Context Context { get; } = new Application();
-
         /// <summary>Delivers a broadcast to the app's receivers whose IntentFilter names its action, on the main thread.</summary>
         internal static void SendBroadcast(Intent intent, SynchronizationContext mainThread)
         {

@@ -47,7 +47,6 @@ namespace Android.Content
         public PackageManager PackageManager { get; } = new PackageManager();
         public string PackageName => PackageManager.Manifest?.Root?.Attribute("package")?.Value;
         public ContentResolver ContentResolver { get; } = new ContentResolver();
-        public Java.IO.File CacheDir => new Java.IO.File(Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "cache")).FullName);
 
         public virtual void StartActivity(Intent intent)
         {
@@ -146,18 +145,6 @@ namespace Android.Content
             public Item(string text) { this.text = text; }
             public string CoerceToText(Context context) => text ?? "";
         }
-    }
-}
-
-namespace Java.IO
-{
-    public class File : Java.Lang.Object
-    {
-        readonly string path;
-        public File(string path) { this.path = path; }
-        public string AbsolutePath => Path.GetFullPath(path);
-        public bool IsFile => System.IO.File.Exists(path);
-        public bool Delete() { if (!IsFile) return false; System.IO.File.Delete(path); return true; }
     }
 }
 

@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Android.Content
 {
-    public class Context
+    public partial class Context
     {
         public Java.IO.File CacheDir
         {
@@ -21,7 +21,7 @@ namespace Android.Content
 
 namespace Android.App
 {
-    public class Application : Android.Content.Context
+    public partial class Application : Android.Content.Context
     {
         public static Android.Content.Context Context { get; } = new Application();
     }

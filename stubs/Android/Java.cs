@@ -54,9 +54,16 @@ namespace Android.Runtime
 
         // The app's generated Resource class (aapt's R), found among the loaded assemblies.
         static Type[] resourceClasses;
-        static Type[] Classes => resourceClasses ??= AppDomain.CurrentDomain.GetAssemblies()
-            .Where(a => !a.IsDynamic).SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-            .Where(t => t.Name == "Resource" && t.Namespace != "Android" && t.GetNestedType("Id") != null).ToArray();
+        static Type[] Classes
+        {
+            get
+            {
+                if (resourceClasses?.Length > 0) return resourceClasses;
+                return resourceClasses = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                    .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                    .Where(t => t.Name == "Resource" && t.Namespace != "Android" && t.GetNestedType("Id") != null).ToArray();
+            }
+        }
 
         internal static int Lookup(string type, string name)
         {

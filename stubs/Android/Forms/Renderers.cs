@@ -20,7 +20,7 @@ namespace Xamarin.Forms
 
 namespace Xamarin.Forms.Platform.Android
 {
-    public interface IVisualElementRenderer
+    public interface IVisualElementRenderer : IRegisterable, IDisposable
     {
         VisualElement Element { get; }
         global::Android.Views.View View { get; }
