@@ -232,11 +232,11 @@ namespace Android.App
                         }
                     }
                 }
-                catch (Exception e) when (e is HttpRequestException || e is IOException || e is TaskCanceledException) { }
+                catch (Exception) { }
                 lock (downloads)
                 {
                     row[ColumnStatus] = (int)status;
-                    if (status == DownloadStatus.Successful) row[ColumnLocalUri] = new Uri(request.Destination).AbsoluteUri;
+                    if (status == DownloadStatus.Successful) row[ColumnLocalUri] = new Uri(Path.GetFullPath(request.Destination)).AbsoluteUri;
                 }
                 Application.SendBroadcast(new Intent().SetAction(ActionDownloadComplete).PutExtra(ExtraDownloadId, id), mainThread);
             });
