@@ -11,9 +11,7 @@ using FalconUI.Utils;
 using FalconUI.ViewModel;
 
 using Garsania.UI.Controls;
-using Garsania.Utils.Enumerations;
 
-using PlaceLib = FalconProtocol.Place;
 
 namespace FalconUI.UI.Popup
 {

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Garsania.UI;
-using static Falcon.App;
 using FalconEye;
 using Plugin.Settings;
 using Garsania.UI.Controls;
@@ -10,13 +9,23 @@ using FFImageLoading.Forms;
 using FalconUI.UI.MainView.Overlay;
 using Xamarin.Essentials;
 using Newtonsoft.Json.Linq;
-using static FalconApi.App;
-using FalconApi.OCR;
 
 namespace FalconUI.UI.MainView.Overlay
 {
 	public partial class SellPhotoListing : ContentView
 	{
+        RoundedOutlineButton buttonClose;
+        RoundedFillButton buttonPublish, setSelectionButton;
+        ScrollView scrollView;
+        Grid gridCardData, layoutPhotos, layoutTitle, layoutDescription, layoutPrice;
+        FallbackImage imageCardArt;
+        Label labelCardName, labelTitle, labelDescription;
+        FontAwesomeLabel labelTitleChevron, labelDescriptionChevron;
+        RoundedFillButtonPicker pickerVariant, pickerCondition, pickerLanguage;
+        StackLayout stackPhotos;
+        RowDefinition rowPrice;
+        Entry entryPrice;
+
         /// <summary>
         /// Stays empty within this view; nothing shown here assigns it.
         /// </summary>
