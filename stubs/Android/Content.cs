@@ -67,7 +67,7 @@ namespace Android.Content
     {
         public const string ActionSend = "android.intent.action.SEND", ActionView = "android.intent.action.VIEW",
             ActionMain = "android.intent.action.MAIN", ActionChooser = "android.intent.action.CHOOSER",
-            ExtraText = "android.intent.extra.TEXT", ExtraIntent = "android.intent.extra.INTENT", ExtraTitle = "android.intent.extra.TITLE",
+            ExtraText = "android.intent.extra.TEXT", ExtraSubject = "android.intent.extra.SUBJECT", ExtraStream = "android.intent.extra.STREAM", ExtraIntent = "android.intent.extra.INTENT", ExtraTitle = "android.intent.extra.TITLE",
             CategoryAppBrowser = "android.intent.category.APP_BROWSER";
 
         internal Type ComponentType;

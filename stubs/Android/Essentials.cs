@@ -1,5 +1,5 @@
 // Stands in for Xamarin.Essentials on the phone: Platform, Connectivity (the phone's network, which the device can
-// change), Launcher (hands the URL to another app), MediaPicker (the device answers with a file) and FileResult.
+// change), Launcher, Email and Share (hand over to another app), MediaPicker (the device answers with a file), FileSystem.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -59,18 +59,64 @@ namespace Xamarin.Essentials
         }
     }
 
+    public static class FileSystem
+    {
+        public static string CacheDirectory => Application.Context.CacheDir.AbsolutePath;
+    }
+
+    public class FileBase
+    {
+        public FileBase(string fullPath) { FullPath = fullPath; }
+        public string FullPath { get; }
+        public string FileName => Path.GetFileName(FullPath);
+        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
+    }
+
+    public class EmailAttachment : FileBase { public EmailAttachment(string fullPath) : base(fullPath) { } }
+    public class ShareFile : FileBase { public ShareFile(string fullPath) : base(fullPath) { } }
+
+    public class EmailMessage
+    {
+        public string Subject { get; set; }
+        public string Body { get; set; }
+        public List<EmailAttachment> Attachments { get; set; } = new List<EmailAttachment>();
+    }
+
+    /// <summary>Hands the message to the mail app (Context.OtherAppStarted).</summary>
+    public static class Email
+    {
+        public static Task ComposeAsync(EmailMessage message)
+        {
+            var intent = new Intent().SetAction(Intent.ActionSend).SetType("message/rfc822").PutExtra(Intent.ExtraSubject, message.Subject ?? "").PutExtra(Intent.ExtraText, message.Body ?? "");
+            foreach (var a in message.Attachments) intent.PutExtra(Intent.ExtraStream, new Uri(a.FullPath).AbsoluteUri);
+            Application.Context.StartActivity(intent.SetFlags(ActivityFlags.NewTask));
+            return Task.CompletedTask;
+        }
+    }
+
+    public class ShareFileRequest
+    {
+        public string Title { get; set; }
+        public ShareFile File { get; set; }
+    }
+
+    /// <summary>Offers the file to the phone's other apps through the share chooser (Context.OtherAppStarted).</summary>
+    public static class Share
+    {
+        public static Task RequestAsync(ShareFileRequest request)
+        {
+            var send = new Intent().SetAction(Intent.ActionSend).SetType("application/octet-stream").PutExtra(Intent.ExtraStream, new Uri(request.File.FullPath).AbsoluteUri);
+            Application.Context.StartActivity(Intent.CreateChooser(send, request.Title).SetFlags(ActivityFlags.NewTask));
+            return Task.CompletedTask;
+        }
+    }
+
     public class MediaPickerOptions
     {
         public string Title { get; set; }
     }
 
-    public class FileResult
-    {
-        public FileResult(string fullPath) { FullPath = fullPath; }
-        public string FullPath { get; }
-        public string FileName => Path.GetFileName(FullPath);
-        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
-    }
+    public class FileResult : FileBase { public FileResult(string fullPath) : base(fullPath) { } }
 
     /// <summary>Shows the phone's picker and waits until the user chooses a file (Choose) or backs out (Choose(null)).</summary>
     public static class MediaPicker
