@@ -39,7 +39,7 @@ namespace FalconTests
             using (var db = new SQLiteConnection(DB.MakePath("falcon.sqlite")))
                 Assert.Equal(0, SQLitePCL.raw.sqlite3_exec(db.Handle, File.ReadAllText(Path.Combine(dir.FullName, "stubs", "Server", "catalog.sql"))));
             Logging.Init();
-            Xamarin.Forms.Platform.Android.Forms.Init(new Android.App.Activity(), null);
+            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
             Xamarin.Forms.DependencyService.RegisterSingleton<IAnalytics>(new RecordingAnalytics(Events));
             DB.Load();
             Assert.True(await DB.LoadUserDataAsync());
