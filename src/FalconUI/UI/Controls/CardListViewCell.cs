@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using FalconDB.ViewModel;
+using FalconUI.Styles;
 using Garsania.UI.Controls;
 using Xamarin.Forms;
 
@@ -124,6 +125,177 @@ namespace FalconUI.UI.Controls
         }
 
         #region Cell Formatting
+
+        /// <summary>
+        /// Create a structured cell to be used inside of list views for overall presentation.
+        /// </summary>
+        /// <returns>The ViewCell.</returns>
+        public static ViewCell CreateMainViewCell(
+            Command<CardAsset> handleIncrement,
+            Command<CardAsset> handleIncrement4,
+            Command<CardAsset> handleDecrement,
+            Command<CardAsset> handleDelete)
+        {
+            // Create
+            var cardCountLabel = new Label
+            {
+                LineBreakMode = LineBreakMode.NoWrap,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                TextColor = (Color)App.Current.Resources["TCGdarkGrey"],
+                HorizontalTextAlignment = TextAlignment.Center,
+                VerticalTextAlignment = TextAlignment.Center,
+                HorizontalOptions = new LayoutOptions(LayoutAlignment.Fill, true),
+                VerticalOptions = new LayoutOptions(LayoutAlignment.Fill, true)
+            };
+            // Count, title, price and rarity are all bound by property name to the row's binding
+            // context, so the same cell template serves every item in the list.
+            cardCountLabel.SetBinding(Label.TextProperty, "QuantityDisplay");
+
+            var titleLabel = CreateTitleLabel("MelrorenName");
+
+            //Foil data
+            var foilBar = new CardListFoilBar();
+            // DrawFoilBarProperty is bound to IsFoily, so the bar's look follows each card's foil
+            // flag as the row is reused for other items.
+            foilBar.SetBinding(CardListFoilBar.DrawFoilBarProperty, "IsFoily");
+            var foilContainerView = new ContentView()
+            {
+                Margin = new Thickness(0, 2, 4, 2),
+                HorizontalOptions = new LayoutOptions(LayoutAlignment.Fill, true),
+                VerticalOptions = new LayoutOptions(LayoutAlignment.Fill, true),
+                Content = foilBar
+            };
+
+            //Condition data
+            var cardCondition = new CardListCondition();
+            // The condition control gets only ConditionId; what it draws from that id is up to
+            // CardListCondition.
+            cardCondition.SetBinding(CardListCondition.ConditionIdProperty, "ConditionId");
+
+            //Expansion data
+            var setImage = CreateSetImage("SetImageUriSource");
+            var detailLabel = CreateDetailLine("DetailDisplay");
+
+            // Stats
+            var priceLabel = CreatePriceLabel();
+            var rarityLabel = CreateRarityLabel();
+
+            // Separator
+            var separator = CreateSeparator();
+
+            // Data
+            var cardInfo = new Grid
+            {
+                HorizontalOptions = new LayoutOptions(LayoutAlignment.Fill, true),
+                RowSpacing = 0,
+                ColumnSpacing = 0,
+                RowDefinitions = {
+                    new RowDefinition { Height = new GridLength(1, GridUnitType.Star) },
+                    new RowDefinition { Height = new GridLength(20) },
+                    new RowDefinition { Height = new GridLength(2) },
+                    new RowDefinition { Height = new GridLength(1) }, /// SEPARATOR
+                },
+                ColumnDefinitions = {
+                    new ColumnDefinition { Width = new GridLength(30) },
+                    new ColumnDefinition { Width = new GridLength(10) },
+                    new ColumnDefinition { Width = new GridLength(27) },
+                    new ColumnDefinition { Width = new GridLength(20) },
+                    new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, // detail space
+                    new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) }, // detail space
+                    new ColumnDefinition { Width = new GridLength(4) }, //Right Margin
+                }
+            };
+
+            // one cell 
+            cardInfo.Children.Add(cardCountLabel, 0, 0);
+            // Spanning rows 0 to 2 centers the count beside both text lines and the 2-unit gap,
+            // leaving only row 3 for the separator below it.
+            Grid.SetRowSpan(cardCountLabel, 3);
+
+            // two cell
+            cardInfo.Children.Add(foilContainerView, 1, 0);
+            // The foil bar spans the same three rows as the count, so its 2-unit top and bottom
+            // margin keeps it off the row edges instead of touching the separator.
+            Grid.SetRowSpan(foilContainerView, 3);
+
+            // three cell spans
+            cardInfo.Children.Add(titleLabel, 2, 0);
+            // The title spans columns 2 to 4 (condition, set icon and the star column), so it
+            // takes all width left of the price in column 5.
+            Grid.SetColumnSpan(titleLabel, 3);
+
+            // three cell
+            cardInfo.Children.Add(cardCondition, 2, 1);
+
+            // same row as detail
+            cardInfo.Children.Add(setImage, 3, 1);
+
+            // four cell spans on row 1
+            cardInfo.Children.Add(detailLabel, 4, 1);
+
+            // column 5 on row 0
+            cardInfo.Children.Add(priceLabel, 5, 0);
+
+            // column 5 on row 1
+            cardInfo.Children.Add(rarityLabel, 5, 1);
+
+            // separator is on row 3, spans all columns
+            cardInfo.Children.Add(separator, 0, 3);
+            // The separator sits in row 3 and spans all 7 columns (0 through 6) so the line runs
+            // under the count, foil bar and right margin too; the span must track the column count
+            // if columns are added or removed.
+            Grid.SetColumnSpan(separator, 7);
+
+            // Swipe actions are handled by SwipeCell, so this row uses it in place of a plain
+            // ViewCell; the grid is its only view.
+            var swipeCell = new SwipeCell { View = cardInfo };
+
+            #region Swipe buttons
+            var incrementButton = new Button
+            {
+                Text = "+1",
+                TextColor = Color.White,
+                BorderColor = (Color)Application.Current.Resources["TCGlime"],
+                Command = handleIncrement
+            };
+            var increment4Button = new Button
+            {
+                Text = "4+",
+                TextColor = Color.White,
+                BorderColor = (Color)Application.Current.Resources["TCGocean"],
+                Command = handleIncrement4
+            };
+            var decrementButton = new Button
+            {
+                Text = "-1",
+                TextColor = Color.White,
+                BorderColor = (Color)Application.Current.Resources["TCGcherry"],
+                Command = handleDecrement
+            };
+            var deleteButton = new Button
+            {
+                Text = FontAwesomeLabel.FATrashAlt,
+                TextColor = Color.White,
+                BorderColor = (Color)Application.Current.Resources["TCGcherry"],
+                Command = handleDelete
+            };
+            // Left actions keep this order: +1, 4+, -1. Each button's Command is one of the passed
+            // commands, so a null argument leaves that button with no command.
+            swipeCell.LeftContextActions = new ObservableCollection<Button>()
+            {
+                incrementButton,
+                increment4Button,
+                decrementButton
+            };
+            // Delete sits on the opposite swipe side from the quantity buttons, apart from them.
+            swipeCell.RightContextActions = new ObservableCollection<Button>()
+            {
+                deleteButton
+            };
+            #endregion
+
+            return swipeCell;
+        }
 
         /// <summary>
         /// Create a structured cell to be used inside of list views for overall presentation.
