@@ -194,7 +194,7 @@ namespace FalconTests
                 "3,Sparkmouse,Base Grove,Holofoil,Lightly Played,English\n", Defaults);
 
             Assert.Equal("CSV", imported.ImportMethod);
-            Assert.Contains("Unable to find product with name 'No Such Card'", imported.ErrorList.Select(e => e.Error));
+            Assert.Equal("Unable to find product with name 'No Such Card'", Assert.Single(imported.ErrorList).Error);
             // Sparkmouse has no lightly played holofoil: the asked condition outranks the variant.
             Assert.Equal(new[] { (5003, 2), (5014, 3) }, imported.BestGuessList.Select(c => (c.ProductConditionId, c.Quantity)));
         }

@@ -156,6 +156,8 @@ namespace FalconDB.ViewModel.Factory
                     readError.Error = "Unable to read CSV header.  Invalid first column: '" + firstField + "'";
                     retVal.Items.Add(readError);
                 }
+                // The header is the current record until the next Read.
+                IsValid = IsValid && csv.Read();
             }
             while (IsValid)
             {
