@@ -158,6 +158,7 @@ namespace FalconTests
 
         static TabBar NewTabBar(List<int> changed, List<int> reselected)
         {
+            Xamarin.Forms.Platform.Android.Forms.Init(new Android.App.Activity(), null);
             var bar = new TabBar
             {
                 ActiveTabs = new List<View> { new BoxView(), new BoxView(), new BoxView() },
