@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
+using System.IO;
+using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using FalconUI.Services;
 using FalconUI.Utils;
 using Garsania.Services;
-using Garsania.UI.Controls;
 using SolnoLin;
 using Xamarin.Forms;
 using Xunit;
@@ -12,6 +14,8 @@ using TabBar = Garsania.UI.Controls.TabBar;
 
 namespace FalconTests
 {
+    // In the data layer's collection, as both point the shared MelrorenApi.Instance at their server.
+    [Collection("Catalog")]
     public class GarsaniaTests
     {
         class TestSettings : ISignInSettings
@@ -21,55 +25,40 @@ namespace FalconTests
             public bool RestrictToProAccounts => false;
         }
 
-        /// <summary>An API with one user, key "key-ann", owning live store "S1"; other keys are refused at the token.</summary>
-        class TestApi : ISignInServiceApiHandler
+        static readonly Lazy<Server.Host> server = new Lazy<Server.Host>(() =>
+            Server.Host.Start(0, Path.Combine(Path.GetTempPath(), $"garsania-server-{Guid.NewGuid():N}")));
+
+        /// <summary>The auth key that the stand-in's login page hands the app for a seed user's email and password.</summary>
+        static async Task<string> LoginPageAuthKey(string email, string password)
         {
-            string authKey;
-            bool userToken;
-
-            public Task SetAuthKey(string key) { authKey = key; return Task.CompletedTask; }
-
-            public Task RefreshAccessToken(bool force = false)
-            {
-                if (!string.IsNullOrEmpty(authKey) && authKey != "key-ann")
-                    throw new MelrorenApiException { StatusCode = System.Net.HttpStatusCode.Unauthorized };
-                userToken = authKey == "key-ann";
-                return Task.CompletedTask;
-            }
-
-            public Task<MelrorenResponse<MelrorenUserInfo>> FetchUserInfo() => Task.FromResult(userToken
-                ? new MelrorenResponse<MelrorenUserInfo> { success = true, results = new[] { new MelrorenUserInfo { firstName = "Ann", storeKey = "S1" } } }
-                : new MelrorenResponse<MelrorenUserInfo> { errors = new[] { "Not signed in" } });
-
-            public Task<MelrorenResponse<string>> StoreLogin() => Task.FromResult(
-                new MelrorenResponse<string> { success = userToken, results = userToken ? new[] { "S1" } : new string[0] });
-
-            public Task<MelrorenResponse<MelrorenStoreInfo>> FetchStoreInfo(string storeKey = null, bool forceRefresh = true) => Task.FromResult(
-                new MelrorenResponse<MelrorenStoreInfo> { success = userToken, results = new[] { new MelrorenStoreInfo { storeKey = "S1", name = "Ann's Cards", status = "Live" } } });
+            using var http = new HttpClient();
+            string page = await http.GetStringAsync($"{server.Value.BaseUrl}/login?user={Uri.EscapeDataString(email)}&password={password}");
+            return Regex.Match(page, "\"Authkey\":\"([^\"]+)\"").Groups[1].Value;
         }
 
         static TestSettings StartSignIn(string storedKey = "")
         {
+            new MelrorenApi("YOUR_MELROREN_API_ACCESS_KEY", "YOUR_MELROREN_API_SECRET_KEY", null, server.Value.BaseUrl);
             var settings = new TestSettings { UserAuthKey = storedKey };
             SignInService.Initialize(settings);
-            SignInService.ApiHandler = new TestApi();
+            SignInService.ApiHandler = new StaticSignInServiceApiHandler();
             MessageService.PopFlag(MessageService.Events.UserSignInChanged);
-            MessageService.PopFlag(MessageService.Events.StoreInfoChanged);
             return settings;
         }
 
         [Fact]
-        public async Task SignInWithAcceptedKeyLoadsUserAndStore()
+        public async Task SignInWithLoginPageKeyLoadsUserAndStore()
         {
             var settings = StartSignIn();
+            string key = await LoginPageAuthKey("sam@cards.test", "sellerpass");
 
-            Assert.Null(await SignInService.UserSignIn("ann@example.com", "key-ann"));
+            Assert.Null(await SignInService.UserSignIn("sam@cards.test", key));
 
             Assert.True(SignInService.IsSignedIn);
-            Assert.Equal("key-ann", settings.UserAuthKey);
-            Assert.Equal("ann@example.com", settings.SignInUsername);
-            Assert.Equal("Ann", SignInService.UserInfo.firstName);
-            Assert.Equal("Ann's Cards", SignInService.StoreInfo.name);
+            Assert.Equal(key, settings.UserAuthKey);
+            Assert.Equal("sam@cards.test", settings.SignInUsername);
+            Assert.Equal(12.50m, SignInService.UserInfo.storeCreditBalance);
+            Assert.Equal("Sam's Card Corner", SignInService.StoreInfo.name);
             Assert.True(SignInService.IsLiveSeller);
             Assert.True(MessageService.PopFlag(MessageService.Events.UserSignInChanged));
         }
@@ -79,7 +68,7 @@ namespace FalconTests
         {
             var settings = StartSignIn();
 
-            Assert.Equal("Authentication failed", await SignInService.UserSignIn("ann@example.com", "wrong-password"));
+            Assert.Equal("Authentication failed", await SignInService.UserSignIn("sam@cards.test", "wrongpass"));
 
             Assert.False(SignInService.IsSignedIn);
             Assert.Equal("", settings.UserAuthKey);
@@ -87,9 +76,22 @@ namespace FalconTests
         }
 
         [Fact]
+        public async Task InitialLoginOfUserWithoutStoreSucceedsWithNoStore()
+        {
+            StartSignIn(await LoginPageAuthKey("bea@cards.test", "buyerpass"));
+
+            await SignInService.InitialLogin();
+
+            Assert.True(await SignInService.InitialLoginComplete.Task);
+            Assert.Equal("Bea", SignInService.UserInfo.firstName);
+            Assert.Null(SignInService.StoreInfo);
+            Assert.False(SignInService.IsLiveOrUserHoldSeller);
+        }
+
+        [Fact]
         public async Task InitialLoginCompletesFalseWhenStoredKeyIsRefused()
         {
-            StartSignIn("revoked-key");
+            StartSignIn("never-issued-key");
 
             await SignInService.InitialLogin();
 
@@ -100,9 +102,9 @@ namespace FalconTests
         [Fact]
         public async Task SignOutForgetsUserAndStore()
         {
-            var settings = StartSignIn("key-ann");
+            var settings = StartSignIn(await LoginPageAuthKey("sam@cards.test", "sellerpass"));
             await SignInService.InitialLogin();
-            Assert.True(await SignInService.InitialLoginComplete.Task);
+            Assert.NotNull(SignInService.StoreInfo);
 
             Assert.Null(await SignInService.UserSignOut());
 
@@ -158,7 +160,7 @@ namespace FalconTests
 
         static TabBar NewTabBar(List<int> changed, List<int> reselected)
         {
-            Xamarin.Forms.Platform.Android.Forms.Init(new Android.App.Activity(), null);
+            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
             var bar = new TabBar
             {
                 ActiveTabs = new List<View> { new BoxView(), new BoxView(), new BoxView() },

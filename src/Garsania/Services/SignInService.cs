@@ -47,7 +47,7 @@ namespace Garsania.Services
             if (IsSignedIn)
             {
                 UserIsSigningIn = true;
-                error = await LoadUser(settings.UserAuthKey) ?? await SellerSignIn();
+                error = await SignInWithKey(settings.UserAuthKey);
                 UserIsSigningIn = false;
             }
             InitialLoginComplete.TrySetResult(string.IsNullOrEmpty(error));
@@ -57,17 +57,16 @@ namespace Garsania.Services
 
         /// <summary>
         /// secret is the user's auth key; a key the server refuses gives "Authentication failed"
-        /// and leaves the previous sign-in as it was.
+        /// and the stored key is kept.
         /// </summary>
         public static async Task<string> UserSignIn(string user, string secret)
         {
             UserIsSigningIn = true;
-            string error = await LoadUser(secret);
+            string error = await SignInWithKey(secret);
             if (error == null)
             {
                 settings.UserAuthKey = secret;
                 settings.SignInUsername = user;
-                await SellerSignIn();
             }
             else
             {
@@ -99,22 +98,22 @@ namespace Garsania.Services
         }
 
         /// <summary>
-        /// Signs in to the user's store: StoreLogin answers the store's key, none when the user
-        /// has no store (StoreInfo then stays null without an error).
+        /// Signs the user in to their store again: the user is refetched, since a store opened or
+        /// changed in the seller portal shows there, then the store. A user without a store gets a
+        /// null StoreInfo and no error.
         /// </summary>
         public static async Task<string> SellerSignIn()
         {
             string error = null;
             try
             {
-                MelrorenResponse<string> login = await ApiHandler.StoreLogin();
-                string storeKey = login?.results?.FirstOrDefault();
-                if (login?.success != true)
-                    error = ErrorMessage(login);
-                else if (storeKey == null)
+                MelrorenResponse<MelrorenUserInfo> user = await ApiHandler.FetchUserInfo();
+                if (user?.success != true)
+                    error = AUTHENTICATION_FAILED;
+                else if ((UserInfo = user.results?.FirstOrDefault())?.storeKey == null)
                     StoreInfo = null;
                 else
-                    error = await FetchStore(storeKey);
+                    error = await FetchStore(UserInfo.storeKey);
             }
             catch (Exception e)
             {
@@ -149,17 +148,12 @@ namespace Garsania.Services
             MessageService.PostFlag(MessageService.Events.StoreInfoChanged);
         }
 
-        static async Task<string> LoadUser(string authKey)
+        static async Task<string> SignInWithKey(string authKey)
         {
             try
             {
                 await ApiHandler.SetAuthKey(authKey);
                 await ApiHandler.RefreshAccessToken(true);
-                MelrorenResponse<MelrorenUserInfo> user = await ApiHandler.FetchUserInfo();
-                if (user?.success != true)
-                    return ErrorMessage(user);
-                UserInfo = user.results?.FirstOrDefault();
-                return null;
             }
             catch (MelrorenApiException)
             {
@@ -169,6 +163,7 @@ namespace Garsania.Services
             {
                 return e.Message;
             }
+            return await SellerSignIn();
         }
 
         /// <summary>
@@ -178,17 +173,12 @@ namespace Garsania.Services
         {
             MelrorenResponse<MelrorenStoreInfo> store = await ApiHandler.FetchStoreInfo(storeKey);
             if (store?.success != true)
-                return ErrorMessage(store);
+                return store?.errors?.FirstOrDefault() ?? "Unable to load your store.";
             MelrorenStoreInfo info = store.results?.FirstOrDefault();
             if (info != null && settings.RestrictToProAccounts && !info.isProStore)
                 return "Only pro stores can sign in here.";
             StoreInfo = info;
             return null;
-        }
-
-        static string ErrorMessage<T>(MelrorenResponse<T> response)
-        {
-            return response?.errors?.FirstOrDefault() ?? AUTHENTICATION_FAILED;
         }
     }
 }

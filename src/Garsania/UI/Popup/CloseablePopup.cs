@@ -40,7 +40,7 @@ namespace Garsania.UI.Popup
 			float animatorDuration = 1.0f;
 			try
 			{
-				var cr = Xamarin.Forms.Platform.Android.Forms.Context.ContentResolver;
+				var cr = Forms.Context.ContentResolver;
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr1)
                 {
                     animatorDuration = global::Android.Provider.Settings.Global.GetFloat(cr, global::Android.Provider.Settings.Global.AnimatorDurationScale);
