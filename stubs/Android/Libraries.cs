@@ -333,8 +333,8 @@ namespace Rg.Plugins.Popup
         // The popup stack lives in PopupNavigation (stubs/Libraries); there is nothing to set up on the phone.
         public static void Init(Context context) { }
 
-        /// <summary>The top popup takes the back press (it closes unless it handles it itself); with no popup,
-        /// backPressedHandler runs. True when a popup took it.</summary>
+        /// <summary>The top popup takes the back press and closes; with no popup, backPressedHandler runs.
+        /// True when a popup took it.</summary>
         public static bool SendBackPressed(Action backPressedHandler = null)
         {
             var stack = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
@@ -343,8 +343,7 @@ namespace Rg.Plugins.Popup
                 backPressedHandler?.Invoke();
                 return false;
             }
-            var top = stack[stack.Count - 1];
-            if (!top.SendBackButtonPressed()) _ = Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(top);
+            _ = Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(stack[stack.Count - 1]);
             return true;
         }
     }
