@@ -68,7 +68,6 @@ namespace Android.App
         public Resources.Theme Theme { get; } = new Resources.Theme();
         public Window Window { get; } = new Window();
         public Android.Media.Stream VolumeControlStream { get; set; }
-        public bool IsFinishing { get; private set; }
 
         FrameLayout Content => content ??= new FrameLayout(this) { Id = Android.Resource.Id.Content };
 
@@ -93,7 +92,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             stack.Remove(this);
             content?.Detach();
         }

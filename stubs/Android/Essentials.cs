@@ -1,5 +1,5 @@
-// Stands in for Xamarin.Essentials on the phone: Platform, Connectivity (the phone's network, which the device can
-// change), Launcher, Email and Share (hand over to another app), MediaPicker (the device answers with a file), FileSystem.
+// Stands in for Xamarin.Essentials on the phone: Platform, Connectivity (the phone is on Wi-Fi), Launcher, Email
+// and Share (hand over to another app), MediaPicker (the device answers with a file), FileSystem.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,20 +33,10 @@ namespace Xamarin.Essentials
 
     public static class Connectivity
     {
-        static ConnectionProfile[] profiles = { ConnectionProfile.WiFi };
-
-        /// <summary>The phone starts on Wi-Fi with internet.</summary>
-        public static NetworkAccess NetworkAccess { get; private set; } = NetworkAccess.Internet;
-        public static IEnumerable<ConnectionProfile> ConnectionProfiles => profiles;
+        /// <summary>The phone is on Wi-Fi with internet.</summary>
+        public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
+        public static IEnumerable<ConnectionProfile> ConnectionProfiles => new[] { ConnectionProfile.WiFi };
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
-
-        /// <summary>The phone's network changes (the device's doing).</summary>
-        public static void Change(NetworkAccess access, params ConnectionProfile[] connectionProfiles)
-        {
-            NetworkAccess = access;
-            profiles = connectionProfiles;
-            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(access, connectionProfiles));
-        }
     }
 
     public static class Launcher

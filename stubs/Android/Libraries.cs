@@ -97,26 +97,15 @@ namespace Google.Android.Material.Snackbar
     public class Snackbar : Java.Lang.Object
     {
         public const int LengthIndefinite = -2, LengthShort = -1, LengthLong = 0;
-        Action<View> action;
-        View view;
 
         /// <summary>The snackbar on screen, or null.</summary>
         public static Snackbar Current { get; private set; }
         public string Text { get; private set; }
         public string ActionText { get; private set; }
-        public int Duration { get; private set; }
 
-        public static Snackbar Make(View view, string text, int duration) => new Snackbar { view = view, Text = text, Duration = duration };
-
-        public Snackbar SetAction(string text, Action<View> listener) { ActionText = text; action = listener; return this; }
+        public static Snackbar Make(View view, string text, int duration) => new Snackbar { Text = text };
+        public Snackbar SetAction(string text, Action<View> listener) { ActionText = text; return this; }
         public void Show() => Current = this;
-
-        /// <summary>A touch on its action button: runs the action and dismisses it.</summary>
-        public void TapAction()
-        {
-            if (Current == this) Current = null;
-            action?.Invoke(view);
-        }
     }
 }
 
