@@ -97,26 +97,15 @@ namespace Google.Android.Material.Snackbar
     public class Snackbar : Java.Lang.Object
     {
         public const int LengthIndefinite = -2, LengthShort = -1, LengthLong = 0;
-        Action<View> action;
-        View view;
 
         /// <summary>The snackbar on screen, or null.</summary>
         public static Snackbar Current { get; private set; }
         public string Text { get; private set; }
         public string ActionText { get; private set; }
-        public int Duration { get; private set; }
 
-        public static Snackbar Make(View view, string text, int duration) => new Snackbar { view = view, Text = text, Duration = duration };
-
-        public Snackbar SetAction(string text, Action<View> listener) { ActionText = text; action = listener; return this; }
+        public static Snackbar Make(View view, string text, int duration) => new Snackbar { Text = text };
+        public Snackbar SetAction(string text, Action<View> listener) { ActionText = text; return this; }
         public void Show() => Current = this;
-
-        /// <summary>A touch on its action button: runs the action and dismisses it.</summary>
-        public void TapAction()
-        {
-            if (Current == this) Current = null;
-            action?.Invoke(view);
-        }
     }
 }
 
@@ -333,8 +322,8 @@ namespace Rg.Plugins.Popup
         // The popup stack lives in PopupNavigation (stubs/Libraries); there is nothing to set up on the phone.
         public static void Init(Context context) { }
 
-        /// <summary>The top popup takes the back press (it closes unless it handles it itself); with no popup,
-        /// backPressedHandler runs. True when a popup took it.</summary>
+        /// <summary>The top popup takes the back press and closes; with no popup, backPressedHandler runs.
+        /// True when a popup took it.</summary>
         public static bool SendBackPressed(Action backPressedHandler = null)
         {
             var stack = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
@@ -343,8 +332,7 @@ namespace Rg.Plugins.Popup
                 backPressedHandler?.Invoke();
                 return false;
             }
-            var top = stack[stack.Count - 1];
-            if (!top.SendBackButtonPressed()) _ = Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(top);
+            _ = Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(stack[stack.Count - 1]);
             return true;
         }
     }
