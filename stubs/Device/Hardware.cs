@@ -1,16 +1,127 @@
-// Part of the device stand-in: the touches that go to the phone's hardware and apps (camera,
-// photo picker, web view).
+// Part of the device stand-in: the phone's hardware and other apps (camera frames, the photo
+// picker, the browser and share sheet) and the native views of the app's renderers.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.Views;
+using Android.Widget;
+using AndroidSwipeLayout;
+using Xamarin.Forms.Platform.Android;
+
 namespace DeviceStandIn
 {
 	static class Hardware
 	{
+		static string picture;
+		static byte[] frame;
+		static bool attached;
+
+		public static void Attach()
+		{
+			if (attached) return;
+			attached = true;
+			Android.Content.Context.OtherAppStarted += intent =>
+			{
+				UiThread.Say("[other app] " + (intent.Action == Android.Content.Intent.ActionView ? "browser opened " + intent.Data : intent.Action + " " + intent.Extras?.GetString(Android.Content.Intent.ExtraTitle)));
+			};
+			HeadlessPlatform.Popups = () => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
+			Screen.Native = Native;
+			Feed();
+		}
+
+		// The camera sees the picture last shown (a grey field before any) ten times a second.
+		static void Feed()
+		{
+			UiThread.After(TimeSpan.FromMilliseconds(100), Feed);
+			var camera = Android.Hardware.Camera.Current;
+			if (camera == null) return;
+			var size = camera.GetParameters().PreviewSize;
+			if (frame == null || frame.Length != size.Width * size.Height * 3 / 2)
+			{
+				frame = picture != null ? FalconEye.SamplePictures.ToNv21(picture, size.Width, size.Height) : new byte[size.Width * size.Height * 3 / 2];
+				if (picture == null) Array.Fill(frame, (byte)128);
+			}
+			camera.PushFrame(frame);
+		}
+
+		// A picture by path, or by name among the sample cards (stubs/FalconEye/cards).
+		static string Find(string name)
+		{
+			foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+				for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+					foreach (var p in new[] { name, name + ".pgm", Path.Combine("stubs", "FalconEye", "cards", name), Path.Combine("stubs", "FalconEye", "cards", name + ".pgm") })
+						if (File.Exists(Path.Combine(dir.FullName, p))) return Path.Combine(dir.FullName, p);
+			return null;
+		}
+
 		public static string Do(string word, string rest)
 		{
 			switch (word)
 			{
+				case "camera":
+					var found = Find(rest);
+					if (found == null) return "no picture " + rest;
+					picture = found;
+					frame = null;
+					return null;
+				case "pick":
+					if (!Xamarin.Essentials.MediaPicker.IsOpen) return "no photo picker is open";
+					if (rest.Length > 0 && !File.Exists(rest)) return "no file " + rest;
+					Xamarin.Essentials.MediaPicker.Choose(rest.Length > 0 ? rest : null);
+					return null;
+				case "go":
+					return Web.Go(rest);
 				default:
 					return "no such touch: " + word;
 			}
+		}
+
+		// The renderer's native views: text, clickable views, and the rows of native lists.
+		static void Native(List<Item> items, object renderer, int depth)
+		{
+			if (renderer is IVisualElementRenderer r) View(items, r.View, depth, null);
+		}
+
+		static void View(List<Item> items, View view, int depth, Action click)
+		{
+			if (view == null || view.Visibility != ViewStates.Visible) return;
+			Action own = () => { if (!view.PerformClick()) click?.Invoke(); };
+			switch (view)
+			{
+				case TextView t:
+					if (!string.IsNullOrWhiteSpace(t.Text)) items.Add(new Item { Line = (t is EditText ? "Field: " : "") + t.Text, Depth = depth, Names = { t.Text }, Tap = own });
+					return;
+				case ListView list:
+					for (int i = 0; i < list.ChildCount; i++)
+					{
+						var row = list.GetChildAt(i);
+						int position = i;
+						var inner = new List<Item>();
+						View(inner, row, 0, () => list.PerformItemClick(row, position, position));
+						var swipe = Swipe(row);
+						var item = new Item { Line = "- " + string.Join(" | ", inner.Where(x => x.Line != null).Select(x => x.Line)), Depth = depth, Tap = () => { if (!row.PerformClick()) list.PerformItemClick(row, position, position); } };
+						item.Names.AddRange(inner.SelectMany(x => x.Names));
+						if (swipe != null) item.Swipe = left => { if (!swipe.Open(left ? SwipeLayout.DragEdge.Right : SwipeLayout.DragEdge.Left)) UiThread.Say("nothing under that side"); };
+						items.Add(item);
+						foreach (var x in inner) { x.Line = null; items.Add(x); }
+					}
+					return;
+				case SwipeLayout s:
+					View(items, s.SurfaceView, depth, click);
+					if (s.OpenView != null) { int before = items.Count; View(items, s.OpenView, depth + 1, null); for (int i = before; i < items.Count; i++) if (items[i].Line != null) items[i].Line = "<" + items[i].Line + ">"; }
+					return;
+				case ViewGroup g:
+					for (int i = 0; i < g.ChildCount; i++) View(items, g.GetChildAt(i), depth, () => { if (!g.PerformClick()) click?.Invoke(); });
+					return;
+			}
+		}
+
+		static SwipeLayout Swipe(View view)
+		{
+			if (view is SwipeLayout s) return s;
+			if (view is ViewGroup g) for (int i = 0; i < g.ChildCount; i++) if (Swipe(g.GetChildAt(i)) is SwipeLayout found) return found;
+			return null;
 		}
 	}
 }

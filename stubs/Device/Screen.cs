@@ -148,7 +148,7 @@ namespace DeviceStandIn
 					Add("Progress " + Math.Round(pb.Progress * 100) + "%", depth);
 					return;
 				case WebView wv:
-					Add("Web " + (wv.Source as UrlWebViewSource)?.Url, depth);
+					Web.Show(wv, items, depth);
 					return;
 				case ListView lv:
 					Rows(lv, depth);
