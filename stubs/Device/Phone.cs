@@ -50,12 +50,13 @@ namespace DeviceStandIn
 			return line;
 		}
 
-		// Makes the folder the app's own data folder (SpecialFolder.Personal), starts the server beside
+		// Makes the folder the phone's home (the app's files, SpecialFolder.Personal, go to its
+		// Documents folder), starts the server beside
 		// it, points the app at it (settings not set yet) and launches the app as the launcher does.
 		public static void Start(string data, int port = 0)
 		{
 			data = Path.GetFullPath(data);
-			Directory.CreateDirectory(data);
+			Directory.CreateDirectory(Path.Combine(data, "Documents"));
 			Environment.SetEnvironmentVariable("HOME", data);
 			server = Server.Host.Start(port, data + ".server");
 			var settings = Plugin.Settings.CrossSettings.Current;

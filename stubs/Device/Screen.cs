@@ -99,7 +99,8 @@ namespace DeviceStandIn
 			switch (e)
 			{
 				case Label l:
-					var text = l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
+					// Icon font glyphs (private use characters) show as nothing.
+					var text = new string(((l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text) ?? "").Where(c => c < '\uE000' || c > '\uF8FF').ToArray());
 					if (string.IsNullOrWhiteSpace(text)) return;
 					Add(text, depth).Tap = Tapper(l);
 					lastLabel = text;

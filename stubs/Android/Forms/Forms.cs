@@ -13,8 +13,9 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.OS;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 
-namespace Xamarin.Forms.Platform.Android
+namespace Xamarin.Forms
 {
 	public static class Forms
 	{
@@ -35,7 +36,10 @@ namespace Xamarin.Forms.Platform.Android
 			HeadlessPlatform.Init();
 		}
 	}
+}
 
+namespace Xamarin.Forms.Platform.Android
+{
 	class HeadlessPlatformServices : IPlatformServices
 	{
 		static readonly HttpClient http = new HttpClient();
