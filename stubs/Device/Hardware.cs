@@ -90,7 +90,8 @@ namespace DeviceStandIn
 			switch (view)
 			{
 				case TextView t:
-					if (!string.IsNullOrWhiteSpace(t.Text)) items.Add(new Item { Line = (t is EditText ? "Field: " : "") + t.Text, Depth = depth, Names = { t.Text }, Tap = own });
+					var text = Screen.Plain(t.Text);
+					if (text.Length > 0) items.Add(new Item { Line = (t is EditText ? "Field: " : "") + text, Depth = depth, Names = { text }, Tap = own });
 					return;
 				case ListView list:
 					for (int i = 0; i < list.ChildCount; i++)
@@ -100,7 +101,7 @@ namespace DeviceStandIn
 						var inner = new List<Item>();
 						View(inner, row, 0, () => list.PerformItemClick(row, position, position));
 						var swipe = Swipe(row);
-						var item = new Item { Line = "- " + string.Join(" | ", inner.Where(x => x.Line != null).Select(x => x.Line)), Depth = depth, Tap = () => { if (!row.PerformClick()) list.PerformItemClick(row, position, position); } };
+						var item = new Item { Line = "- " + string.Join(" | ", inner.Where(x => !string.IsNullOrEmpty(x.Line)).Select(x => x.Line)), Depth = depth, Tap = () => { if (!row.PerformClick()) list.PerformItemClick(row, position, position); } };
 						item.Names.AddRange(inner.SelectMany(x => x.Names));
 						if (swipe != null) item.Swipe = left => { if (!swipe.Open(left ? SwipeLayout.DragEdge.Right : SwipeLayout.DragEdge.Left)) UiThread.Say("nothing under that side"); };
 						items.Add(item);

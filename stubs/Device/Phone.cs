@@ -52,7 +52,7 @@ namespace DeviceStandIn
 
 		// Makes the folder the phone's home (the app's files, SpecialFolder.Personal, go to its
 		// Documents folder), starts the server beside
-		// it, points the app at it (settings not set yet) and launches the app as the launcher does.
+		// it, points the app at it (settings unset or set to an earlier start's server) and launches the app as the launcher does.
 		public static void Start(string data, int port = 0)
 		{
 			data = Path.GetFullPath(data);
@@ -61,10 +61,11 @@ namespace DeviceStandIn
 			server = Server.Host.Start(port, data + ".server");
 			var settings = Plugin.Settings.CrossSettings.Current;
 			foreach (var kv in Server.Host.AppSettings(server.BaseUrl))
-				if (settings.GetValueOrDefault(kv.Key, (string)null) == null) settings.AddOrUpdateValue(kv.Key, kv.Value);
+				if (settings.GetValueOrDefault(kv.Key, "http://127.0.0.1:").StartsWith("http://127.0.0.1:")) settings.AddOrUpdateValue(kv.Key, kv.Value);
 			UiThread.Say("[server] " + server.BaseUrl + ", app data in " + data);
 			UiThread.QuitRequested = false;
 			UiThread.Attach();
+			UiThread.Busy = () => Web.Loading;
 			Hardware.Attach();
 			UiThread.Run(() => Android.App.Application.Context.StartActivity(new Android.Content.Intent(Android.App.Application.Context, typeof(FalconAndroid.SplashActivity))));
 			UiThread.Settle(300, 5000, false);
@@ -83,6 +84,8 @@ namespace DeviceStandIn
 		static void Show(bool always)
 		{
 			var text = Screen.Print();
+			// Printing finds web views with pages to load: they load before the screen shows.
+			if (Web.Loading > 0) { UiThread.Settle(); text = Screen.Print(); }
 			if (!always && text == shown) return;
 			shown = text;
 			UiThread.Say(text);

@@ -27,9 +27,19 @@ namespace DeviceStandIn
 		// Adds the native rows and text of a renderer's view (set by the device for the phone's views).
 		public static Action<List<Item>, object, int> Native = (items, renderer, depth) => { };
 		static List<Item> items;
+		static HashSet<Android.Views.View> attached = new HashSet<Android.Views.View>(), seen = new HashSet<Android.Views.View>();
 		static string lastLabel;
 
+		// The screen's lines; the native views of renderers that left the screen come off the window.
 		public static List<Item> Build()
+		{
+			seen.Clear();
+			Lines();
+			foreach (var gone in attached.Where(v => !seen.Contains(v)).ToList()) { attached.Remove(gone); HeadlessPlatform.Root?.RemoveView(gone); }
+			return items;
+		}
+
+		static List<Item> Lines()
 		{
 			items = new List<Item>();
 			lastLabel = null;
@@ -64,7 +74,10 @@ namespace DeviceStandIn
 			return items;
 		}
 
-		public static string Print() => string.Join("\n", Build().Where(i => i.Line != null).Select(i => new string(' ', i.Depth * 2) + i.Line));
+		public static string Print() => string.Join("\n", Build().Where(i => !string.IsNullOrWhiteSpace(i.Line)).Select(i => new string(' ', i.Depth * 2) + i.Line));
+
+		// Icon font glyphs (private use characters) show as nothing.
+		public static string Plain(string text) => new string((text ?? "").Where(c => c < '\uE000' || c > '\uF8FF').ToArray()).Trim();
 
 		static Item Add(string line, int depth, params string[] names)
 		{
@@ -90,8 +103,16 @@ namespace DeviceStandIn
 		static void Walk(Element e, int depth)
 		{
 			if (e == null || e is VisualElement ve && !ve.IsVisible) return;
-			if (e is View view && Renderer(view) is object renderer)
+			if (e is View view && Renderer(view) is IVisualElementRenderer renderer)
 			{
+				if (seen.Add(renderer.View) && attached.Add(renderer.View) && HeadlessPlatform.Root != null)
+				{
+					// On the window at the view's place (the whole screen before it has one), in pixels.
+					HeadlessPlatform.Root.AddView(renderer.View);
+					var b = view.Bounds.Width > 0 ? view.Bounds : new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
+					double k = Device.Info.ScalingFactor;
+					renderer.View.Layout((int)(b.X * k), (int)(b.Y * k), (int)(b.Right * k), (int)(b.Bottom * k));
+				}
 				int before = items.Count;
 				Native(items, renderer, depth);
 				if (items.Count > before) return;
@@ -99,8 +120,7 @@ namespace DeviceStandIn
 			switch (e)
 			{
 				case Label l:
-					// Icon font glyphs (private use characters) show as nothing.
-					var text = new string(((l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text) ?? "").Where(c => c < '\uE000' || c > '\uF8FF').ToArray());
+					var text = Plain(l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text);
 					if (string.IsNullOrWhiteSpace(text)) return;
 					Add(text, depth).Tap = Tapper(l);
 					lastLabel = text;
@@ -154,6 +174,19 @@ namespace DeviceStandIn
 				case ListView lv:
 					Rows(lv, depth);
 					return;
+				case TableView tv:
+					var model = ((ITableViewController)tv).Model;
+					for (int sec = 0; sec < model.GetSectionCount(); sec++)
+					{
+						if (!string.IsNullOrEmpty(model.GetSectionTitle(sec))) Add("# " + model.GetSectionTitle(sec), depth);
+						for (int r = 0; r < model.GetRowCount(sec); r++)
+						{
+							int ss = sec, rr = r;
+							var cell = model.GetCell(sec, r);
+							Row(cell, depth, () => model.RowSelected(ss, rr), cell.ContextActions);
+						}
+					}
+					return;
 				case ItemsView iv:
 					Collection(iv, depth);
 					return;
@@ -171,17 +204,18 @@ namespace DeviceStandIn
 		}
 
 		// One line a row; the views of a row can be touched by their text too.
-		static void Row(Element content, int depth, Action tap, IList<MenuItem> actions)
+		static void Row(Element content, int depth, Action tap, IList<MenuItem> actions, string mark = "- ")
 		{
 			var saved = items;
 			items = new List<Item>();
 			if (content is TextCell tc) Add(tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " | " + tc.Detail), 0);
-			else if (content is SwitchCell sc) Add(sc.Text + ": " + (sc.On ? "on" : "off"), 0);
+			else if (content is SwitchCell sc) { Add(sc.Text + ": " + (sc.On ? "on" : "off"), 0); tap = () => sc.On = !sc.On; }
+			else if (content is EntryCell ec) Add(ec.Label + ": " + ec.Text + "_", 0, ec.Label, ec.Placeholder).Type = t => { ec.Text = t; ec.SendCompleted(); };
 			else if (content is ViewCell vc) Walk(vc.View, 0);
 			else Walk(content, 0);
 			var inner = items;
 			items = saved;
-			var row = Add("- " + string.Join(" | ", inner.Where(i => i.Line != null).Select(i => i.Line)), depth, inner.SelectMany(i => i.Names).ToArray());
+			var row = Add(mark + string.Join(" | ", inner.Where(i => !string.IsNullOrEmpty(i.Line)).Select(i => i.Line)), depth, inner.SelectMany(i => i.Names).ToArray());
 			row.Tap = tap;
 			if (actions?.Count > 0) row.Swipe = left => Choose("Actions", actions.Select(a => a.Text).ToList(), i => ((IMenuItemController)actions[i]).Activate());
 			foreach (var i in inner.Where(i => i.Tap != null || i.Type != null)) { i.Line = null; i.Depth = depth + 1; items.Add(i); }
@@ -194,7 +228,8 @@ namespace DeviceStandIn
 			if (lv.IsGroupingEnabled)
 				for (int g = 0; g < list.Count; g++)
 				{
-					Add("# " + (list[g] is TextCell h ? h.Text : ((IListViewController)lv).GetDisplayTextFromGroup(list[g])), depth);
+					if (list[g] is TextCell || list[g] is ViewCell) Row(list[g], depth, null, null, "# ");
+					else Add("# " + ((IListViewController)lv).GetDisplayTextFromGroup(list[g]), depth);
 					var group = list.GetGroup(g);
 					for (int i = 0; i < group.Count; i++)
 					{

@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -20,6 +21,8 @@ namespace DeviceStandIn
 		static readonly ConditionalWeakTable<WebView, Page> pages = new ConditionalWeakTable<WebView, Page>();
 		static readonly HttpClient http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
 		static WebView shown;
+		// Pages being fetched; the device waits for them before it prints.
+		public static int Loading;
 
 		public static void Show(WebView view, List<Item> items, int depth)
 		{
@@ -48,15 +51,17 @@ namespace DeviceStandIn
 			((IWebViewController)view).SendNavigating(args);
 			page.Requested = url;
 			if (args.Cancel) return;
+			Interlocked.Increment(ref Loading);
 			http.GetStringAsync(url).ContinueWith(t => UiThread.Run(() =>
 			{
+				Interlocked.Decrement(ref Loading);
 				page.Url = url;
 				Loaded(view, page, url, t.IsCompletedSuccessfully ? t.Result : "Web page not available");
 				((IWebViewController)view).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url, t.IsCompletedSuccessfully ? WebNavigationResult.Success : WebNavigationResult.Failure));
 			}));
 		}
 
-		static readonly Regex token = new Regex(@"<(/?)(\w+)([^>]*)>|([^<]+)", RegexOptions.Singleline);
+		static readonly Regex token = new Regex(@"<!--.*?-->|<![^>]*>|<(/?)(\w+)([^>]*)>|([^<]+)", RegexOptions.Singleline);
 		static readonly Regex bridge = new Regex(@"JSBridge\.jsMessageHandler\('((?:[^'\\]|\\.)*)'\)");
 
 		static string Attr(string attrs, string name) => Regex.Match(attrs, name + "\\s*=\\s*\"([^\"]*)\"") is var m && m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
@@ -73,6 +78,7 @@ namespace DeviceStandIn
 			{
 				if (m.Groups[4].Success) { var text = Regex.Replace(WebUtility.HtmlDecode(m.Groups[4].Value), @"\s+", " "); if (skip != null) continue; if (link != null) linkText += text; else line += text; continue; }
 				string tag = m.Groups[2].Value.ToLowerInvariant(), attrs = m.Groups[3].Value;
+				if (tag.Length == 0) continue;
 				bool close = m.Groups[1].Length > 0;
 				if (tag == "script" || tag == "style" || tag == "title") { skip = close ? null : tag; continue; }
 				if (tag == "a" && !close) { Flush(); link = Attr(attrs, "href"); linkText = ""; }

@@ -12,6 +12,7 @@ namespace Xamarin.Forms.Platform.Android
 		protected void LoadApplication(Application application)
 		{
 			this.application = application;
+			SetContentView(HeadlessPlatform.Root = new global::Android.Widget.FrameLayout(this));
 			Application.SetCurrentApplication(application);
 		}
 

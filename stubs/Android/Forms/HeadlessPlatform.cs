@@ -19,6 +19,8 @@ namespace Xamarin.Forms.Platform.Android
 		public static readonly List<Dialog> Dialogs = new List<Dialog>();
 		// The popups shown over the pages (set by the popup library).
 		public static Func<IEnumerable<Page>> Popups = () => Enumerable.Empty<Page>();
+		// The activity's view that holds the native views of the renderers on screen.
+		public static global::Android.Views.ViewGroup Root;
 		static List<Page> shown = new List<Page>();
 		static bool started;
 
