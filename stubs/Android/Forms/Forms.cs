@@ -13,11 +13,10 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.OS;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 
 namespace Xamarin.Forms
 {
-	using Xamarin.Forms.Platform.Android;
-
 	public static class Forms
 	{
 		public static Context Context { get; private set; }
@@ -37,7 +36,6 @@ namespace Xamarin.Forms
 			HeadlessPlatform.Init();
 		}
 	}
-
 }
 
 namespace Xamarin.Forms.Platform.Android
