@@ -24,8 +24,10 @@ namespace DeviceStandIn
 	public static class Screen
 	{
 		static readonly ConditionalWeakTable<VisualElement, object> renderers = new ConditionalWeakTable<VisualElement, object>();
+		static readonly ConditionalWeakTable<ScrollView, object> scrolls = new ConditionalWeakTable<ScrollView, object>();
 		// Adds the native rows and text of a renderer's view (set by the device for the phone's views).
-		public static Action<List<Item>, object, int> Native = (items, renderer, depth) => { };
+		// A touch on a native view that takes none goes to the Forms view's own tap (the last argument).
+		public static Action<List<Item>, object, int, Action> Native = (items, renderer, depth, tap) => { };
 		static List<Item> items;
 		static HashSet<Android.Views.View> attached = new HashSet<Android.Views.View>(), seen = new HashSet<Android.Views.View>();
 		static string lastLabel;
@@ -88,15 +90,20 @@ namespace DeviceStandIn
 			return item;
 		}
 
-		// The nearest tap gesture on the element or its parents.
+		// The nearest tap gesture or touch-taking control (NControlView) on the element or its parents.
 		static Action Tapper(Element e)
 		{
 			for (; e is View v; e = e.Parent)
-				foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>())
+			{
+				var view = v;
+				if (view is NControl.Abstractions.NControlView nc)
 				{
-					var view = v;
-					return () => g.SendTapped(view);
+					var at = new[] { new NGraphics.Point(nc.Width / 2, nc.Height / 2) };
+					return () => { if (nc.TouchesBegan(at)) nc.TouchesEnded(at); };
 				}
+				foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>())
+					return () => g.SendTapped(view);
+			}
 			return null;
 		}
 
@@ -114,14 +121,40 @@ namespace DeviceStandIn
 					renderer.View.Layout((int)(b.X * k), (int)(b.Y * k), (int)(b.Right * k), (int)(b.Bottom * k));
 				}
 				int before = items.Count;
-				Native(items, renderer, depth);
+				Native(items, renderer, depth, Tapper(view));
 				if (items.Count > before) return;
+			}
+			if (e is ScrollView sv && !scrolls.TryGetValue(sv, out _))
+			{
+				// The phone's scroll view scrolls at once when asked and says it has finished.
+				scrolls.Add(sv, null);
+				var sc = (IScrollViewController)sv;
+				sc.ScrollToRequested += (s, a) =>
+				{
+					var to = a.Mode == ScrollToMode.Element ? sc.GetScrollPositionForElement((VisualElement)a.Element, a.Position) : new Point(a.ScrollX, a.ScrollY);
+					sc.SetScrolledPosition(to.X, to.Y);
+					sc.SendScrollFinished();
+				};
+			}
+			if (e is NControl.Abstractions.NControlView icon && !string.IsNullOrEmpty(icon.AutomationId))
+			{
+				// A button is also named by its AutomationId; one that shows only an icon, by that alone (not printed).
+				int at = items.Count;
+				foreach (var child in ((IElementController)e).LogicalChildren) Walk(child, depth + 1);
+				if (items.Count == at) Add(null, depth, icon.AutomationId).Tap = Tapper(icon);
+				else items[at].Names.Add(icon.AutomationId);
+				return;
 			}
 			switch (e)
 			{
 				case Label l:
 					var text = Plain(l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text);
-					if (string.IsNullOrWhiteSpace(text)) return;
+					if (string.IsNullOrWhiteSpace(text))
+					{
+						// An icon that takes a tap is named by its AutomationId (not printed).
+						if (!string.IsNullOrEmpty(l.AutomationId) && Tapper(l) is Action touch) Add(null, depth, l.AutomationId).Tap = touch;
+						return;
+					}
 					Add(text, depth).Tap = Tapper(l);
 					lastLabel = text;
 					return;
@@ -193,7 +226,7 @@ namespace DeviceStandIn
 			}
 			foreach (var child in ((IElementController)e).LogicalChildren) Walk(child, depth + (e is Layout && !(e is StackLayout) && !(e is Grid) ? 1 : 0));
 			if (e is View && !(e is Layout) && !(e is ContentView) && !(e is ScrollView) && ((IElementController)e).LogicalChildren.Count == 0 && !(e is Image) && !(e is BoxView))
-				Add("(" + e.GetType().Name + ")", depth);
+				Add("(" + e.GetType().Name + ")", depth, ((View)e).AutomationId).Tap = Tapper(e);
 		}
 
 		static void Choose(string title, List<string> names, Action<int> chosen)
