@@ -34,7 +34,8 @@ namespace Xamarin.Forms.Platform.Android
         public TElement NewElement { get; }
     }
 
-    /// <summary>Shows a Forms view with a native view (Control), which fills it.</summary>
+    /// <summary>Shows a Forms view with a native view (Control), which fills it. The base renderers here only make the
+    /// control that the app's renderers dress; the element's own text and values stay on the element.</summary>
     public class ViewRenderer<TView, TNativeView> : global::Android.Views.ViewGroup, IVisualElementRenderer
         where TView : View where TNativeView : global::Android.Views.View
     {
@@ -90,12 +91,6 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
         {
             if (e.NewElement != null && Control == null) SetNativeControl(new TextView(Context));
-            if (e.NewElement != null) Control.Text = e.NewElement.Text ?? "";
-        }
-
-        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == Label.TextProperty.PropertyName) Control.Text = Element.Text ?? "";
         }
     }
 
@@ -106,12 +101,6 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
         {
             if (e.NewElement != null && Control == null) SetNativeControl(new AndroidX.AppCompat.Widget.AppCompatEditText(Context));
-            if (e.NewElement != null) Control.Text = e.NewElement.Text ?? "";
-        }
-
-        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == Entry.TextProperty.PropertyName) Control.Text = Element.Text ?? "";
         }
     }
 
@@ -122,12 +111,6 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<Picker> e)
         {
             if (e.NewElement != null && Control == null) SetNativeControl(new AndroidX.AppCompat.Widget.AppCompatEditText(Context));
-            if (e.NewElement != null) Control.Text = e.NewElement.SelectedItem?.ToString() ?? "";
-        }
-
-        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == Picker.SelectedIndexProperty.PropertyName) Control.Text = Element.SelectedItem?.ToString() ?? "";
         }
     }
 
