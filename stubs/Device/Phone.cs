@@ -76,6 +76,9 @@ namespace DeviceStandIn
 
 		public static void Stop()
 		{
+			// The app's activities close, so its camera is released for the next start.
+			UiThread.Run(() => { foreach (var a in Android.App.Activity.Stack.Reverse().ToList()) a.Finish(); });
+			UiThread.Settle();
 			UiThread.Detach();
 			server?.Dispose();
 			server = null;
