@@ -93,7 +93,7 @@ namespace Android.App
         public void Finish()
         {
             stack.Remove(this);
-            content?.Detach();
+            if (content?.IsAttachedToWindow == true) content.Detach();
         }
 
         public void SetContentView(View view)
