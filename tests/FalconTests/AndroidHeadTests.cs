@@ -1,11 +1,9 @@
 using System;
 using System.IO;
-using DeviceStandIn;
 using Xunit;
 
 namespace FalconTests
 {
-    [Collection("Device")]
     public class AndroidHeadTests
     {
         /// <summary>The Scan tab's card list shows its cards as the native rows of CardListViewRenderer's swipe
@@ -15,7 +13,7 @@ namespace FalconTests
         {
             var data = Path.Combine(Path.GetTempPath(), "head-" + Guid.NewGuid().ToString("N"));
             // Coach popups ("Great! ...", "Looks like a valuable card! ...") are tapped away when they show.
-            var screen = Phone.Run(data, "tap To scan", "tap Scan", "camera 1001", "wait 1500", "tap Great",
+            var screen = DeviceRun.Run(data, "tap To scan", "tap Scan", "camera 1001", "wait 1500", "tap Great",
                 "swipe Ember Drake right", "tap +1", "tap Looks", "wait 100", "tap +4", "tap Looks", "wait 101",
                 "swipe Ember Drake left", "tap -1", "tap Looks", "wait 102");
 
