@@ -77,7 +77,7 @@ namespace DeviceStandIn
 		public static string Print() => string.Join("\n", Build().Where(i => !string.IsNullOrWhiteSpace(i.Line)).Select(i => new string(' ', i.Depth * 2) + i.Line));
 
 		// Icon font glyphs (private use characters) show as nothing.
-		public static string Plain(string text) => new string((text ?? "").Where(c => c < '\uE000' || c > '\uF8FF').ToArray()).Trim();
+		public static string Plain(string text) => new string((text ?? "").Where(c => c < '\uE000' || c > '\uF8FF').Select(c => c == '\n' ? ' ' : c).ToArray()).Trim();
 
 		static Item Add(string line, int depth, params string[] names)
 		{

@@ -33,6 +33,11 @@ namespace Xamarin.Forms
 			Ticker.SetDefault(new HeadlessTicker());
 			DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
 			Registrar.RegisterAll(typeof(Forms).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(HandlerAttribute))).ToArray());
+			// The app's [Dependency] services, also when DependencyService was asked before this.
+			var register = typeof(DependencyService).GetMethods().First(m => m.Name == "Register" && m.GetGenericArguments().Length == 1);
+			foreach (var a in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
+				foreach (var d in a.GetCustomAttributesData().Where(d => d.AttributeType == typeof(DependencyAttribute)))
+					register.MakeGenericMethod((Type)d.ConstructorArguments[0].Value).Invoke(null, null);
 			HeadlessPlatform.Init();
 		}
 	}

@@ -29,15 +29,19 @@ namespace Xamarin.Forms.Platform.Android
 
 		public static bool IsUiThread => Thread == null || Thread == Thread.CurrentThread;
 
+		static SynchronizationContext before;
+
 		// Makes the calling thread the UI thread.
 		public static void Attach()
 		{
 			Thread = Thread.CurrentThread;
+			before = Current;
 			SetSynchronizationContext(Instance);
 		}
 
 		public static void Detach()
 		{
+			if (Thread == Thread.CurrentThread) SetSynchronizationContext(before);
 			Thread = null;
 			lock (gate) { work.Clear(); timers.Clear(); }
 		}
