@@ -65,7 +65,8 @@ namespace DeviceStandIn
 			UiThread.Say("[server] " + server.BaseUrl + ", app data in " + data);
 			UiThread.QuitRequested = false;
 			UiThread.Attach();
-			UiThread.Busy = () => Web.Loading;
+			HttpWatch.Start();
+			UiThread.Busy = () => Web.Loading + HttpWatch.InFlight;
 			Hardware.Attach();
 			UiThread.Run(() => Android.App.Application.Context.StartActivity(new Android.Content.Intent(Android.App.Application.Context, typeof(FalconAndroid.SplashActivity))));
 			UiThread.Settle(300, 5000, false);
@@ -112,12 +113,13 @@ namespace DeviceStandIn
 			HeadlessPlatform.Update();
 			if (error != null) { UiThread.Say(error); return; }
 			UiThread.Settle();
+			if (UiThread.QuitRequested) return;
 			Show(true);
 		}
 
 		static Item Find(List<Item> items, string name, Func<Item, bool> can)
 		{
-			var usable = items.Where(can).ToList();
+			var usable = items.Where(can).OrderBy(i => i.Below).ToList();
 			return usable.FirstOrDefault(i => i.Names.Any(n => string.Equals(n.Trim(), name, StringComparison.OrdinalIgnoreCase)))
 				?? usable.FirstOrDefault(i => i.Names.Any(n => n.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0));
 		}

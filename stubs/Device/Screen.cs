@@ -16,6 +16,7 @@ namespace DeviceStandIn
 		public string Line;
 		public int Depth;
 		public List<string> Names = new List<string>();
+		public bool Below;
 		public Action Tap;
 		public Action<string> Type;
 		public Action<bool> Swipe;
@@ -54,10 +55,21 @@ namespace DeviceStandIn
 				return items;
 			}
 			var pages = HeadlessPlatform.Visible();
-			var popup = HeadlessPlatform.Popups().LastOrDefault();
-			if (popup != null) pages = new List<Page> { popup };
+			var popup = HeadlessPlatform.Popups().LastOrDefault() as Rg.Plugins.Popup.Pages.PopupPage;
 			foreach (var page in pages)
 			{
+				// What lies under the top popup: a touch there lands on its background, which may
+				// close it and may let the touch through.
+				if (page == popup)
+					foreach (var below in items)
+					{
+						below.Below = true;
+						var tap = below.Tap;
+						if (tap != null && (popup.CloseWhenBackgroundIsClicked || popup.BackgroundInputTransparent))
+							below.Tap = () => { if (popup.CloseWhenBackgroundIsClicked) Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(popup); if (popup.BackgroundInputTransparent) tap(); };
+						else below.Tap = null;
+						if (!popup.BackgroundInputTransparent) { below.Type = null; below.Swipe = null; }
+					}
 				if (page is TabbedPage tabs)
 				{
 					var line = Add("Tabs: " + string.Join("  ", tabs.Children.Select(c => c == tabs.CurrentPage ? "[" + c.Title + "]" : c.Title)), 0);
