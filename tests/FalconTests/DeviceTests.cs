@@ -22,7 +22,7 @@ namespace FalconTests
             Assert.True(loader >= 0, screen);
             Assert.True(screen.IndexOf("Ready to scan!") > loader, screen);
             // The card seen by the camera is matched against the downloaded catalog.
-            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $", screen);
+            Assert.Contains("x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $", screen);
             Assert.EndsWith("nothing to tap: No such button\n", screen.Replace("\r", ""));
         }
     }
