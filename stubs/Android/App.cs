@@ -33,7 +33,7 @@ namespace Android
 
 namespace Android.App
 {
-    public partial class Application : Context
+    public class Application : Context
     {
         public static Context Context { get; } = new Application();
 
@@ -68,7 +68,6 @@ namespace Android.App
         public Resources.Theme Theme { get; } = new Resources.Theme();
         public Window Window { get; } = new Window();
         public Android.Media.Stream VolumeControlStream { get; set; }
-        public bool IsFinishing { get; private set; }
 
         FrameLayout Content => content ??= new FrameLayout(this) { Id = Android.Resource.Id.Content };
 
@@ -93,7 +92,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             stack.Remove(this);
             content?.Detach();
         }
@@ -234,11 +232,11 @@ namespace Android.App
                         }
                     }
                 }
-                catch (Exception e) when (e is HttpRequestException || e is IOException || e is TaskCanceledException) { }
+                catch (Exception) { }
                 lock (downloads)
                 {
                     row[ColumnStatus] = (int)status;
-                    if (status == DownloadStatus.Successful) row[ColumnLocalUri] = new Uri(request.Destination).AbsoluteUri;
+                    if (status == DownloadStatus.Successful) row[ColumnLocalUri] = new Uri(Path.GetFullPath(request.Destination)).AbsoluteUri;
                 }
                 Application.SendBroadcast(new Intent().SetAction(ActionDownloadComplete).PutExtra(ExtraDownloadId, id), mainThread);
             });

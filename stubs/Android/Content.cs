@@ -10,7 +10,7 @@ using Android.Content.Res;
 
 namespace Android.Content
 {
-    public partial class Context : Java.Lang.Object
+    public class Context : Java.Lang.Object
     {
         public const string JobSchedulerService = "jobscheduler", DownloadService = "download", ClipboardService = "clipboard",
             NotificationService = "notification", WindowService = "window";
@@ -47,6 +47,7 @@ namespace Android.Content
         public PackageManager PackageManager { get; } = new PackageManager();
         public string PackageName => PackageManager.Manifest?.Root?.Attribute("package")?.Value;
         public ContentResolver ContentResolver { get; } = new ContentResolver();
+        /// <summary>The app's cache folder: "cache" in its data folder (SpecialFolder.Personal).</summary>
         public Java.IO.File CacheDir => new Java.IO.File(Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "cache")).FullName);
 
         public virtual void StartActivity(Intent intent)
@@ -66,7 +67,7 @@ namespace Android.Content
     {
         public const string ActionSend = "android.intent.action.SEND", ActionView = "android.intent.action.VIEW",
             ActionMain = "android.intent.action.MAIN", ActionChooser = "android.intent.action.CHOOSER",
-            ExtraText = "android.intent.extra.TEXT", ExtraIntent = "android.intent.extra.INTENT", ExtraTitle = "android.intent.extra.TITLE",
+            ExtraText = "android.intent.extra.TEXT", ExtraSubject = "android.intent.extra.SUBJECT", ExtraStream = "android.intent.extra.STREAM", ExtraIntent = "android.intent.extra.INTENT", ExtraTitle = "android.intent.extra.TITLE",
             CategoryAppBrowser = "android.intent.category.APP_BROWSER";
 
         internal Type ComponentType;

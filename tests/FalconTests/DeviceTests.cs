@@ -1,29 +1,61 @@
 using System;
+using System.Diagnostics;
 using System.IO;
-using DeviceStandIn;
 using Xunit;
 
 namespace FalconTests
 {
-    // The device sets HOME and runs the app's one UI thread: nothing else runs beside it.
-    [CollectionDefinition("Device", DisableParallelization = true)]
-    public class DeviceCollection { }
+    /// <summary>
+    /// Runs the app through the device stand-in in a process of its own (the start command's
+    /// program), on a data folder of its own, with typed touches; gives what the screen showed.
+    /// </summary>
+    public static class DeviceRun
+    {
+        public static string NewData() => Path.Combine(Path.GetTempPath(), "falcon-device-" + Guid.NewGuid().ToString("N"));
 
-    [Collection("Device")]
+        public static string Run(string data, params string[] touches)
+        {
+            var script = data + ".touches";
+            File.WriteAllLines(script, touches);
+            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Device.dll")}\" --data \"{data}\" --port 0 \"{script}\"")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            using var process = Process.Start(start);
+            var error = process.StandardError.ReadToEndAsync();
+            var output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(120000), "the device did not quit");
+            return output + error.Result;
+        }
+    }
+
     public class DeviceTests
     {
         [Fact]
-        public void AppStartsThroughTheDeviceDownloadsTheCatalogAndScansACard()
+        public void StartDownloadsTheCatalogThenTheNextStartLoadsIt()
         {
-            var data = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid().ToString("N"));
-            var screen = Phone.Run(data, "tap To scan", "camera 1001", "wait 1500", "camera nocard", "tap Great", "tap No such button");
+            var data = DeviceRun.NewData();
+            var first = DeviceRun.Run(data, "back", "tap Collection", "quit");
+            Assert.Contains("GET /20261201.sqlite -> 200", first);
+            Assert.Contains("Ready to scan!", first);
+            foreach (var tab in new[] { "Shop", "Scan", "Collection", "Sell", "You" })
+                Assert.Contains("    " + tab + "\n", first);
+            Assert.Contains("Create New List", first);
 
-            int loader = screen.IndexOf("== AppLoaderPage ==");
-            Assert.True(loader >= 0, screen);
-            Assert.True(screen.IndexOf("Ready to scan!") > loader, screen);
-            // The card seen by the camera is matched against the downloaded catalog.
-            Assert.Contains("x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $", screen);
-            Assert.EndsWith("nothing to tap: No such button\n", screen.Replace("\r", ""));
+            var second = DeviceRun.Run(data, "quit");
+            Assert.DoesNotContain(".sqlite -> 200", second);
+            // The app comes back on the tab it was left on.
+            Assert.Contains("== ElreFen ==\n      Collection\n        Create New List", second);
+        }
+
+        [Fact]
+        public void CameraPointedAtASampleCardAddsItToTheScanList()
+        {
+            var screen = DeviceRun.Run(DeviceRun.NewData(), "tap To scan", "camera 1001", "wait 1500", "camera nocard", "tap No such button", "quit");
+            // The picture's hash is matched against the downloaded catalog and priced by the API.
+            Assert.Contains("x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", screen);
+            Assert.Contains("> tap No such button\nnothing to tap: No such button\n> quit", screen);
         }
     }
 }
