@@ -162,20 +162,5 @@ namespace DeviceStandIn
 					return Hardware.Do(word, rest);
 			}
 		}
-
-		// Runs the app in this process on a folder of its own with the given touches; gives all it printed.
-		public static string Run(string data, params string[] touches)
-		{
-			var output = new StringWriter();
-			var saved = UiThread.Out;
-			UiThread.Out = output;
-			try
-			{
-				Start(data);
-				foreach (var t in touches) { if (UiThread.QuitRequested) break; Do(t); }
-			}
-			finally { UiThread.Out = saved; Stop(); }
-			return output.ToString();
-		}
 	}
 }

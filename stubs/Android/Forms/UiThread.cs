@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Threading;
 
 namespace Xamarin.Forms.Platform.Android
@@ -20,7 +19,6 @@ namespace Xamarin.Forms.Platform.Android
 
 		public static readonly UiThread Instance = new UiThread();
 		public static Thread Thread { get; private set; }
-		public static TextWriter Out = Console.Out;
 		public static bool QuitRequested;
 		// Runs after each work item, so the platform can tell pages they appear.
 		public static event Action Ran;
@@ -46,7 +44,7 @@ namespace Xamarin.Forms.Platform.Android
 			lock (gate) { work.Clear(); timers.Clear(); }
 		}
 
-		public static void Say(string line) => Out.WriteLine(line);
+		public static void Say(string line) => Console.WriteLine(line);
 
 		public static void Run(Action action)
 		{
