@@ -131,8 +131,9 @@ namespace DeviceStandIn
 					double k = Device.Info.ScalingFactor;
 					renderer.View.Layout((int)(b.X * k), (int)(b.Y * k), (int)(b.Right * k), (int)(b.Bottom * k));
 				}
+				// Text, fields and pickers print as the Forms views they are; the rest as native views.
 				int before = items.Count;
-				Native(items, renderer, depth, Tapper(view));
+				if (!(view is Label || view is InputView || view is Picker)) Native(items, renderer, depth, Tapper(view));
 				if (items.Count > before) return;
 			}
 			switch (e)
