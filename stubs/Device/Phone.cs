@@ -58,14 +58,15 @@ namespace DeviceStandIn
 			data = Path.GetFullPath(data);
 			Directory.CreateDirectory(Path.Combine(data, "Documents"));
 			Environment.SetEnvironmentVariable("HOME", data);
-			server = Server.Host.Start(port, data + ".server");
+			server = Server.Host.Start(port, Path.Combine(data, "server"));
 			var settings = Plugin.Settings.CrossSettings.Current;
 			foreach (var kv in Server.Host.AppSettings(server.BaseUrl))
 				if (settings.GetValueOrDefault(kv.Key, "http://127.0.0.1:").StartsWith("http://127.0.0.1:")) settings.AddOrUpdateValue(kv.Key, kv.Value);
 			UiThread.Say("[server] " + server.BaseUrl + ", app data in " + data);
 			UiThread.QuitRequested = false;
 			UiThread.Attach();
-			UiThread.Busy = () => Web.Loading;
+			HttpWatch.Start();
+			UiThread.Busy = () => Web.Loading + HttpWatch.InFlight;
 			Hardware.Attach();
 			UiThread.Run(() => Android.App.Application.Context.StartActivity(new Android.Content.Intent(Android.App.Application.Context, typeof(FalconAndroid.SplashActivity))));
 			UiThread.Settle(300, 5000, false);
@@ -115,12 +116,13 @@ namespace DeviceStandIn
 			HeadlessPlatform.Update();
 			if (error != null) { UiThread.Say(error); return; }
 			UiThread.Settle();
+			if (UiThread.QuitRequested) return;
 			Show(true);
 		}
 
 		static Item Find(List<Item> items, string name, Func<Item, bool> can)
 		{
-			var usable = items.Where(can).ToList();
+			var usable = items.Where(can).OrderBy(i => i.Below).ToList();
 			return usable.FirstOrDefault(i => i.Names.Any(n => string.Equals(n.Trim(), name, StringComparison.OrdinalIgnoreCase)))
 				?? usable.FirstOrDefault(i => i.Names.Any(n => n.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0));
 		}
@@ -162,21 +164,6 @@ namespace DeviceStandIn
 				default:
 					return Hardware.Do(word, rest);
 			}
-		}
-
-		// Runs the app in this process on a folder of its own with the given touches; gives all it printed.
-		public static string Run(string data, params string[] touches)
-		{
-			var output = new StringWriter();
-			var saved = UiThread.Out;
-			UiThread.Out = output;
-			try
-			{
-				Start(data);
-				foreach (var t in touches) { if (UiThread.QuitRequested) break; Do(t); }
-			}
-			finally { UiThread.Out = saved; Stop(); }
-			return output.ToString();
 		}
 	}
 }

@@ -16,6 +16,7 @@ namespace DeviceStandIn
 		public string Line;
 		public int Depth;
 		public List<string> Names = new List<string>();
+		public bool Below;
 		public Action Tap;
 		public Action<string> Type;
 		public Action<bool> Swipe;
@@ -25,7 +26,8 @@ namespace DeviceStandIn
 	{
 		static readonly ConditionalWeakTable<VisualElement, object> renderers = new ConditionalWeakTable<VisualElement, object>();
 		// Adds the native rows and text of a renderer's view (set by the device for the phone's views).
-		public static Action<List<Item>, object, int> Native = (items, renderer, depth) => { };
+		// A touch on a native view that takes none goes to the Forms view's own tap (the last argument).
+		public static Action<List<Item>, object, int, Action> Native = (items, renderer, depth, tap) => { };
 		static List<Item> items;
 		static HashSet<Android.Views.View> attached = new HashSet<Android.Views.View>(), seen = new HashSet<Android.Views.View>();
 		static string lastLabel;
@@ -53,10 +55,21 @@ namespace DeviceStandIn
 				return items;
 			}
 			var pages = HeadlessPlatform.Visible();
-			var popup = HeadlessPlatform.Popups().LastOrDefault();
-			if (popup != null) pages = new List<Page> { popup };
+			var popup = HeadlessPlatform.Popups().LastOrDefault() as Rg.Plugins.Popup.Pages.PopupPage;
 			foreach (var page in pages)
 			{
+				// What lies under the top popup: a touch there lands on its background, which may
+				// close it and may let the touch through.
+				if (page == popup)
+					foreach (var below in items)
+					{
+						below.Below = true;
+						var tap = below.Tap;
+						if (tap != null && (popup.CloseWhenBackgroundIsClicked || popup.BackgroundInputTransparent))
+							below.Tap = () => { if (popup.CloseWhenBackgroundIsClicked) Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(popup); if (popup.BackgroundInputTransparent) tap(); };
+						else below.Tap = null;
+						if (!popup.BackgroundInputTransparent) { below.Type = null; below.Swipe = null; }
+					}
 				if (page is TabbedPage tabs)
 				{
 					var line = Add("Tabs: " + string.Join("  ", tabs.Children.Select(c => c == tabs.CurrentPage ? "[" + c.Title + "]" : c.Title)), 0);
@@ -77,7 +90,7 @@ namespace DeviceStandIn
 		public static string Print() => string.Join("\n", Build().Where(i => !string.IsNullOrWhiteSpace(i.Line)).Select(i => new string(' ', i.Depth * 2) + i.Line));
 
 		// Icon font glyphs (private use characters) show as nothing.
-		public static string Plain(string text) => new string((text ?? "").Where(c => c < '\uE000' || c > '\uF8FF').ToArray()).Trim();
+		public static string Plain(string text) => new string((text ?? "").Where(c => c < '\uE000' || c > '\uF8FF').Select(c => c == '\n' ? ' ' : c).ToArray()).Trim();
 
 		static Item Add(string line, int depth, params string[] names)
 		{
@@ -88,15 +101,20 @@ namespace DeviceStandIn
 			return item;
 		}
 
-		// The nearest tap gesture on the element or its parents.
+		// The nearest tap gesture or touch-taking control (NControlView) on the element or its parents.
 		static Action Tapper(Element e)
 		{
 			for (; e is View v; e = e.Parent)
-				foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>())
+			{
+				var view = v;
+				if (view is NControl.Abstractions.NControlView nc)
 				{
-					var view = v;
-					return () => g.SendTapped(view);
+					var at = new[] { new NGraphics.Point(nc.Width / 2, nc.Height / 2) };
+					return () => { if (nc.TouchesBegan(at)) nc.TouchesEnded(at); };
 				}
+				foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>())
+					return () => g.SendTapped(view);
+			}
 			return null;
 		}
 
@@ -113,8 +131,9 @@ namespace DeviceStandIn
 					double k = Device.Info.ScalingFactor;
 					renderer.View.Layout((int)(b.X * k), (int)(b.Y * k), (int)(b.Right * k), (int)(b.Bottom * k));
 				}
+				// Text, fields and pickers print as the Forms views they are; the rest as native views.
 				int before = items.Count;
-				Native(items, renderer, depth);
+				if (!(view is Label || view is InputView || view is Picker)) Native(items, renderer, depth, Tapper(view));
 				if (items.Count > before) return;
 			}
 			switch (e)
