@@ -1,5 +1,5 @@
 // Part of the device stand-in: the phone's hardware and other apps (camera frames, the photo
-// picker, the browser and share sheet) and the native views of the app's renderers.
+// picker, the browser and share sheet, another app copying text) and the native views of the app's renderers.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -72,6 +72,10 @@ namespace DeviceStandIn
 					return null;
 				case "go":
 					return Web.Go(rest);
+				case "copy":
+					// Another app copies text (\n stands for a new line) to the phone's clipboard.
+					((Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService)).PrimaryClip = Android.Content.ClipData.NewPlainText("copied", rest.Replace("\\n", "\n"));
+					return null;
 				default:
 					return "no such touch: " + word;
 			}
