@@ -48,7 +48,9 @@ namespace FalconTests
             var text = Path.Combine(data, "note.jpg");
             File.WriteAllBytes(photo, Convert.FromHexString("ffd8ffe000104a46494600010100000100010000ffdb00430001010101010101010101010101010101010101010101010101010101010101010101010101010101010101010101010101010101010101010101010101010101ffc0000b080008000801011100ffc40026000100000000000000000000000000000000100100000000000000000000000000000000ffda0008010100003f003fffd9"));
             File.WriteAllText(text, "not a photo");
-            var screen = DeviceRun.Run(data, Touches("tap Sell an item", "back", "camera 1001", "tap Confirm", "tap English", "tap Normal", "tap Lightly Played",
+            var screen = DeviceRun.Run(data, Touches("tap Sell an item", "back", "camera 1001", "tap verifydetailsButtonSetSelection", "tap Tides of Frost",
+                "camera nocard", "tap wizardButtonBack", "tap Search", "type Enter a card name Ember", "tap Dawn of Embers",
+                "tap Confirm", "tap English", "tap Normal", "tap Lightly Played",
                 "tap Add Photos", "tap Main Photo", "tap Choose From Library", "pick " + photo,
                 "tap Back View", "tap Take Photo", "pick " + text, "back",
                 "tap Back View", "tap Take Photo", "pick " + photo, "tap addphotosLabelDelete1", "tap Delete",
@@ -56,6 +58,10 @@ namespace FalconTests
                 "tap Title", "type editorpopupEntryText Ember Drake, LP", "tap Description", "type editorpopupEntryText Clean corners.",
                 "type Market 300", "tap Publish Your Listing", "back", "type Market 12.50", "tap Publish Your Listing",
                 "tap Copy Link", "back", "tap View in Shop", "back", "quit"));
+            Assert.Contains("Tides of Frost, Mythic Rare\n    - Confirm", screen);
+            Assert.Contains("- Ember Drake | Arcane: Dawn of Embers\n      - Ember Drake | Arcane: Tides of Frost", screen);
+            Assert.Contains("SELECT YOUR LANGUAGE", screen);
+            Assert.Contains("GET /v1.39.0/pricing/sku/5002 -> 200", screen);
             Assert.Contains("Your image is not the correct format. Please use JPEG format only.", screen);
             Assert.Contains("2 / 5", screen);
             Assert.Equal(3, Regex.Matches(screen, @"PUT /uploads/\w+\.jpg -> 200").Count);
