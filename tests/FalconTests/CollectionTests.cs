@@ -20,8 +20,8 @@ namespace FalconTests
             Assert.Contains("The list name cannot be empty.", screen);
             Assert.Contains("That list name already exists.", screen);
             // The list's count and value: a card found by search, then one scanned.
-            Assert.Contains("1 card:\n$0.55", screen);
-            Assert.Contains("2 cards:\n$5.05\n          - 1x | Frost Warden | Tides of Frost (EN) | NM | Uncommon | $0.55\n          - 1x | Ember Drake", screen);
+            Assert.Contains("1 card: $0.55", screen);
+            Assert.Contains("2 cards: $5.05\n          - 1x | Frost Warden | Tides of Frost (EN) | NM | Uncommon | $0.55\n          - 1x | Ember Drake", screen);
             Assert.Contains("      - Trades\n      - Trades Copy\n        Create New List\n          [editlistButtonClose]\n        Trades Copy", screen);
             var last = screen.Substring(screen.LastIndexOf("> tap Delete"));
             Assert.Contains("      - Trades\n        Create New List", last);
@@ -39,12 +39,12 @@ namespace FalconTests
                 "tap collectionButtonEllipsis", "tap Import List", "tap Paste", "type importEntryListName Pasted",
                 "tap Import", "tap OK", "type importEntryListName From CSV", "tap Import", "tap Close", "quit");
             Assert.Contains("<< Imported 2 items via Card-Per-Line >>\n  (1 errors)\nUnable to locate a product named exactly 'No Such Card'.", screen);
-            Assert.Contains("        Pasted\n          [editlistButtonEllipsis]\n              Add manually\n              [cardlistButtonSort]\n            3 cards:\n$9.55\n"
+            Assert.Contains("        Pasted\n          [editlistButtonEllipsis]\n              Add manually\n              [cardlistButtonSort]\n            3 cards: $9.55\n"
                 + "          - 2x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50\n          - 1x | Frost Warden", screen);
             // A taken name is refused before anything is read.
             Assert.Contains("That list name already exists.", screen);
             Assert.Contains("<< Imported 2 items via CSV >>\n  (1 errors)\nUnable to find product with name 'Nobody'", screen);
-            Assert.Contains("        From CSV\n          [editlistButtonEllipsis]\n              Add manually\n              [cardlistButtonSort]\n            4 cards:\n$24.34\n"
+            Assert.Contains("        From CSV\n          [editlistButtonEllipsis]\n              Add manually\n              [cardlistButtonSort]\n            4 cards: $24.34\n"
                 + "          - 3x | Sparkmouse", screen);
         }
     }
