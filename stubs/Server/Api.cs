@@ -2,9 +2,11 @@
 // shapes it parses, answered from seed.json, the catalog and what clients sent.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Server
@@ -26,6 +28,36 @@ namespace Server
         readonly List<JToken> firebaseIds = new List<JToken>();
 
         static string NewKey() => Guid.NewGuid().ToString("N");
+
+        string StatePath => Path.Combine(dataDir, "state.json");
+        string UploadPath(string key) => Path.Combine(dataDir, "uploads", key);
+        string savedState;
+
+        /// <summary>What the server issued and clients sent, with the catalog version it serves, as kept in state.json.</summary>
+        JObject State() => JObject.FromObject(new { version, authKeys, tokens, uploads = uploads.Keys, listings, productLists, firebaseIds });
+
+        /// <summary>Takes back the state of an earlier start on this folder (uploaded photos from their files); answers its catalog version, 0 if none.</summary>
+        int LoadState()
+        {
+            if (!File.Exists(StatePath)) return 0;
+            var s = JObject.Parse(savedState = File.ReadAllText(StatePath));
+            var json = JsonSerializer.CreateDefault();
+            json.Populate(s["authKeys"].CreateReader(), authKeys);
+            json.Populate(s["tokens"].CreateReader(), tokens);
+            json.Populate(s["listings"].CreateReader(), listings);
+            json.Populate(s["productLists"].CreateReader(), productLists);
+            json.Populate(s["firebaseIds"].CreateReader(), firebaseIds);
+            foreach (string key in s["uploads"])
+                uploads[key] = File.Exists(UploadPath(key)) ? File.ReadAllBytes(UploadPath(key)) : null;
+            return (int)s["version"];
+        }
+
+        /// <summary>Writes state.json when the state changed.</summary>
+        void SaveState()
+        {
+            string text = State().ToString();
+            if (text != savedState) File.WriteAllText(StatePath, savedState = text);
+        }
 
         static Reply Wrap(IEnumerable<JToken> results, int status = 200, params string[] errors)
         {
@@ -219,6 +251,8 @@ namespace Server
             if (q.Method == "PUT")
             {
                 uploads[key] = q.Body;
+                Directory.CreateDirectory(Path.GetDirectoryName(UploadPath(key)));
+                File.WriteAllBytes(UploadPath(key), q.Body);
                 return Text(200, "");
             }
             return bytes == null ? Text(404, "Nothing uploaded yet") : new Reply { Type = "image/jpeg", Body = bytes };

@@ -58,7 +58,12 @@ namespace Server
         /// </summary>
         public int Publish(string extraSql = null)
         {
-            lock (gate) return BuildCatalog(version + 1, extraSql);
+            lock (gate)
+            {
+                BuildCatalog(version + 1, extraSql);
+                SaveState();
+                return version;
+            }
         }
 
         int BuildCatalog(int? newVersion, string extraSql)
@@ -74,7 +79,13 @@ namespace Server
             string file = Path.Combine(dataDir, meta.Version + ".sqlite");
             db?.Close();
             File.Move(tmp, file, true);
+            return OpenCatalog(file);
+        }
+
+        int OpenCatalog(string file)
+        {
             db = new SQLiteConnection(file, SQLiteOpenFlags.ReadOnly);
+            var meta = db.Query<Meta>("select Version as Version, MinimumAppVersion as MinimumAppVersion from DBVersion").First();
             version = meta.Version;
             minimumAppVersion = meta.MinimumAppVersion;
             return version;

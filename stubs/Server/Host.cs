@@ -65,9 +65,15 @@ namespace Server
             Directory.CreateDirectory(dataDir);
             seed = JObject.Parse(File.ReadAllText(Path.Combine(seedDir, "seed.json")));
             catalogSql = File.ReadAllText(Path.Combine(seedDir, "catalog.sql"));
-            foreach (var old in Directory.GetFiles(dataDir, "*.sqlite"))
-                File.Delete(old);
-            BuildCatalog(null, null);
+            int kept = LoadState();
+            if (File.Exists(Path.Combine(dataDir, kept + ".sqlite")))
+                OpenCatalog(Path.Combine(dataDir, kept + ".sqlite"));
+            else
+            {
+                foreach (var old in Directory.GetFiles(dataDir, "*.sqlite"))
+                    File.Delete(old);
+                BuildCatalog(null, null);
+            }
             listener.Prefixes.Add(BaseUrl + "/");
             listener.Start();
             Task.Run(Loop);
@@ -118,7 +124,7 @@ namespace Server
                 Headers = r.Headers, Body = body.ToArray(), AuthKeyCookie = r.Cookies["authkey"]?.Value,
             };
             Reply a;
-            try { lock (gate) a = Route(q); }
+            try { lock (gate) { a = Route(q); SaveState(); } }
             catch (Exception e) { a = new Reply { Status = 500, Type = "text/plain", Body = Encoding.UTF8.GetBytes(e.ToString()) }; }
             Console.WriteLine($"{q.Method} {r.RawUrl} -> {a.Status}");
             try
