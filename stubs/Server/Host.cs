@@ -43,7 +43,8 @@ namespace Server
         public readonly string BaseUrl;
 
         /// <summary>
-        /// Builds the catalog into dataDir and starts listening; port 0 takes a free port. seedDir
+        /// Builds the catalog into dataDir, or takes back the state and catalog an earlier start left
+        /// there, and starts listening; port 0 takes a free port. seedDir
         /// holds seed.json and catalog.sql (default: the program's folder).
         /// </summary>
         public static Host Start(int port, string dataDir, string seedDir = null)
