@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace FalconTests
+{
+    /// <summary>
+    /// Adding a card by name, the card detail view, list entry options and the detail coach,
+    /// through the device from a fresh start.
+    /// </summary>
+    public class DetailTests
+    {
+        static readonly string[] AddEmber = { "tap Add manually", "type Enter a card name Ember", "tap Ember Drake", "back", "back" };
+
+        // What the screen showed after the touch (its first use at or after the start).
+        static string After(string output, string touch, int from = 0)
+        {
+            int i = output.IndexOf("> " + touch + "\n", from, StringComparison.Ordinal);
+            Assert.True(i >= 0, "no touch " + touch);
+            int end = output.IndexOf("\n> ", i + 1, StringComparison.Ordinal);
+            return output.Substring(i, (end < 0 ? output.Length : end) - i);
+        }
+
+        static string[] Touches(params string[][] parts) => parts.SelectMany(p => p).ToArray();
+
+        [Fact]
+        public void AddManuallyFindsCardsByNameAndNothingForAnUnknownName()
+        {
+            var output = DeviceRun.Run(DeviceRun.NewData(), "back", "tap Add manually", "type Enter a card name ember",
+                "tap Tides of Frost", "type Enter a card name zzzz", "back", "back", "quit");
+            var found = After(output, "type Enter a card name ember");
+            Assert.Contains("- Ember Drake | Arcane: Dawn of Embers", found);
+            Assert.Contains("- Ember Drake | Arcane: Tides of Frost", found);
+            Assert.Contains("GET /v1.39.0/pricing/sku/5016 -> 200", After(output, "tap Tides of Frost"));
+            var none = After(output, "type Enter a card name zzzz");
+            Assert.Contains("Enter a card name: zzzz_", none);
+            Assert.DoesNotContain("- ", none);
+            Assert.Contains("- 1x | Ember Drake | Tides of Frost (EN) | NM | Mythic Rare | $26.50", After(output, "back", output.LastIndexOf("> back")));
+        }
+
+        [Fact]
+        public void DetailPickersTabsSetChooserAndArt()
+        {
+            var output = DeviceRun.Run(DeviceRun.NewData(), Touches(new[] { "back" }, AddEmber, new[] { "tap Ember Drake", "back",
+                "type Normal Foil", "tap Mid", "type Near Mint Lightly Played", "type English Japanese", "tap Market",
+                "tap Dawn of Embers, Rare", "tap Tides of Frost", "tap detailsImageArtCrop", "back", "quit" }));
+            var opened = After(output, "back", output.LastIndexOf("> tap Ember Drake"));
+            Assert.Contains("Market Price Per Item", opened);
+            Assert.Contains("CARD TEXT\n          Flying. When Ember Drake enters play, it deals 2 damage to any target.", opened);
+            Assert.Contains("Frost Warden\n              Tides of Frost\n              As low as\n              $0.30", opened);
+            // Each picker loads the SKU of the choice and its price.
+            Assert.Contains("GET /v1.39.0/pricing/sku/5003 -> 200", After(output, "type Normal Foil"));
+            Assert.Contains("Price Stats\n          $12.75", After(output, "type Normal Foil"));
+            Assert.Contains("Price Stats\n          $12.50\n          $12.50\n          1 in Your Inventory\n          Mid Price Per Item", After(output, "tap Mid"));
+            // No foil Lightly Played printing: the language and condition chosen win over the variant.
+            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | LP | Rare | $3.60", After(output, "type Near Mint Lightly Played"));
+            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (JP) | NM | Rare | $2.90", After(output, "type English Japanese"));
+            var chooser = After(output, "tap Dawn of Embers, Rare");
+            Assert.Contains("== CardSetChooserPage (popup) ==", chooser);
+            Assert.Contains("- Tides of Frost | Ember Drake | Mythic Rare | $26.50", chooser);
+            var chosen = After(output, "tap Tides of Frost");
+            Assert.Contains("Tides of Frost, Mythic Rare", chosen);
+            Assert.Contains("Flying. Other dragons you control get +1/+1.", chosen);
+            Assert.Contains("== ImageViewPopup (popup) ==", After(output, "tap detailsImageArtCrop"));
+        }
+
+        [Fact]
+        public void EntryOptionsApplyToTheNextCardAddedAndAreKept()
+        {
+            var data = DeviceRun.NewData();
+            var output = DeviceRun.Run(data, Touches(new[] { "back", "tap List Entry Options", "type entryoptionsPickerPrintingAC Foil", "back" }, AddEmber, new[] { "quit" }));
+            Assert.Contains("GET /v1.39.0/pricing/sku/5003 -> 200", output);
+            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $12.75", output);
+            var again = DeviceRun.Run(data, "back", "tap List Entry Options", "quit");
+            Assert.Contains("      Arcane Clash\n        Printing\n        Printing: Foil v", After(again, "tap List Entry Options"));
+        }
+
+        [Fact]
+        public void DetailCoachShowsOnFirstOpenOnly()
+        {
+            var data = DeviceRun.NewData();
+            var output = DeviceRun.Run(data, "back", "tap Add manually", "type Enter a card name frost", "tap Frost Warden", "back", "back",
+                "tap Frost Warden", "back", "back", "tap Frost Warden", "quit");
+            int opened = output.IndexOf("> tap Frost Warden", output.IndexOf("> tap Frost Warden") + 1);
+            Assert.Contains("== DetailCoach (popup) ==\n    Is this the correct set? If not, tap to change it.", After(output, "tap Frost Warden", opened));
+            Assert.DoesNotContain("DetailCoach", After(output, "tap Frost Warden", opened + 1));
+            Assert.DoesNotContain("DetailCoach", DeviceRun.Run(data, "tap Frost Warden", "quit"));
+        }
+    }
+}
