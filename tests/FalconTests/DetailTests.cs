@@ -65,14 +65,21 @@ namespace FalconTests
         }
 
         [Fact]
-        public void EntryOptionsApplyToTheNextCardAddedAndAreKept()
+        public void EntryOptionsApplyToTheNextCardsAddedAndAreKept()
         {
             var data = DeviceRun.NewData();
-            var output = DeviceRun.Run(data, Touches(new[] { "back", "tap List Entry Options", "type entryoptionsPickerPrintingAC Foil", "back" }, AddEmber, new[] { "quit" }));
-            Assert.Contains("GET /v1.39.0/pricing/sku/5003 -> 200", output);
-            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $12.75", output);
-            var again = DeviceRun.Run(data, "back", "tap List Entry Options", "quit");
-            Assert.Contains("      Arcane Clash\n        Printing\n        Printing: Foil v", After(again, "tap List Entry Options"));
+            var output = DeviceRun.Run(data, "back", "tap List Entry Options", "type entryoptionsPickerPrintingAC Foil",
+                "type entryoptionsPickerLanguageAC Japanese", "back", "camera 1001", "back", "tap Add manually",
+                "type Enter a card name Ember", "tap Tides of Frost", "back", "back", "quit");
+            // The scanned card has no Japanese foil: the language wins; the searched one has no Japanese at all.
+            Assert.Contains("GET /v1.39.0/pricing/sku/5004 -> 200", After(output, "camera 1001"));
+            Assert.Contains("GET /v1.39.0/pricing/sku/5017 -> 200", After(output, "tap Tides of Frost"));
+            var list = After(output, "back", output.LastIndexOf("> back"));
+            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (JP) | NM | Rare | $2.90", list);
+            Assert.Contains("- 1x | Ember Drake | Tides of Frost (EN) | NM | Mythic Rare | $65.00", list);
+            var again = DeviceRun.Run(data, "tap List Entry Options", "quit");
+            Assert.Contains("      Arcane Clash\n        Printing\n        Printing: Foil v\n        Condition\n        Condition: Near Mint v\n        Language\n        Language: Japanese v",
+                After(again, "tap List Entry Options"));
         }
 
         [Fact]
