@@ -32,7 +32,7 @@ namespace FalconTests
             Assert.Contains("- Ember Drake | Arcane: Dawn of Embers", found);
             Assert.Contains("- Ember Drake | Arcane: Tides of Frost", found);
             Assert.Contains("GET /v1.39.0/pricing/sku/5016 -> 200", After(output, "tap Tides of Frost"));
-            var none = After(output, "type Enter a card name zzzz");
+            var none = After(output, "type Enter a card name zzzz").Split("== CardSearchPopup (popup) ==")[1];
             Assert.Contains("Enter a card name: zzzz_", none);
             Assert.DoesNotContain("- ", none);
             Assert.Contains("- 1x | Ember Drake | Tides of Frost (EN) | NM | Mythic Rare | $26.50", After(output, "back", output.LastIndexOf("> back")));
