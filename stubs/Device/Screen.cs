@@ -31,6 +31,7 @@ namespace DeviceStandIn
 		static List<Item> items;
 		static HashSet<Android.Views.View> attached = new HashSet<Android.Views.View>(), seen = new HashSet<Android.Views.View>();
 		static string lastLabel;
+		static readonly HashSet<Picker> focusable = new HashSet<Picker>();
 
 		// The screen's lines; the native views of renderers that left the screen come off the window.
 		public static List<Item> Build()
@@ -164,6 +165,8 @@ namespace DeviceStandIn
 					var pi = Add((p.Title ?? lastLabel ?? "Picker") + ": " + (p.SelectedIndex >= 0 && p.SelectedIndex < names.Count ? names[p.SelectedIndex] : "") + " v", depth, p.Title, p.AutomationId, lastLabel);
 					pi.Type = t => { int i = names.FindIndex(n => string.Equals(n, t, StringComparison.OrdinalIgnoreCase)); if (i < 0) throw new ArgumentException("no choice " + t); p.SelectedIndex = i; };
 					pi.Tap = () => Choose(p.Title, names, i => p.SelectedIndex = i);
+					// The app's Focus() on a picker opens its choices, as the phone's picker dialog does.
+					if (focusable.Add(p)) p.FocusChangeRequested += (s, a) => { if (a.Focus) { a.Result = true; Choose(p.Title, p.Items.ToList(), i => p.SelectedIndex = i); } };
 					return;
 				case DatePicker dp:
 					Add((lastLabel ?? "Date") + ": " + dp.Date.ToString(dp.Format), depth, lastLabel, dp.AutomationId).Type = t => dp.Date = DateTime.Parse(t);

@@ -42,15 +42,15 @@ namespace FalconTests
         public void DetailPickersTabsSetChooserAndArt()
         {
             var output = DeviceRun.Run(DeviceRun.NewData(), Touches(new[] { "back" }, AddEmber, new[] { "tap Ember Drake", "back",
-                "type Normal Foil", "tap Mid", "type Near Mint Lightly Played", "type English Japanese", "tap Market",
+                "tap Normal", "tap Foil", "tap Mid", "type Near Mint Lightly Played", "type English Japanese", "tap Market",
                 "tap Dawn of Embers, Rare", "tap Tides of Frost", "tap detailsImageArtCrop", "back", "quit" }));
             var opened = After(output, "back", output.LastIndexOf("> tap Ember Drake"));
             Assert.Contains("Market Price Per Item", opened);
             Assert.Contains("CARD TEXT\n          Flying. When Ember Drake enters play, it deals 2 damage to any target.", opened);
             Assert.Contains("Frost Warden\n              Tides of Frost\n              As low as\n              $0.30", opened);
             // Each picker loads the SKU of the choice and its price.
-            Assert.Contains("GET /v1.39.0/pricing/sku/5003 -> 200", After(output, "type Normal Foil"));
-            Assert.Contains("Price Stats\n          $12.75", After(output, "type Normal Foil"));
+            Assert.Contains("GET /v1.39.0/pricing/sku/5003 -> 200", After(output, "tap Foil"));
+            Assert.Contains("Price Stats\n          $12.75", After(output, "tap Foil"));
             Assert.Contains("Price Stats\n          $12.50\n          $12.50\n          1 in Your Inventory\n          Mid Price Per Item", After(output, "tap Mid"));
             // No foil Lightly Played printing: the language and condition chosen win over the variant.
             Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | LP | Rare | $3.60", After(output, "type Near Mint Lightly Played"));
