@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Xunit;
 
 namespace FalconTests
@@ -10,8 +9,6 @@ namespace FalconTests
     /// </summary>
     public class DetailTests
     {
-        static readonly string[] AddEmber = { "tap Add manually", "type Enter a card name Ember", "tap Ember Drake", "back", "back" };
-
         // What the screen showed after the touch (its first use at or after the start).
         static string After(string output, string touch, int from = 0)
         {
@@ -20,8 +17,6 @@ namespace FalconTests
             int end = output.IndexOf("\n> ", i + 1, StringComparison.Ordinal);
             return output.Substring(i, (end < 0 ? output.Length : end) - i);
         }
-
-        static string[] Touches(params string[][] parts) => parts.SelectMany(p => p).ToArray();
 
         [Fact]
         public void AddManuallyFindsCardsByNameAndNothingForAnUnknownName()
@@ -41,25 +36,27 @@ namespace FalconTests
         [Fact]
         public void DetailPickersTabsSetChooserAndArt()
         {
-            var output = DeviceRun.Run(DeviceRun.NewData(), Touches(new[] { "back" }, AddEmber, new[] { "tap Ember Drake", "back",
-                "tap Normal", "tap Foil", "tap Mid", "type Near Mint Lightly Played", "type English Japanese", "tap Market",
-                "tap Dawn of Embers, Rare", "tap Tides of Frost", "tap detailsImageArtCrop", "back", "quit" }));
+            var output = DeviceRun.Run(DeviceRun.NewData(), "back", "tap Add manually", "type Enter a card name Ember", "tap Ember Drake",
+                "tap Arcane: Dawn of Embers", "back", "back", "tap Ember Drake", "back", "tap Normal", "tap Foil", "tap Mid",
+                "type Near Mint Lightly Played", "type English Japanese", "tap Market", "tap Dawn of Embers, Rare", "tap Tides of Frost",
+                "tap detailsImageArtCrop", "back", "quit");
             var opened = After(output, "back", output.LastIndexOf("> tap Ember Drake"));
-            Assert.Contains("Market Price Per Item", opened);
+            Assert.Contains("Price Stats\n          $9.00\n          $4.50\n          2 in Your Inventory\n          Market Price Per Item", opened);
             Assert.Contains("CARD TEXT\n          Flying. When Ember Drake enters play, it deals 2 damage to any target.", opened);
             Assert.Contains("Frost Warden\n              Tides of Frost\n              As low as\n              $0.30", opened);
-            // Each picker loads the SKU of the choice and its price.
+            // Each picker loads the SKU of the choice and its price; the quantity stays.
             Assert.Contains("GET /v1.39.0/pricing/sku/5003 -> 200", After(output, "tap Foil"));
-            Assert.Contains("Price Stats\n          $12.75", After(output, "tap Foil"));
-            Assert.Contains("Price Stats\n          $12.50\n          $12.50\n          1 in Your Inventory\n          Mid Price Per Item", After(output, "tap Mid"));
+            Assert.Contains("Price Stats\n          $25.50\n          $12.75", After(output, "tap Foil"));
+            Assert.Contains("Price Stats\n          $25.00\n          $12.50\n          2 in Your Inventory\n          Mid Price Per Item", After(output, "tap Mid"));
             // No foil Lightly Played printing: the language and condition chosen win over the variant.
-            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | LP | Rare | $3.60", After(output, "type Near Mint Lightly Played"));
-            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (JP) | NM | Rare | $2.90", After(output, "type English Japanese"));
+            Assert.Contains("- 2x | Ember Drake | Dawn of Embers (EN) | LP | Rare | $3.60", After(output, "type Near Mint Lightly Played"));
+            Assert.Contains("- 2x | Ember Drake | Dawn of Embers (JP) | NM | Rare | $2.90", After(output, "type English Japanese"));
             var chooser = After(output, "tap Dawn of Embers, Rare");
             Assert.Contains("== CardSetChooserPage (popup) ==", chooser);
             Assert.Contains("- Tides of Frost | Ember Drake | Mythic Rare | $26.50", chooser);
             var chosen = After(output, "tap Tides of Frost");
             Assert.Contains("Tides of Frost, Mythic Rare", chosen);
+            Assert.Contains("Price Stats\n          $53.00\n          $26.50\n          2 in Your Inventory", chosen);
             Assert.Contains("Flying. Other dragons you control get +1/+1.", chosen);
             Assert.Contains("== ImageViewPopup (popup) ==", After(output, "tap detailsImageArtCrop"));
         }
