@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace FalconTests
@@ -80,15 +81,24 @@ namespace FalconTests
         }
 
         [Fact]
-        public void DetailCoachShowsOnFirstOpenOnly()
+        public void DetailCoachesShowOnFirstUseOnly()
         {
             var data = DeviceRun.NewData();
-            var output = DeviceRun.Run(data, "back", "tap Add manually", "type Enter a card name frost", "tap Frost Warden", "back", "back",
-                "tap Frost Warden", "back", "back", "tap Frost Warden", "quit");
-            int opened = output.IndexOf("> tap Frost Warden", output.IndexOf("> tap Frost Warden") + 1);
-            Assert.Contains("== DetailCoach (popup) ==\n    Is this the correct set? If not, tap to change it.", After(output, "tap Frost Warden", opened));
-            Assert.DoesNotContain("DetailCoach", After(output, "tap Frost Warden", opened + 1));
-            Assert.DoesNotContain("DetailCoach", DeviceRun.Run(data, "tap Frost Warden", "quit"));
+            // What each touch showed: screens[i] after touch i.
+            var screens = DeviceRun.Run(data, "back", "tap Add manually", "type Enter a card name frost", "tap Frost Warden", "back", "back",
+                "tap Frost Warden", "back", "back", "tap Frost Warden", "back",
+                "tap Add manually", "type Enter a card name ember", "tap Tides of Frost", "back", "back",
+                "tap Mythic Rare", "back", "back", "tap Mythic Rare", "quit").Split("\n> ").Skip(1).ToArray();
+            Assert.Contains("== DetailCoach (popup) ==\n    Is this the correct set? If not, tap to change it.", screens[6]);
+            // A cheap card opened again, then a valuable one: the valuable card's coach, once.
+            Assert.Contains("Your Inventory Overview", screens[9]);
+            Assert.DoesNotContain("DetailCoach", screens[9]);
+            Assert.Contains("== DetailCoach (popup) ==\n    Create a listing on cardmarket.example by tapping Sell Online.", screens[16]);
+            Assert.Contains("Your Inventory Overview", screens[19]);
+            Assert.DoesNotContain("DetailCoach", screens[19]);
+            var next = DeviceRun.Run(data, "tap Mythic Rare", "quit");
+            Assert.Contains("Your Inventory Overview", next);
+            Assert.DoesNotContain("DetailCoach", next);
         }
     }
 }
