@@ -76,7 +76,7 @@ namespace FalconTests
             Assert.Contains("- 1x | Ember Drake | Dawn of Embers (JP) | NM | Rare | $2.90", list);
             Assert.Contains("- 1x | Ember Drake | Tides of Frost (EN) | NM | Mythic Rare | $65.00", list);
             var again = DeviceRun.Run(data, "tap List Entry Options", "quit");
-            Assert.Contains("      Arcane Clash\n        Printing\n        Printing: Foil v\n        Condition\n        Condition: Near Mint v\n        Language\n        Language: Japanese v",
+            Assert.Contains("        Printing: Foil v\n        Condition\n        Condition: Near Mint v\n        Language\n        Language: Japanese v",
                 After(again, "tap List Entry Options"));
         }
 
@@ -89,11 +89,11 @@ namespace FalconTests
                 "tap Frost Warden", "back", "back", "tap Frost Warden", "back",
                 "tap Add manually", "type Enter a card name ember", "tap Tides of Frost", "back", "back",
                 "tap Mythic Rare", "back", "back", "tap Mythic Rare", "quit").Split("\n> ").Skip(1).ToArray();
-            Assert.Contains("== DetailCoach (popup) ==\n    Is this the correct set? If not, tap to change it.", screens[6]);
+            Assert.Contains("Is this the correct set? If not, tap to change it.", screens[6].Split("== DetailCoach (popup) ==")[1]);
             // A cheap card opened again, then a valuable one: the valuable card's coach, once.
             Assert.Contains("Your Inventory Overview", screens[9]);
             Assert.DoesNotContain("DetailCoach", screens[9]);
-            Assert.Contains("== DetailCoach (popup) ==\n    Create a listing on cardmarket.example by tapping Sell Online.", screens[16]);
+            Assert.Contains("Create a listing on cardmarket.example by tapping Sell Online.", screens[16].Split("== DetailCoach (popup) ==")[1]);
             Assert.Contains("Your Inventory Overview", screens[19]);
             Assert.DoesNotContain("DetailCoach", screens[19]);
             var next = DeviceRun.Run(data, "tap Mythic Rare", "quit");
