@@ -228,8 +228,9 @@ namespace DeviceStandIn
 
 		static void Choose(string title, List<string> names, Action<int> chosen)
 		{
-			var dialog = new Dialog { Title = title, Buttons = names.ToArray() };
-			dialog.Choose = b => { HeadlessPlatform.Dialogs.Remove(dialog); chosen(names.IndexOf(b)); };
+			// Cancel comes last, so back closes the choices without choosing, as on the phone.
+			var dialog = new Dialog { Title = title, Buttons = names.Append("Cancel").ToArray() };
+			dialog.Choose = b => { HeadlessPlatform.Dialogs.Remove(dialog); if (names.Contains(b)) chosen(names.IndexOf(b)); };
 			HeadlessPlatform.Dialogs.Add(dialog);
 		}
 
