@@ -14,6 +14,7 @@ namespace DeviceStandIn
 	public static class Phone
 	{
 		static string shown;
+		static int heard;
 
 		static Server.Host server;
 
@@ -83,6 +84,9 @@ namespace DeviceStandIn
 
 		static void Show(bool always)
 		{
+			// Sounds played since the last screen are heard first.
+			var played = Android.Media.SoundPool.Played;
+			for (; heard < played.Count; heard++) UiThread.Say("[sound] " + played[heard]);
 			var text = Screen.Print();
 			// Printing finds web views with pages to load: they load before the screen shows.
 			if (Web.Loading > 0) { UiThread.Settle(); text = Screen.Print(); }

@@ -127,7 +127,14 @@ namespace DeviceStandIn
 			{
 				case Label l:
 					var text = Plain(l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text);
-					if (string.IsNullOrWhiteSpace(text)) return;
+					if (string.IsNullOrWhiteSpace(text))
+					{
+						// An icon button (NControl) shows as its AutomationId.
+						Element named = l;
+						while (named != null && !(named is NControl.Abstractions.NControlView && !string.IsNullOrEmpty(named.AutomationId))) named = named.Parent;
+						if (named != null && !string.IsNullOrEmpty(l.Text)) Add("[" + named.AutomationId + "]", depth).Tap = Tapper(l);
+						return;
+					}
 					Add(text, depth).Tap = Tapper(l);
 					lastLabel = text;
 					return;
@@ -173,6 +180,12 @@ namespace DeviceStandIn
 					return;
 				case ProgressBar pb:
 					Add("Progress " + Math.Round(pb.Progress * 100) + "%", depth);
+					return;
+				case NControl.Abstractions.NControlView nc when nc.Content == null:
+					// A drawn view shows the lines it drew last, counted by colour; one with no size yet covers the screen.
+					if (nc.Width <= 0) nc.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+					var drawn = nc.Drawing?.Ops.Where(o => o.StartsWith("line ")).GroupBy(o => o.Split(' ')[2]).Select(g => g.Count() + " " + g.Key).ToList();
+					if (drawn?.Count > 0) Add("(" + nc.GetType().Name + ": lines " + string.Join(", ", drawn) + ")", depth);
 					return;
 				case WebView wv:
 					Web.Show(wv, items, depth);
