@@ -102,7 +102,7 @@ namespace DeviceStandIn
 						View(inner, row, 0, () => list.PerformItemClick(row, position, position));
 						var swipe = Swipe(row);
 						var item = new Item { Line = "- " + string.Join(" | ", inner.Where(x => !string.IsNullOrEmpty(x.Line)).Select(x => x.Line)), Depth = depth, Tap = () => { if (!row.PerformClick()) list.PerformItemClick(row, position, position); } };
-						item.Names.AddRange(inner.SelectMany(x => x.Names));
+						item.Names.AddRange(inner.Where(x => x.Line == null || !x.Line.StartsWith("<")).SelectMany(x => x.Names));
 						if (swipe != null) item.Swipe = left => { if (!swipe.Open(left ? SwipeLayout.DragEdge.Right : SwipeLayout.DragEdge.Left)) UiThread.Say("nothing under that side"); };
 						items.Add(item);
 						foreach (var x in inner) { x.Line = null; items.Add(x); }
