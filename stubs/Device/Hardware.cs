@@ -83,7 +83,7 @@ namespace DeviceStandIn
 			if (renderer is IVisualElementRenderer r) View(items, r.View, depth, tap);
 		}
 
-		static void View(List<Item> items, View view, int depth, Action click)
+		static void View(List<Item> items, View view, int depth, Action click, bool icons = false)
 		{
 			if (view == null || view.Visibility != ViewStates.Visible) return;
 			Action own = () => { if (!view.PerformClick()) click?.Invoke(); };
@@ -91,6 +91,8 @@ namespace DeviceStandIn
 			{
 				case TextView t:
 					var text = Screen.Plain(t.Text);
+					// An icon among a row's swipe buttons shows as the name of its view id.
+					if (text.Length == 0 && icons && !string.IsNullOrEmpty(t.Text)) text = typeof(FalconAndroid.Resource.Id).GetFields().FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue() == t.Id)?.Name ?? "";
 					if (text.Length > 0) items.Add(new Item { Line = (t is EditText ? "Field: " : "") + text, Depth = depth, Names = { text }, Tap = own });
 					return;
 				case ListView list:
@@ -110,10 +112,10 @@ namespace DeviceStandIn
 					return;
 				case SwipeLayout s:
 					View(items, s.SurfaceView, depth, click);
-					if (s.OpenView != null) { int before = items.Count; View(items, s.OpenView, depth + 1, null); for (int i = before; i < items.Count; i++) if (items[i].Line != null) items[i].Line = "<" + items[i].Line + ">"; }
+					if (s.OpenView != null) { int before = items.Count; View(items, s.OpenView, depth + 1, null, true); for (int i = before; i < items.Count; i++) if (items[i].Line != null) items[i].Line = "<" + items[i].Line + ">"; }
 					return;
 				case ViewGroup g:
-					for (int i = 0; i < g.ChildCount; i++) View(items, g.GetChildAt(i), depth, () => { if (!g.PerformClick()) click?.Invoke(); });
+					for (int i = 0; i < g.ChildCount; i++) View(items, g.GetChildAt(i), depth, () => { if (!g.PerformClick()) click?.Invoke(); }, icons);
 					return;
 			}
 		}
