@@ -24,6 +24,13 @@ namespace DeviceStandIn
 			Android.Content.Context.OtherAppStarted += intent =>
 			{
 				UiThread.Say("[other app] " + (intent.Action == Android.Content.Intent.ActionView ? "browser opened " + intent.Data : intent.Action + " " + intent.Extras?.GetString(Android.Content.Intent.ExtraTitle)));
+				// What is shared (through the chooser): its text, or the file it names.
+				var values = typeof(Android.OS.Bundle).GetField("Values", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				var target = intent.Extras is Android.OS.Bundle b && values.GetValue(b) is Dictionary<string, object> v && v.TryGetValue(Android.Content.Intent.ExtraIntent, out var t) ? (Android.Content.Intent)t : intent;
+				var file = target.Extras?.GetString(Android.Content.Intent.ExtraStream);
+				var shared = file != null ? new Uri(file).LocalPath : null;
+				foreach (var line in (shared != null && File.Exists(shared) ? "file " + shared + "\n" + File.ReadAllText(shared) : target.Extras?.GetString(Android.Content.Intent.ExtraText) ?? "").Split('\n'))
+					if (line.Trim().Length > 0) UiThread.Say("  " + line.TrimEnd());
 			};
 			HeadlessPlatform.Popups = () => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
 			Screen.Native = Native;

@@ -15,6 +15,7 @@ namespace DeviceStandIn
 	{
 		static string shown;
 		static int heard;
+		static Android.Content.ClipData copied;
 
 		static Server.Host server;
 
@@ -87,6 +88,9 @@ namespace DeviceStandIn
 			// Sounds played since the last screen are heard first.
 			var played = Android.Media.SoundPool.Played;
 			for (; heard < played.Count; heard++) UiThread.Say("[sound] " + played[heard]);
+			// So is what the app put on the clipboard.
+			var clip = ((Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService)).PrimaryClip;
+			if (clip != copied && (copied = clip) != null) UiThread.Say("[clipboard] " + clip.GetItemAt(0).CoerceToText(null).TrimEnd().Replace("\n", "\n  "));
 			var text = Screen.Print();
 			// Printing finds web views with pages to load: they load before the screen shows.
 			if (Web.Loading > 0) { UiThread.Settle(); text = Screen.Print(); }
