@@ -93,7 +93,7 @@ namespace DeviceStandIn
 			for (; heard < played.Count; heard++) UiThread.Say("[sound] " + played[heard]);
 			// So is what the app put on the clipboard.
 			var clip = ((Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService)).PrimaryClip;
-			if (clip != copied && (copied = clip) != null) UiThread.Say("[clipboard] " + clip.GetItemAt(0).CoerceToText(null).TrimEnd().Replace("\n", "\n  "));
+			if (clip != copied && (copied = clip) != null) UiThread.Say("[clipboard] " + string.Join("\n", clip.GetItemAt(0).CoerceToText(null).TrimEnd().Split('\n').Select((l, i) => i == 0 || l.Trim().Length == 0 ? l.TrimEnd() : "  " + l.TrimEnd())));
 			var text = Screen.Print();
 			// Printing finds web views with pages to load: they load before the screen shows.
 			if (Web.Loading > 0) { UiThread.Settle(); text = Screen.Print(); }

@@ -129,10 +129,11 @@ namespace DeviceStandIn
 					var text = Plain(l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text);
 					if (string.IsNullOrWhiteSpace(text))
 					{
-						// An icon button (NControl) shows as its AutomationId.
+						// An icon that takes taps shows as its AutomationId, or its icon button's (NControl).
 						Element named = l;
-						while (named != null && !(named is NControl.Abstractions.NControlView && !string.IsNullOrEmpty(named.AutomationId))) named = named.Parent;
-						if (named != null && !string.IsNullOrEmpty(l.Text)) Add("[" + named.AutomationId + "]", depth).Tap = Tapper(l);
+						while (named != null && (string.IsNullOrEmpty(named.AutomationId) || named != l && !(named is NControl.Abstractions.NControlView))) named = named.Parent;
+						var icon = string.IsNullOrEmpty(l.Text) ? null : Tapper(l);
+						if (named != null && icon != null) Add("[" + named.AutomationId + "]", depth).Tap = icon;
 						return;
 					}
 					Add(text, depth).Tap = Tapper(l);

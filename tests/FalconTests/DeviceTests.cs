@@ -46,7 +46,7 @@ namespace FalconTests
             var second = DeviceRun.Run(data, "quit");
             Assert.DoesNotContain(".sqlite -> 200", second);
             // The app comes back on the tab it was left on.
-            Assert.Contains("== ElreFen ==\n      Collection\n        Create New List", second);
+            Assert.Contains("== ElreFen ==\n      Collection\n        [collectionButtonEllipsis]\n        Create New List", second);
         }
     }
 }

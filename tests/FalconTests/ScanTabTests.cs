@@ -1,0 +1,98 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace FalconTests
+{
+    public class ScanTabTests
+    {
+        // The screen printed after the n-th (from 1) of a run's touches, up to the next touch.
+        static string After(string screen, string touch, int n = 1)
+        {
+            int start = -1;
+            for (int i = 0; i < n; i++) start = screen.IndexOf("> " + touch + "\n", start + 1, StringComparison.Ordinal);
+            Assert.True(start >= 0, "no touch " + touch);
+            int end = screen.IndexOf("\n> ", start + 1, StringComparison.Ordinal);
+            return screen.Substring(start, (end < 0 ? screen.Length : end) - start);
+        }
+
+        /// <summary>Job 2 (and the scan coach of job 15): the camera adds a card with its price, with a sound and a box
+        /// on the overlay; showing it again raises its quantity; a picture of no card adds nothing; the first-scan
+        /// coach shows on the first start only.</summary>
+        [Fact]
+        public void CameraAddsTheCardWithItsPriceAndShowingItAgainRaisesItsQuantity()
+        {
+            var data = DeviceRun.NewData();
+            var screen = DeviceRun.Run(data, "tap coachButtonClose", "camera nocard", "wait 500", "camera 1001", "wait 500",
+                "tap coachButtonClose", "wait 300", "camera nocard", "wait 500", "camera 1001", "wait 500", "tap coachButtonClose", "wait 301", "quit");
+
+            Assert.Contains("To scan, place a card on plain paper within the frame.", screen);
+            Assert.Contains("Ready to scan!", After(screen, "wait 500"));
+            Assert.Contains("GET /v1.39.0/pricing/sku/5001 -> 200", After(screen, "camera 1001"));
+            // The scan sound, then the price tier's ($4.50 is low).
+            Assert.Contains("[sound] pickup9\n[sound] pickup2\n", screen);
+            Assert.Contains("Great! Tap the card name", screen);
+            var once = After(screen, "wait 300");
+            Assert.Contains("1 card:\n$4.50", once);
+            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", once);
+            // The overlay draws the reticle and the card's blue box.
+            Assert.Contains("(RectangleOverlay: lines 8 #FFA9A9A9, 8 #FFFFFFFF, 4 #FF0000FF)", once);
+            Assert.Contains("- 1x | Ember Drake", After(screen, "wait 500", 3));
+            Assert.Contains("(RectangleOverlay: lines 8 #FFA9A9A9, 8 #FFFFFFFF)\n", After(screen, "wait 500", 3));
+            Assert.Contains("- 2x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", After(screen, "wait 301"));
+
+            var again = DeviceRun.Run(data, "wait 300", "quit");
+            Assert.DoesNotContain("To scan, place a card", again);
+            Assert.Contains("- 2x | Ember Drake", again);
+        }
+
+        /// <summary>Job 3: the Scan list by hand: swipe buttons, sorts, the list menu's exports and sends, clear.</summary>
+        [Fact]
+        public void ScanListSwipeSortExportSendAndClear()
+        {
+            var screen = DeviceRun.Run(DeviceRun.NewData(), "tap coachButtonClose",
+                "camera 1001", "wait 500", "tap coachButtonClose", "camera 1002", "wait 500", "tap coachButtonClose", "camera 1003", "wait 500", "tap coachButtonClose",
+                "tap cardlistButtonSort", "tap Price (High to Low)", "tap cardlistButtonSort", "tap Reverse Order",
+                "tap cardlistButtonSort", "tap Set", "tap cardlistButtonSort", "tap Name",
+                "swipe Ember Drake right", "tap +1", "tap coachButtonClose", "tap +4", "swipe Ember Drake left", "tap -1",
+                "swipe Frost Warden left", "tap swipe_button_4",
+                "tap scanButtonEllipsis", "tap Copy to Clipboard", "tap OK", "tap scanButtonEllipsis", "tap Share with App",
+                "tap You", "tap Settings", "type Clipboard Export CSV", "back", "tap Log In", "go /login?user=sam@cards.test&password=sellerpass",
+                "tap Scan", "tap scanButtonEllipsis", "tap Copy to Clipboard", "tap OK",
+                "tap scanButtonEllipsis", "tap Send to Seller Inventory", "tap OK",
+                "tap scanButtonEllipsis", "tap Send to Trade-In", "wait 3000", "tap webpopupButtonClose",
+                "tap scanButtonEllipsis", "tap Save to Collection", "type Enter a name Binder", "tap Create",
+                "tap Scan", "tap scanButtonClearList", "tap Clear", "quit");
+
+            string Rows(string touch) => string.Join(",", After(screen, touch).Split('\n')
+                .Where(l => l.Contains(" | ")).Select(l => l.Split(" | ")[1]));
+            Assert.Equal("Abyss Knight,Ember Drake,Frost Warden", Rows("tap Price (High to Low)"));
+            Assert.Equal("Frost Warden,Ember Drake,Abyss Knight", Rows("tap Reverse Order"));
+            Assert.Equal("Ember Drake,Abyss Knight,Frost Warden", Rows("tap Set"));
+            Assert.Equal("Abyss Knight,Ember Drake,Frost Warden", Rows("tap Name"));
+
+            Assert.Contains("- 2x | Ember Drake", After(screen, "tap +1"));
+            // +4 rounds up to the next multiple of four.
+            Assert.Contains("- 4x | Ember Drake", After(screen, "tap +4"));
+            Assert.Contains("- 3x | Ember Drake", After(screen, "tap -1"));
+            Assert.Contains("| <-1> | <swipe_button_4>", After(screen, "swipe Frost Warden left"));
+            Assert.DoesNotContain("Frost Warden", After(screen, "tap swipe_button_4"));
+            Assert.Contains("4 cards:\n$33.49", After(screen, "tap swipe_button_4"));
+
+            Assert.Contains("[clipboard] 4 cards\n\n  1 Abyss Knight [LOA]\n  3 Ember Drake [DOE]\n", After(screen, "tap Copy to Clipboard"));
+            Assert.Contains("[other app] android.intent.action.CHOOSER Share via\n  4 cards\n  1 Abyss Knight [LOA]\n  3 Ember Drake [DOE]\n", After(screen, "tap Share with App"));
+            Assert.Contains("[clipboard] Quantity,Name,", After(screen, "tap Copy to Clipboard", 2));
+            Assert.Contains("  3,Ember Drake,Ember Drake,Dawn of Embers,", After(screen, "tap Copy to Clipboard", 2));
+            var sent = After(screen, "tap Send to Seller Inventory");
+            Assert.Contains("POST /v1.39.0/inventory/productLists", sent);
+            Assert.Contains("4 cards were sent to your store's inventory.", sent);
+            Assert.Contains("GET /buylist -> 200", After(screen, "wait 3000"));
+            Assert.Contains("  Trade-In\n", After(screen, "wait 3000"));
+            var saved = After(screen, "tap Create");
+            Assert.Contains("- Binder", saved);
+            Assert.Contains("- 3x | Ember Drake", saved);
+            Assert.Contains("Remove all cards from this list?", After(screen, "tap scanButtonClearList"));
+            Assert.Contains("Ready to scan!", After(screen, "tap Clear"));
+        }
+    }
+}
