@@ -29,8 +29,8 @@ namespace FalconTests
             Assert.Contains("To scan, place a card on plain paper within the frame.", screen);
             Assert.Contains("Ready to scan!", After(screen, "wait 500"));
             Assert.Contains("GET /v1.39.0/pricing/sku/5001 -> 200", After(screen, "camera 1001"));
-            // The scan sound, then the price tier's ($4.50 is low).
-            Assert.Contains("[sound] pickup9\n[sound] pickup2\n", screen);
+            // The scan sound, then the price tier's once the price comes ($4.50 is low).
+            Assert.InRange(screen.IndexOf("[sound] pickup2\n"), screen.IndexOf("[sound] pickup9\n") + 1, screen.IndexOf("> tap coachButtonClose", screen.IndexOf("> camera 1001")));
             Assert.Contains("Great! Tap the card name", screen);
             var once = After(screen, "wait 300");
             Assert.Contains("1 card:\n$4.50", once);
@@ -62,9 +62,9 @@ namespace FalconTests
                 "tap scanButtonEllipsis", "tap Send to Seller Inventory", "tap OK",
                 "tap scanButtonEllipsis", "tap Send to Trade-In", "wait 3000", "tap webpopupButtonClose",
                 "tap scanButtonEllipsis", "tap Save to Collection", "type Enter a name Binder", "tap Create",
-                "tap Scan", "tap scanButtonClearList", "tap Clear", "quit");
+                "tap Scan", "swipe Abyss Knight left", "tap -1", "tap scanButtonClearList", "tap Clear", "quit");
 
-            string Rows(string touch) => string.Join(",", After(screen, touch).Split('\n')
+            string Rows(string touch, int n = 1) => string.Join(",", After(screen, touch, n).Split('\n')
                 .Where(l => l.Contains(" | ")).Select(l => l.Split(" | ")[1]));
             Assert.Equal("Abyss Knight,Ember Drake,Frost Warden", Rows("tap Price (High to Low)"));
             Assert.Equal("Frost Warden,Ember Drake,Abyss Knight", Rows("tap Reverse Order"));
@@ -91,6 +91,8 @@ namespace FalconTests
             var saved = After(screen, "tap Create");
             Assert.Contains("- Binder", saved);
             Assert.Contains("- 3x | Ember Drake", saved);
+            // -1 on the last copy takes the card off the list.
+            Assert.Equal("Ember Drake", Rows("tap -1", 2));
             Assert.Contains("Remove all cards from this list?", After(screen, "tap scanButtonClearList"));
             Assert.Contains("Ready to scan!", After(screen, "tap Clear"));
         }
