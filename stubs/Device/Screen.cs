@@ -16,6 +16,7 @@ namespace DeviceStandIn
 		public string Line;
 		public int Depth;
 		public List<string> Names = new List<string>();
+		public bool Below;
 		public Action Tap;
 		public Action<string> Type;
 		public Action<bool> Swipe;
@@ -54,10 +55,21 @@ namespace DeviceStandIn
 				return items;
 			}
 			var pages = HeadlessPlatform.Visible();
-			var popup = HeadlessPlatform.Popups().LastOrDefault();
-			if (popup != null) pages = new List<Page> { popup };
+			var popup = HeadlessPlatform.Popups().LastOrDefault() as Rg.Plugins.Popup.Pages.PopupPage;
 			foreach (var page in pages)
 			{
+				// What lies under the top popup: a touch there lands on its background, which may
+				// close it and may let the touch through.
+				if (page == popup)
+					foreach (var below in items)
+					{
+						below.Below = true;
+						var tap = below.Tap;
+						if (tap != null && (popup.CloseWhenBackgroundIsClicked || popup.BackgroundInputTransparent))
+							below.Tap = () => { if (popup.CloseWhenBackgroundIsClicked) Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(popup); if (popup.BackgroundInputTransparent) tap(); };
+						else below.Tap = null;
+						if (!popup.BackgroundInputTransparent) { below.Type = null; below.Swipe = null; }
+					}
 				if (page is TabbedPage tabs)
 				{
 					var line = Add("Tabs: " + string.Join("  ", tabs.Children.Select(c => c == tabs.CurrentPage ? "[" + c.Title + "]" : c.Title)), 0);
@@ -78,7 +90,7 @@ namespace DeviceStandIn
 		public static string Print() => string.Join("\n", Build().Where(i => !string.IsNullOrWhiteSpace(i.Line)).Select(i => new string(' ', i.Depth * 2) + i.Line));
 
 		// Icon font glyphs (private use characters) show as nothing.
-		public static string Plain(string text) => new string((text ?? "").Where(c => c < '\uE000' || c > '\uF8FF').ToArray()).Trim();
+		public static string Plain(string text) => new string((text ?? "").Where(c => c < '\uE000' || c > '\uF8FF').Select(c => c == '\n' ? ' ' : c).ToArray()).Trim();
 
 		static Item Add(string line, int depth, params string[] names)
 		{
@@ -119,8 +131,9 @@ namespace DeviceStandIn
 					double k = Device.Info.ScalingFactor;
 					renderer.View.Layout((int)(b.X * k), (int)(b.Y * k), (int)(b.Right * k), (int)(b.Bottom * k));
 				}
+				// Text, fields and pickers print as the Forms views they are; the rest as native views.
 				int before = items.Count;
-				Native(items, renderer, depth, Tapper(view));
+				if (!(view is Label || view is InputView || view is Picker)) Native(items, renderer, depth, Tapper(view));
 				if (items.Count > before) return;
 			}
 			switch (e)
@@ -129,11 +142,11 @@ namespace DeviceStandIn
 					var text = Plain(l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text);
 					if (string.IsNullOrWhiteSpace(text))
 					{
-						// An icon that takes taps shows as its AutomationId, or its icon button's (NControl).
-						Element named = l;
-						while (named != null && (string.IsNullOrEmpty(named.AutomationId) || named != l && !(named is NControl.Abstractions.NControlView))) named = named.Parent;
+						// An icon that takes taps shows as the AutomationId of its nearest named view.
 						var icon = string.IsNullOrEmpty(l.Text) ? null : Tapper(l);
-						if (named != null && icon != null) Add("[" + named.AutomationId + "]", depth).Tap = icon;
+						Element named = l;
+						while (named != null && string.IsNullOrEmpty(named.AutomationId)) named = named.Parent;
+						if (icon != null && named != null) Add("[" + named.AutomationId + "]", depth).Tap = icon;
 						return;
 					}
 					Add(text, depth).Tap = Tapper(l);
@@ -181,12 +194,6 @@ namespace DeviceStandIn
 					return;
 				case ProgressBar pb:
 					Add("Progress " + Math.Round(pb.Progress * 100) + "%", depth);
-					return;
-				case NControl.Abstractions.NControlView nc when nc.Content == null:
-					// A drawn view shows the lines it drew last, counted by colour; one with no size yet covers the screen.
-					if (nc.Width <= 0) nc.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
-					var drawn = nc.Drawing?.Ops.Where(o => o.StartsWith("line ")).GroupBy(o => o.Split(' ')[2]).Select(g => g.Count() + " " + g.Key).ToList();
-					if (drawn?.Count > 0) Add("(" + nc.GetType().Name + ": lines " + string.Join(", ", drawn) + ")", depth);
 					return;
 				case WebView wv:
 					Web.Show(wv, items, depth);
