@@ -195,6 +195,12 @@ namespace DeviceStandIn
 				case ProgressBar pb:
 					Add("Progress " + Math.Round(pb.Progress * 100) + "%", depth);
 					return;
+				case NControl.Abstractions.NControlView nc when nc.Content == null:
+					// A drawn view shows the lines it drew last, counted by colour; one with no size yet covers the screen.
+					if (nc.Width <= 0) nc.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+					var drawn = nc.Drawing?.Ops.Where(o => o.StartsWith("line ")).GroupBy(o => o.Split(' ')[2]).Select(g => g.Count() + " " + g.Key).ToList();
+					if (drawn?.Count > 0) Add("(" + nc.GetType().Name + ": lines " + string.Join(", ", drawn) + ")", depth);
+					return;
 				case WebView wv:
 					Web.Show(wv, items, depth);
 					return;

@@ -33,7 +33,7 @@ namespace FalconTests
             Assert.InRange(screen.IndexOf("[sound] pickup2\n"), screen.IndexOf("[sound] pickup9\n") + 1, screen.IndexOf("> tap coachButtonClose", screen.IndexOf("> camera 1001")));
             Assert.Contains("Great! Tap the card name", screen);
             var once = After(screen, "wait 300");
-            Assert.Contains("1 card:\n$4.50", once);
+            Assert.Contains("1 card: $4.50", once);
             Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", once);
             // The overlay draws the reticle and the card's blue box.
             Assert.Contains("(RectangleOverlay: lines 8 #FFA9A9A9, 8 #FFFFFFFF, 4 #FF0000FF)", once);
@@ -77,7 +77,7 @@ namespace FalconTests
             Assert.Contains("- 3x | Ember Drake", After(screen, "tap -1"));
             Assert.Contains("| <-1> | <swipe_button_4>", After(screen, "swipe Frost Warden left"));
             Assert.DoesNotContain("Frost Warden", After(screen, "tap swipe_button_4"));
-            Assert.Contains("4 cards:\n$33.49", After(screen, "tap swipe_button_4"));
+            Assert.Contains("4 cards: $33.49", After(screen, "tap swipe_button_4"));
 
             Assert.Contains("[clipboard] 4 cards\n\n  1 Abyss Knight [LOA]\n  3 Ember Drake [DOE]\n", After(screen, "tap Copy to Clipboard"));
             Assert.Contains("[other app] android.intent.action.CHOOSER Share via\n  4 cards\n  1 Abyss Knight [LOA]\n  3 Ember Drake [DOE]\n", After(screen, "tap Share with App"));
@@ -86,8 +86,10 @@ namespace FalconTests
             var sent = After(screen, "tap Send to Seller Inventory");
             Assert.Contains("POST /v1.39.0/inventory/productLists", sent);
             Assert.Contains("4 cards were sent to your store's inventory.", sent);
-            Assert.Contains("GET /buylist -> 200", After(screen, "wait 3000"));
-            Assert.Contains("  Trade-In\n", After(screen, "wait 3000"));
+            // The trade-in page opens signed in (the cards go in through the page's script, which the device does not run).
+            var trade = After(screen, "tap Send to Trade-In") + After(screen, "wait 3000");
+            Assert.Contains("GET /buylist -> 200", trade);
+            Assert.Contains("Signed in as sam@cards.test.", trade);
             var saved = After(screen, "tap Create");
             Assert.Contains("- Binder", saved);
             Assert.Contains("- 3x | Ember Drake", saved);
