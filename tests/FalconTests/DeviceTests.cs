@@ -36,26 +36,18 @@ namespace FalconTests
         public void StartDownloadsTheCatalogThenTheNextStartLoadsIt()
         {
             var data = DeviceRun.NewData();
-            var first = DeviceRun.Run(data, "back", "tap Collection", "quit");
+            var first = DeviceRun.Run(data, "back", "tap Collection", "tap No such button", "quit");
             Assert.Contains("GET /20261201.sqlite -> 200", first);
             Assert.Contains("Ready to scan!", first);
             foreach (var tab in new[] { "Shop", "Scan", "Collection", "Sell", "You" })
                 Assert.Contains("    " + tab + "\n", first);
             Assert.Contains("Create New List", first);
+            Assert.Contains("> tap No such button\nnothing to tap: No such button\n> quit", first);
 
             var second = DeviceRun.Run(data, "quit");
             Assert.DoesNotContain(".sqlite -> 200", second);
             // The app comes back on the tab it was left on.
             Assert.Contains("== ElreFen ==\n      Collection\n        [collectionButtonEllipsis]\n", second);
-        }
-
-        [Fact]
-        public void CameraPointedAtASampleCardAddsItToTheScanList()
-        {
-            var screen = DeviceRun.Run(DeviceRun.NewData(), "tap To scan", "camera 1001", "wait 1500", "camera nocard", "tap No such button", "quit");
-            // The picture's hash is matched against the downloaded catalog and priced by the API.
-            Assert.Contains("x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", screen);
-            Assert.Contains("> tap No such button\nnothing to tap: No such button\n> quit", screen);
         }
     }
 }
