@@ -24,6 +24,13 @@ namespace DeviceStandIn
 			Android.Content.Context.OtherAppStarted += intent =>
 			{
 				UiThread.Say("[other app] " + (intent.Action == Android.Content.Intent.ActionView ? "browser opened " + intent.Data : intent.Action + " " + intent.Extras?.GetString(Android.Content.Intent.ExtraTitle)));
+				// What is shared (through the chooser): its text, or the file it names.
+				var values = typeof(Android.OS.Bundle).GetField("Values", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				var target = intent.Extras is Android.OS.Bundle b && values.GetValue(b) is Dictionary<string, object> v && v.TryGetValue(Android.Content.Intent.ExtraIntent, out var t) ? (Android.Content.Intent)t : intent;
+				var file = target.Extras?.GetString(Android.Content.Intent.ExtraStream);
+				var shared = file != null ? new Uri(file).LocalPath : null;
+				foreach (var line in (shared != null && File.Exists(shared) ? "file " + shared + "\n" + File.ReadAllText(shared) : target.Extras?.GetString(Android.Content.Intent.ExtraText) ?? "").Split('\n'))
+					if (line.Trim().Length > 0) UiThread.Say("  " + line.TrimEnd());
 			};
 			HeadlessPlatform.Popups = () => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
 			Screen.Native = Native;
@@ -87,7 +94,7 @@ namespace DeviceStandIn
 			if (renderer is IVisualElementRenderer r) View(items, r.View, depth, tap);
 		}
 
-		static void View(List<Item> items, View view, int depth, Action click)
+		static void View(List<Item> items, View view, int depth, Action click, bool icons = false)
 		{
 			if (view == null || view.Visibility != ViewStates.Visible) return;
 			Action own = () => { if (!view.PerformClick()) click?.Invoke(); };
@@ -95,6 +102,8 @@ namespace DeviceStandIn
 			{
 				case TextView t:
 					var text = Screen.Plain(t.Text);
+					// An icon among a row's swipe buttons shows as the name of its view id.
+					if (text.Length == 0 && icons && !string.IsNullOrEmpty(t.Text)) text = typeof(FalconAndroid.Resource.Id).GetFields().FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue() == t.Id)?.Name ?? "";
 					if (text.Length > 0) items.Add(new Item { Line = (t is EditText ? "Field: " : "") + text, Depth = depth, Names = { text }, Tap = own });
 					return;
 				case ListView list:
@@ -114,10 +123,10 @@ namespace DeviceStandIn
 					return;
 				case SwipeLayout s:
 					View(items, s.SurfaceView, depth, click);
-					if (s.OpenView != null) { int before = items.Count; View(items, s.OpenView, depth + 1, null); for (int i = before; i < items.Count; i++) if (items[i].Line != null) items[i].Line = "<" + items[i].Line + ">"; }
+					if (s.OpenView != null) { int before = items.Count; View(items, s.OpenView, depth + 1, null, true); for (int i = before; i < items.Count; i++) if (items[i].Line != null) items[i].Line = "<" + items[i].Line + ">"; }
 					return;
 				case ViewGroup g:
-					for (int i = 0; i < g.ChildCount; i++) View(items, g.GetChildAt(i), depth, () => { if (!g.PerformClick()) click?.Invoke(); });
+					for (int i = 0; i < g.ChildCount; i++) View(items, g.GetChildAt(i), depth, () => { if (!g.PerformClick()) click?.Invoke(); }, icons);
 					return;
 			}
 		}
