@@ -57,7 +57,7 @@ namespace FalconTests
                 "tap photoListoImage", "tap Retake", "pick " + photo, "tap Done",
                 "tap Title", "type editorpopupEntryText Ember Drake, LP", "tap Description", "type editorpopupEntryText Clean corners.",
                 "type Market 300", "tap Publish Your Listing", "back", "type Market 12.50", "tap Publish Your Listing",
-                "tap Copy Link", "back", "tap View in Shop", "back", "quit"));
+                "tap Copy Link", "back", "tap View in Shop", "back", "tap Sell", "quit"));
             Assert.Contains("Tides of Frost, Mythic Rare\n    - Confirm", screen);
             Assert.Contains("- Ember Drake | Arcane: Dawn of Embers\n      - Ember Drake | Arcane: Tides of Frost", screen);
             Assert.Contains("SELECT YOUR LANGUAGE", screen);
@@ -70,6 +70,8 @@ namespace FalconTests
             Assert.Contains("Success!\n    (FallbackImage)\n    Ember Drake, LP\n    $12.50\n    Clean corners.", screen);
             Assert.Contains("A link to this item has been copied to the clipboard.", screen);
             Assert.Contains("$12.50, 1 available, sold by Sam's Card Corner", screen);
+            // The store now holds a third product.
+            Assert.EndsWith("Marketplace Overview\n          2\n          3\n", screen.Substring(0, screen.LastIndexOf("          Ready to Ship")));
         }
 
         [Fact]
