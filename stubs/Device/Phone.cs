@@ -156,6 +156,11 @@ namespace DeviceStandIn
 					else Android.App.Activity.Stack.LastOrDefault()?.OnBackPressed();
 					if (Android.App.Activity.Stack.Count == 0) { UiThread.Say("[launcher] the app closed"); UiThread.QuitRequested = true; }
 					return null;
+				case "server":
+					// The server side moves on: publish puts out a newer catalog version.
+					if (rest != "publish") return "no such server action: " + rest;
+					UiThread.Say("[server] published catalog version " + server.Publish());
+					return null;
 				default:
 					return Hardware.Do(word, rest);
 			}

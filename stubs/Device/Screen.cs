@@ -143,7 +143,7 @@ namespace DeviceStandIn
 				case Picker p:
 					var names = p.Items.ToList();
 					var pi = Add((p.Title ?? lastLabel ?? "Picker") + ": " + (p.SelectedIndex >= 0 && p.SelectedIndex < names.Count ? names[p.SelectedIndex] : "") + " v", depth, p.Title, p.AutomationId, lastLabel);
-					pi.Type = t => { int i = names.FindIndex(n => string.Equals(n, t, StringComparison.OrdinalIgnoreCase)); if (i < 0) throw new ArgumentException("no choice " + t); p.SelectedIndex = i; };
+					pi.Type = t => { int i = names.FindIndex(n => string.Equals(n, t, StringComparison.OrdinalIgnoreCase)); if (i < 0) UiThread.Say("no choice " + t); else p.SelectedIndex = i; };
 					pi.Tap = () => Choose(p.Title, names, i => p.SelectedIndex = i);
 					return;
 				case DatePicker dp:
@@ -218,7 +218,8 @@ namespace DeviceStandIn
 			var row = Add(mark + string.Join(" | ", inner.Where(i => !string.IsNullOrEmpty(i.Line)).Select(i => i.Line)), depth, inner.SelectMany(i => i.Names).ToArray());
 			row.Tap = tap;
 			if (actions?.Count > 0) row.Swipe = left => Choose("Actions", actions.Select(a => a.Text).ToList(), i => ((IMenuItemController)actions[i]).Activate());
-			foreach (var i in inner.Where(i => i.Tap != null || i.Type != null)) { i.Line = null; i.Depth = depth + 1; items.Add(i); }
+			// The views in a row that take touches come first: a touch on them reaches them, not the row.
+			foreach (var i in inner.Where(i => i.Tap != null || i.Type != null)) { i.Line = null; i.Depth = depth + 1; items.Insert(items.Count - 1, i); }
 		}
 
 		static void Rows(ListView lv, int depth)
