@@ -1,0 +1,76 @@
+using System.Linq;
+using Xunit;
+
+namespace FalconTests
+{
+    public class SettingsTests
+    {
+        // What the screen showed after the touch (its last time), up to the next touch.
+        static string After(string output, string touch)
+        {
+            int at = output.LastIndexOf("> " + touch + "\n");
+            Assert.True(at >= 0, "no touch " + touch);
+            int next = output.IndexOf("\n> ", at + 1);
+            return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
+        }
+
+        [Fact]
+        public void SettingsChangePricesAndScanningAndANewerCatalogIsAppliedOnRestart()
+        {
+            var output = DeviceRun.Run(DeviceRun.NewData(), "back", "camera 1001", "wait 1500", "back", "tap You", "tap Settings",
+                "type Prices Marketplace Low", "type settingsSliderVerificationLevel 1", "tap Play Sounds", "tap Show Scanning Guideline",
+                "tap Plain Text Output Settings", "tap Include Price", "back", "tap CSV Output Settings", "back",
+                "tap Download Updates Automatically", "tap Always", "tap Check for Database Update", "tap OK",
+                "server publish", "tap Check for Database Update", "tap Restart", "back",
+                "tap Settings", "tap Check for Database Update", "tap OK", "back", "tap Scan", "back", "quit");
+            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", output.Substring(0, output.IndexOf("> tap You")));
+            var settings = After(output, "tap Always");
+            Assert.Contains("Prices: Marketplace Low v", settings);
+            Assert.Contains("Play Sounds: off", settings);
+            Assert.Contains("Show Scanning Guideline: off", settings);
+            Assert.Contains("Slider 5: 1 | The fastest scan setting", settings);
+            Assert.Contains("Download Updates Automatically: Always v", settings);
+            Assert.Contains("- Include Price: on", After(output, "tap Include Price"));
+            Assert.Contains("- Include Price Each: off", After(output, "tap CSV Output Settings"));
+            // Before the server has a newer catalog there is nothing to fetch.
+            Assert.Contains("The card database is up-to-date.", output.Substring(0, output.IndexOf("> server publish")));
+            var check = output.Substring(output.IndexOf("> server publish"), output.IndexOf("> tap Restart") - output.IndexOf("> server publish"));
+            Assert.Contains("GET /20261202.sqlite -> 200", check);
+            Assert.Contains("A card database update is ready! Restart app to apply it now?", check);
+            // After the restart the loaded catalog is the newer one, and the settings were kept.
+            Assert.Contains("The card database is up-to-date.", After(output, "tap Check for Database Update"));
+            Assert.Contains("Prices: Marketplace Low v", After(output, "tap Settings"));
+            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $3.10", After(output, "back"));
+        }
+
+        [Fact]
+        public void TestingSettingsOpenAtLevelFiveAndAddCardsResetOnboardingCopyTheLogAndRedownload()
+        {
+            var data = DeviceRun.NewData();
+            var taps = Enumerable.Repeat("tap Double-checks", 10).Concat(new[] { "type settingsSliderVerificationLevel 4" })
+                .Concat(Enumerable.Repeat("tap The slowest", 10));
+            var first = DeviceRun.Run(data, new[] { "back", "tap You", "tap Settings" }.Concat(taps).Concat(new[] {
+                "tap Testing Settings", "type Add random cards 3", "tap Add random cards to Scan tab list", "tap OK",
+                "type Version v2.0.0", "tap Reset Onboarding", "tap OK", "tap Copy debug.log", "tap OK", "paste",
+                "tap Delete card database!", "tap Delete", "tap OK", "type Download DB Ver 20261201", "tap Download old database",
+                "tap Scan", "quit" }).ToArray());
+            // Ten taps at level 2 do nothing; at level 5 they open the testing section.
+            Assert.DoesNotContain("Testing Settings", After(first, "type settingsSliderVerificationLevel 4"));
+            Assert.Contains("# Testing\n  - Testing Settings", After(first, "tap The slowest"));
+            Assert.Contains("- Database Version | 20261201", After(first, "tap Testing Settings"));
+            Assert.Contains("3 random cards have been added to the Scan tab list, item count is now 3.", first);
+            Assert.Contains("[clipboard] ", After(first, "paste"));
+            Assert.Contains("|DEBUG|FalconUI.UI.AppLoaderPage|", After(first, "paste"));
+            Assert.Contains("The database has been deleted.", After(first, "tap Delete"));
+            Assert.Contains("GET /20261201.sqlite -> 200", After(first, "tap Download old database"));
+            // Onboarding shows again: the scan coach that was closed at the start.
+            Assert.Contains("To scan, place a card on plain paper within the frame.", After(first, "tap Scan"));
+
+            // The API version override takes effect on the next start; the random cards are in the Scan list.
+            var second = DeviceRun.Run(data, "back", "quit");
+            Assert.Contains("API v2.0.0", second);
+            Assert.Contains("GET /v2.0.0/pricing/sku/", second);
+            Assert.Contains("3 cards:", After(second, "back"));
+        }
+    }
+}
