@@ -46,7 +46,16 @@ namespace FalconTests
             var second = DeviceRun.Run(data, "quit");
             Assert.DoesNotContain(".sqlite -> 200", second);
             // The app comes back on the tab it was left on.
-            Assert.Contains("== ElreFen ==\n      Collection\n        Create New List", second);
+            Assert.Contains("== ElreFen ==\n      Collection\n        [collectionButtonEllipsis]\n", second);
+        }
+
+        [Fact]
+        public void CameraPointedAtASampleCardAddsItToTheScanList()
+        {
+            var screen = DeviceRun.Run(DeviceRun.NewData(), "tap To scan", "camera 1001", "wait 1500", "camera nocard", "tap No such button", "quit");
+            // The picture's hash is matched against the downloaded catalog and priced by the API.
+            Assert.Contains("x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", screen);
+            Assert.Contains("> tap No such button\nnothing to tap: No such button\n> quit", screen);
         }
     }
 }
