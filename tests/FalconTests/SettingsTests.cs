@@ -17,7 +17,7 @@ namespace FalconTests
         [Fact]
         public void SettingsChangePricesAndScanningAndANewerCatalogIsAppliedOnRestart()
         {
-            var output = DeviceRun.Run(DeviceRun.NewData(), "back", "camera 1001", "wait 1500", "back", "tap You", "tap Settings",
+            var output = DeviceRun.Run(DeviceRun.NewData(), "back", "camera 1001", "wait 1500", "camera nocard", "back", "tap You", "tap Settings",
                 "type Prices Marketplace Low", "type settingsSliderVerificationLevel 1", "tap Play Sounds", "tap Show Scanning Guideline",
                 "tap Plain Text Output Settings", "tap Include Price", "back", "tap CSV Output Settings", "back",
                 "tap Download Updates Automatically", "tap Always", "tap Check for Database Update", "tap OK",
