@@ -22,7 +22,8 @@ namespace FalconTests
                 "tap Plain Text Output Settings", "tap Include Price", "back", "tap CSV Output Settings", "back",
                 "tap Download Updates Automatically", "tap Always", "tap Check for Database Update", "tap OK",
                 "server publish", "tap Check for Database Update", "tap Restart", "back",
-                "tap Settings", "tap Check for Database Update", "tap OK", "back", "tap Scan", "back", "quit");
+                "tap Settings", "tap Check for Database Update", "tap OK", "back", "tap Scan", "back",
+                "tap scanButtonEllipsis", "tap Copy to Clipboard", "tap OK", "paste", "quit");
             Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", output.Substring(0, output.IndexOf("> tap You")));
             var settings = After(output, "tap Always");
             Assert.Contains("Prices: Marketplace Low v", settings);
@@ -41,6 +42,8 @@ namespace FalconTests
             Assert.Contains("The card database is up-to-date.", After(output, "tap Check for Database Update"));
             Assert.Contains("Prices: Marketplace Low v", After(output, "tap Settings"));
             Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $3.10", After(output, "back"));
+            // The plain text export carries the price the Plain Text page asked for.
+            Assert.Contains("1 Ember Drake [DOE] - $3.10", After(output, "paste"));
         }
 
         [Fact]
