@@ -162,9 +162,9 @@ namespace DeviceStandIn
 					if (Android.App.Activity.Stack.Count == 0) { UiThread.Say("[launcher] the app closed"); UiThread.QuitRequested = true; }
 					return null;
 				case "server":
-					// The server side moves on: publish puts out a newer catalog version.
-					if (rest != "publish") return "no such server action: " + rest;
-					UiThread.Say("[server] published catalog version " + server.Publish());
+					// The server side moves on: publish puts out a newer catalog version (changed by the SQL given after it).
+					if (rest.Split(' ')[0] != "publish") return "no such server action: " + rest;
+					UiThread.Say("[server] published catalog version " + server.Publish(rest.Length > 8 ? rest.Substring(8) : null));
 					return null;
 				default:
 					return Hardware.Do(word, rest);

@@ -21,7 +21,7 @@ namespace FalconTests
                 "type Prices Marketplace Low", "type settingsSliderVerificationLevel 1", "tap Play Sounds", "tap Show Scanning Guideline",
                 "tap Plain Text Output Settings", "tap Include Price", "back", "tap CSV Output Settings", "back",
                 "tap Download Updates Automatically", "tap Always", "tap Check for Database Update", "tap OK",
-                "server publish", "tap Check for Database Update", "tap Restart", "back",
+                "server publish update DBVersion set MinimumAppVersion = 999", "tap Check for Database Update", "tap OK", "server publish", "tap Check for Database Update", "tap Restart", "back",
                 "tap Settings", "tap Check for Database Update", "tap OK", "back", "tap Scan", "back",
                 "tap scanButtonEllipsis", "tap Copy to Clipboard", "tap OK", "paste", "quit");
             Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", output.Substring(0, output.IndexOf("> tap You")));
@@ -35,8 +35,12 @@ namespace FalconTests
             Assert.Contains("- Include Price Each: off", After(output, "tap CSV Output Settings"));
             // Before the server has a newer catalog there is nothing to fetch.
             Assert.Contains("The card database is up-to-date.", output.Substring(0, output.IndexOf("> server publish")));
-            var check = output.Substring(output.IndexOf("> server publish"), output.IndexOf("> tap Restart") - output.IndexOf("> server publish"));
-            Assert.Contains("GET /20261202.sqlite -> 200", check);
+            // A catalog for a newer app is not fetched.
+            int tooNew = output.IndexOf("> server publish update"), next = output.LastIndexOf("> server publish");
+            Assert.Contains("your ElreFen app is out of date", output.Substring(tooNew, next - tooNew));
+            var check = output.Substring(next, output.IndexOf("> tap Restart") - next);
+            Assert.DoesNotContain("GET /20261202.sqlite", output);
+            Assert.Contains("GET /20261203.sqlite -> 200", check);
             Assert.Contains("A card database update is ready! Restart app to apply it now?", check);
             // After the restart the loaded catalog is the newer one, and the settings were kept.
             Assert.Contains("The card database is up-to-date.", After(output, "tap Check for Database Update"));
