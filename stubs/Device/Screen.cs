@@ -31,6 +31,7 @@ namespace DeviceStandIn
 		static List<Item> items;
 		static HashSet<Android.Views.View> attached = new HashSet<Android.Views.View>(), seen = new HashSet<Android.Views.View>();
 		static string lastLabel;
+		static readonly HashSet<Picker> focusable = new HashSet<Picker>();
 
 		// The screen's lines; the native views of renderers that left the screen come off the window.
 		public static List<Item> Build()
@@ -172,6 +173,8 @@ namespace DeviceStandIn
 					var pi = Add((p.Title ?? lastLabel ?? "Picker") + ": " + (p.SelectedIndex >= 0 && p.SelectedIndex < names.Count ? names[p.SelectedIndex] : "") + " v", depth, p.Title, p.AutomationId, lastLabel);
 					pi.Type = t => { int i = names.FindIndex(n => string.Equals(n, t, StringComparison.OrdinalIgnoreCase)); if (i < 0) UiThread.Say("no choice " + t); else p.SelectedIndex = i; };
 					pi.Tap = () => Choose(p.Title, names, i => p.SelectedIndex = i);
+					// The app's Focus() on a picker opens its choices, as the phone's picker dialog does.
+					if (focusable.Add(p)) p.FocusChangeRequested += (s, a) => { if (a.Focus) { a.Result = true; Choose(p.Title, p.Items.ToList(), i => p.SelectedIndex = i); } };
 					return;
 				case DatePicker dp:
 					Add((lastLabel ?? "Date") + ": " + dp.Date.ToString(dp.Format), depth, lastLabel, dp.AutomationId).Type = t => dp.Date = DateTime.Parse(t);
@@ -194,6 +197,12 @@ namespace DeviceStandIn
 					return;
 				case ProgressBar pb:
 					Add("Progress " + Math.Round(pb.Progress * 100) + "%", depth);
+					return;
+				case NControl.Abstractions.NControlView nc when nc.Content == null:
+					// A drawn view shows the lines it drew last, counted by colour; one with no size yet covers the screen.
+					if (nc.Width <= 0) nc.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+					var drawn = nc.Drawing?.Ops.Where(o => o.StartsWith("line ")).GroupBy(o => o.Split(' ')[2]).Select(g => g.Count() + " " + g.Key).ToList();
+					if (drawn?.Count > 0) Add("(" + nc.GetType().Name + ": lines " + string.Join(", ", drawn) + ")", depth);
 					return;
 				case WebView wv:
 					Web.Show(wv, items, depth);
@@ -220,13 +229,14 @@ namespace DeviceStandIn
 			}
 			foreach (var child in ((IElementController)e).LogicalChildren) Walk(child, depth + (e is Layout && !(e is StackLayout) && !(e is Grid) ? 1 : 0));
 			if (e is View && !(e is Layout) && !(e is ContentView) && !(e is ScrollView) && ((IElementController)e).LogicalChildren.Count == 0 && !(e is Image) && !(e is BoxView))
-				Add("(" + e.GetType().Name + ")", depth);
+				Add("(" + e.GetType().Name + ")", depth, ((View)e).AutomationId).Tap = Tapper(e);
 		}
 
 		static void Choose(string title, List<string> names, Action<int> chosen)
 		{
-			var dialog = new Dialog { Title = title, Buttons = names.ToArray() };
-			dialog.Choose = b => { HeadlessPlatform.Dialogs.Remove(dialog); chosen(names.IndexOf(b)); };
+			// Cancel comes last, so back closes the choices without choosing, as on the phone.
+			var dialog = new Dialog { Title = title, Buttons = names.Append("Cancel").ToArray() };
+			dialog.Choose = b => { HeadlessPlatform.Dialogs.Remove(dialog); if (names.Contains(b)) chosen(names.IndexOf(b)); };
 			HeadlessPlatform.Dialogs.Add(dialog);
 		}
 
