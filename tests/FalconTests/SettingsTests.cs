@@ -23,7 +23,7 @@ namespace FalconTests
                 "tap Download Updates Automatically", "tap Always", "tap Check for Database Update", "tap OK",
                 "server publish update DBVersion set MinimumAppVersion = 999", "tap Check for Database Update", "tap OK", "server publish", "tap Check for Database Update", "tap Restart", "back",
                 "tap Settings", "tap Check for Database Update", "tap OK", "back", "tap Scan", "back",
-                "tap scanButtonEllipsis", "tap Copy to Clipboard", "tap OK", "paste", "quit");
+                "tap scanButtonEllipsis", "tap Copy to Clipboard", "tap OK", "camera 1002", "wait 1500", "quit");
             Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", output.Substring(0, output.IndexOf("> tap You")));
             var settings = After(output, "tap Always");
             Assert.Contains("Prices: Marketplace Low v", settings);
@@ -47,7 +47,12 @@ namespace FalconTests
             Assert.Contains("Prices: Marketplace Low v", After(output, "tap Settings"));
             Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $3.10", After(output, "back"));
             // The plain text export carries the price the Plain Text page asked for.
-            Assert.Contains("1 Ember Drake [DOE] - $3.10", After(output, "paste"));
+            Assert.Contains("1 Ember Drake [DOE] - $3.10", After(output, "tap Copy to Clipboard"));
+            // Sounds and the aiming reticle before they were turned off, and after: the card's blue box alone.
+            Assert.Contains("[sound] pickup", After(output, "camera 1001"));
+            Assert.Contains("(RectangleOverlay: lines 8 #FFA9A9A9, 8 #FFFFFFFF, 4 #FF0000FF)", After(output, "camera 1001"));
+            Assert.DoesNotContain("[sound]", After(output, "camera 1002"));
+            Assert.Contains("(RectangleOverlay: lines 4 #FF0000FF)", After(output, "camera 1002"));
         }
 
         [Fact]
@@ -58,7 +63,7 @@ namespace FalconTests
                 .Concat(Enumerable.Repeat("tap The slowest", 10));
             var first = DeviceRun.Run(data, new[] { "back", "tap You", "tap Settings" }.Concat(taps).Concat(new[] {
                 "tap Testing Settings", "type Add random cards 3", "tap Add random cards to Scan tab list", "tap OK",
-                "type Version v2.0.0", "tap Reset Onboarding", "tap OK", "tap Copy debug.log", "tap OK", "paste",
+                "type Version v2.0.0", "tap Reset Onboarding", "tap OK", "tap Copy debug.log", "tap OK",
                 "tap Delete card database!", "tap Delete", "tap OK", "type Download DB Ver 20261201", "tap Download old database",
                 "tap Scan", "quit" }).ToArray());
             // Ten taps at level 2 do nothing; at level 5 they open the testing section.
@@ -66,8 +71,8 @@ namespace FalconTests
             Assert.Contains("# Testing\n  - Testing Settings", After(first, "tap The slowest"));
             Assert.Contains("- Database Version | 20261201", After(first, "tap Testing Settings"));
             Assert.Contains("3 random cards have been added to the Scan tab list, item count is now 3.", first);
-            Assert.Contains("[clipboard] ", After(first, "paste"));
-            Assert.Contains("|DEBUG|FalconUI.UI.AppLoaderPage|", After(first, "paste"));
+            Assert.Contains("[clipboard] ", After(first, "tap Copy debug.log"));
+            Assert.Contains("|DEBUG|FalconUI.UI.AppLoaderPage|", After(first, "tap Copy debug.log"));
             Assert.Contains("The database has been deleted.", After(first, "tap Delete"));
             Assert.Contains("GET /20261201.sqlite -> 200", After(first, "tap Download old database"));
             // Onboarding shows again: the scan coach that was closed at the start.
