@@ -21,7 +21,8 @@ namespace FalconTests
                 "type Prices Marketplace Low", "type settingsSliderVerificationLevel 1", "tap Play Sounds", "tap Show Scanning Guideline",
                 "tap Plain Text Output Settings", "tap Include Price", "back", "tap CSV Output Settings", "back",
                 "tap Download Updates Automatically", "tap Always", "tap Check for Database Update", "tap OK",
-                "server publish update DBVersion set MinimumAppVersion = 999", "tap Check for Database Update", "tap OK", "server publish", "tap Check for Database Update", "tap Restart", "back",
+                "server publish update DBVersion set MinimumAppVersion = 999", "tap Check for Database Update", "tap OK",
+                "server publish", "tap Check for Database Update", "tap Restart", "back",
                 "tap Settings", "tap Check for Database Update", "tap OK", "back", "tap Scan", "back",
                 "tap scanButtonEllipsis", "tap Copy to Clipboard", "tap OK", "camera 1002", "wait 1500", "quit");
             Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", output.Substring(0, output.IndexOf("> tap You")));
