@@ -78,9 +78,9 @@ namespace DeviceStandIn
 		}
 
 		// The renderer's native views: text, clickable views, and the rows of native lists.
-		static void Native(List<Item> items, object renderer, int depth)
+		static void Native(List<Item> items, object renderer, int depth, Action tap)
 		{
-			if (renderer is IVisualElementRenderer r) View(items, r.View, depth, null);
+			if (renderer is IVisualElementRenderer r) View(items, r.View, depth, tap);
 		}
 
 		static void View(List<Item> items, View view, int depth, Action click)

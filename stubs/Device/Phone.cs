@@ -58,7 +58,7 @@ namespace DeviceStandIn
 			data = Path.GetFullPath(data);
 			Directory.CreateDirectory(Path.Combine(data, "Documents"));
 			Environment.SetEnvironmentVariable("HOME", data);
-			server = Server.Host.Start(port, data + ".server");
+			server = Server.Host.Start(port, Path.Combine(data, "server"));
 			var settings = Plugin.Settings.CrossSettings.Current;
 			foreach (var kv in Server.Host.AppSettings(server.BaseUrl))
 				if (settings.GetValueOrDefault(kv.Key, "http://127.0.0.1:").StartsWith("http://127.0.0.1:")) settings.AddOrUpdateValue(kv.Key, kv.Value);

@@ -25,7 +25,8 @@ namespace DeviceStandIn
 	{
 		static readonly ConditionalWeakTable<VisualElement, object> renderers = new ConditionalWeakTable<VisualElement, object>();
 		// Adds the native rows and text of a renderer's view (set by the device for the phone's views).
-		public static Action<List<Item>, object, int> Native = (items, renderer, depth) => { };
+		// A touch on a native view that takes none goes to the Forms view's own tap (the last argument).
+		public static Action<List<Item>, object, int, Action> Native = (items, renderer, depth, tap) => { };
 		static List<Item> items;
 		static HashSet<Android.Views.View> attached = new HashSet<Android.Views.View>(), seen = new HashSet<Android.Views.View>();
 		static string lastLabel;
@@ -88,15 +89,20 @@ namespace DeviceStandIn
 			return item;
 		}
 
-		// The nearest tap gesture on the element or its parents.
+		// The nearest tap gesture or touch-taking control (NControlView) on the element or its parents.
 		static Action Tapper(Element e)
 		{
 			for (; e is View v; e = e.Parent)
-				foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>())
+			{
+				var view = v;
+				if (view is NControl.Abstractions.NControlView nc)
 				{
-					var view = v;
-					return () => g.SendTapped(view);
+					var at = new[] { new NGraphics.Point(nc.Width / 2, nc.Height / 2) };
+					return () => { if (nc.TouchesBegan(at)) nc.TouchesEnded(at); };
 				}
+				foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>())
+					return () => g.SendTapped(view);
+			}
 			return null;
 		}
 
@@ -114,7 +120,7 @@ namespace DeviceStandIn
 					renderer.View.Layout((int)(b.X * k), (int)(b.Y * k), (int)(b.Right * k), (int)(b.Bottom * k));
 				}
 				int before = items.Count;
-				Native(items, renderer, depth);
+				Native(items, renderer, depth, Tapper(view));
 				if (items.Count > before) return;
 			}
 			switch (e)
