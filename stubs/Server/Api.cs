@@ -18,7 +18,7 @@ namespace Server
         }
 
         const int TokenSeconds = 86400;
-        readonly Dictionary<string, string> authKeys = new Dictionary<string, string>();
+        Dictionary<string, string> authKeys = new Dictionary<string, string>();
         readonly Dictionary<string, Token> tokens = new Dictionary<string, Token>();
         readonly Dictionary<string, byte[]> uploads = new Dictionary<string, byte[]>();
         readonly List<JObject> listings = new List<JObject>();
@@ -40,8 +40,12 @@ namespace Server
         {
             string key = NewKey();
             authKeys[key] = email;
+            SaveAuthKeys();
             return key;
         }
+
+        // Auth keys outlast a restart of the server, as the app keeps its own.
+        void SaveAuthKeys() => System.IO.File.WriteAllText(System.IO.Path.Combine(dataDir, "authkeys.json"), Newtonsoft.Json.JsonConvert.SerializeObject(authKeys));
 
         JObject UserOf(string email) => seed["users"].Children<JObject>().FirstOrDefault(u => (string)u["emailAddress"] == email);
 

@@ -68,6 +68,8 @@ namespace Server
             foreach (var old in Directory.GetFiles(dataDir, "*.sqlite"))
                 File.Delete(old);
             BuildCatalog(null, null);
+            if (File.Exists(Path.Combine(dataDir, "authkeys.json")))
+                authKeys = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(dataDir, "authkeys.json")));
             listener.Prefixes.Add(BaseUrl + "/");
             listener.Start();
             Task.Run(Loop);

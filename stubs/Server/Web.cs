@@ -68,7 +68,7 @@ namespace Server
             }
             if (p == "/home/logout")
             {
-                if (q.AuthKeyCookie != null) authKeys.Remove(q.AuthKeyCookie);
+                if (q.AuthKeyCookie != null && authKeys.Remove(q.AuthKeyCookie)) SaveAuthKeys();
                 return Page("Signed Out", "<p>You are signed out.</p>" + A("/login", "Sign in again") + JsBridge("", ""), cookie: "");
             }
             if (p == "/")
