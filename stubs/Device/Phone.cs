@@ -59,6 +59,7 @@ namespace DeviceStandIn
 			Directory.CreateDirectory(Path.Combine(data, "Documents"));
 			Environment.SetEnvironmentVariable("HOME", data);
 			server = Server.Host.Start(port, Path.Combine(data, "server"));
+			Web.ForwardPort = new Uri(server.BaseUrl).Port;
 			var settings = Plugin.Settings.CrossSettings.Current;
 			foreach (var kv in Server.Host.AppSettings(server.BaseUrl))
 				if (settings.GetValueOrDefault(kv.Key, "http://127.0.0.1:").StartsWith("http://127.0.0.1:")) settings.AddOrUpdateValue(kv.Key, kv.Value);

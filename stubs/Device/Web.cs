@@ -16,13 +16,14 @@ namespace DeviceStandIn
 {
 	static class Web
 	{
-		class Page { public string Url, Requested; public List<Item> Items = new List<Item>(); }
+		class Page { public string Url, Requested; public WebViewSource Source; public List<Item> Items = new List<Item>(); }
 
 		static readonly ConditionalWeakTable<WebView, Page> pages = new ConditionalWeakTable<WebView, Page>();
 		static readonly HttpClient http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
 		static WebView shown;
 		// Pages being fetched; the device waits for them before it prints.
 		public static int Loading;
+		public static int ForwardPort;
 
 		public static void Show(WebView view, List<Item> items, int depth)
 		{
@@ -30,8 +31,13 @@ namespace DeviceStandIn
 			var page = pages.GetOrCreateValue(view);
 			var source = view.Source;
 			string url = (source as UrlWebViewSource)?.Url;
-			if (source is HtmlWebViewSource html && page.Requested != html.Html) { page.Requested = html.Html; Loaded(view, page, html.BaseUrl, html.Html); }
-			else if (url != null && page.Requested == null) Navigate(view, url);
+			// A source the app sets (not one the view set as it navigated) is loaded.
+			if (source != page.Source)
+			{
+				page.Source = source;
+				if (source is HtmlWebViewSource html) { page.Requested = html.Html; Loaded(view, page, html.BaseUrl, html.Html); }
+				else if (url != null) Navigate(view, url);
+			}
 			items.Add(new Item { Line = "Web " + page.Url, Depth = depth });
 			foreach (var i in page.Items) { i.Depth = depth + 1; items.Add(i); }
 		}
@@ -52,10 +58,14 @@ namespace DeviceStandIn
 			page.Requested = url;
 			if (args.Cancel) return;
 			Interlocked.Increment(ref Loading);
-			http.GetStringAsync(url).ContinueWith(t => UiThread.Run(() =>
+			// The phone's web ports of 127.0.0.1 lead to the stand-in server (as adb reverse forwards them).
+			var fetch = new Uri(url);
+			if (fetch.Host == "127.0.0.1" && fetch.IsDefaultPort) fetch = new UriBuilder(fetch) { Scheme = "http", Port = ForwardPort }.Uri;
+			http.GetStringAsync(fetch).ContinueWith(t => UiThread.Run(() =>
 			{
 				Interlocked.Decrement(ref Loading);
 				page.Url = url;
+				((IElementController)view).SetValueFromRenderer(WebView.SourceProperty, page.Source = new UrlWebViewSource { Url = url });
 				Loaded(view, page, url, t.IsCompletedSuccessfully ? t.Result : "Web page not available");
 				((IWebViewController)view).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url, t.IsCompletedSuccessfully ? WebNavigationResult.Success : WebNavigationResult.Failure));
 			}));
