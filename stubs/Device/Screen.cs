@@ -127,7 +127,15 @@ namespace DeviceStandIn
 			{
 				case Label l:
 					var text = Plain(l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text);
-					if (string.IsNullOrWhiteSpace(text)) return;
+					if (string.IsNullOrWhiteSpace(text))
+					{
+						// An icon that takes taps shows as the AutomationId of its nearest named view.
+						var icon = string.IsNullOrEmpty(l.Text) ? null : Tapper(l);
+						Element named = l;
+						while (named != null && string.IsNullOrEmpty(named.AutomationId)) named = named.Parent;
+						if (icon != null && named != null) Add("[" + named.AutomationId + "]", depth).Tap = icon;
+						return;
+					}
 					Add(text, depth).Tap = Tapper(l);
 					lastLabel = text;
 					return;
