@@ -74,7 +74,7 @@ namespace Server
             if (p == "/")
                 return Page("Card Store", "<form action=\"/search/all/product\" method=\"get\"><input name=\"q\"><button type=\"submit\">Search</button></form>" +
                     "<p>Cards for sale:</p>" + List(Products().Select(c => A("/product/" + c.Id, c.Name) + $" - {E(c.SetName)}, {E(c.GameName)}")) +
-                    "<p>" + Act("openShopScanner", "Scan a card to find it") + " | " + Act("gotoCollectionTab", "Your collection") + " | " + Act("gotoSellTab", "Sell your cards") + "</p>");
+                    "<p>" + Act("openShopScanner", "Scan a card to find it") + " | " + Act("gotoCollectionTab", "Your collection") + " | " + Act("gotoSellTab", "Sell your cards") + " | " + Act("gotoSettings", "App settings") + "</p>");
             if (p == "/search/all/product")
                 return Page("Search: " + q.Query["q"], List(Products("%" + q.Query["q"] + "%").Select(c => A("/product/" + c.Id, c.Name) + " - " + E(c.SetName))));
             if (m.Success && m.Groups[1].Value == "product" && FindProduct(pid) is Product card)

@@ -4,6 +4,30 @@ namespace FalconTests
 {
     public class WebTests
     {
+        // What the screen showed after the touch, up to the next touch.
+        static string After(string output, string touch)
+        {
+            int at = output.IndexOf("> " + touch + "\n");
+            Assert.True(at >= 0, "no touch " + touch);
+            int next = output.IndexOf("\n> ", at + 1);
+            return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
+        }
+
+        [Fact]
+        public void ShopTabFollowsEmbeddedActionsCopiesTheLinkAndGoesHome()
+        {
+            var output = DeviceRun.Run(DeviceRun.NewData(), "back", "tap Shop", "tap Your collection", "tap Shop",
+                "tap App settings", "back", "tap Frost Warden", "tap webButtonEllipsis", "tap Copy Link", "tap OK",
+                "tap webButtonEllipsis", "tap Back to Home", "tap Scan a card to find it", "camera 1001", "wait 3000", "quit");
+            Assert.Contains("== ElreFen ==\n      Collection\n        Create New List", After(output, "tap Your collection"));
+            Assert.Contains("== Settings ==", After(output, "tap App settings"));
+            Assert.Contains("A link to the current page has been copied to the clipboard.", After(output, "tap Copy Link"));
+            Assert.Contains("Card Store", After(output, "tap Back to Home"));
+            Assert.Contains("Searching for Ember Drake...", After(output, "camera 1001"));
+            Assert.Contains("GET /product/1001 -> 200", After(output, "wait 3000"));
+            Assert.Contains("Ember Drake\n        Dawn of Embers, Arcane Clash\n        Market prices:", After(output, "wait 3000"));
+        }
+
         [Fact]
         public void YouTabSignsInThroughTheLoginPageOpensItsPagesAndSignsOut()
         {
