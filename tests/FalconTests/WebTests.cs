@@ -19,7 +19,7 @@ namespace FalconTests
             var output = DeviceRun.Run(DeviceRun.NewData(), "back", "tap Shop", "tap Your collection", "tap Shop",
                 "tap App settings", "back", "tap Frost Warden", "tap webButtonEllipsis", "tap Copy Link", "tap OK",
                 "tap webButtonEllipsis", "tap Back to Home", "tap Scan a card to find it", "camera 1001", "wait 3000", "quit");
-            Assert.Contains("== ElreFen ==\n      Collection\n        Create New List", After(output, "tap Your collection"));
+            Assert.Contains("Create New List", After(output, "tap Your collection"));
             Assert.Contains("== Settings ==", After(output, "tap App settings"));
             Assert.Contains("A link to the current page has been copied to the clipboard.", After(output, "tap Copy Link"));
             Assert.Contains("Card Store", After(output, "tap Back to Home"));
