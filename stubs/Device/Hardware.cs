@@ -1,5 +1,5 @@
 // Part of the device stand-in: the phone's hardware and other apps (camera frames, the photo
-// picker, the browser and share sheet) and the native views of the app's renderers.
+// picker, the browser and share sheet, another app copying text) and the native views of the app's renderers.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -72,6 +72,10 @@ namespace DeviceStandIn
 					return null;
 				case "go":
 					return Web.Go(rest);
+				case "copy":
+					// Another app copies text (\n stands for a new line) to the phone's clipboard.
+					((Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService)).PrimaryClip = Android.Content.ClipData.NewPlainText("copied", rest.Replace("\\n", "\n"));
+					return null;
 				default:
 					return "no such touch: " + word;
 			}
@@ -102,7 +106,7 @@ namespace DeviceStandIn
 						View(inner, row, 0, () => list.PerformItemClick(row, position, position));
 						var swipe = Swipe(row);
 						var item = new Item { Line = "- " + string.Join(" | ", inner.Where(x => !string.IsNullOrEmpty(x.Line)).Select(x => x.Line)), Depth = depth, Tap = () => { if (!row.PerformClick()) list.PerformItemClick(row, position, position); } };
-						item.Names.AddRange(inner.SelectMany(x => x.Names));
+						item.Names.AddRange(inner.Where(x => x.Line == null || !x.Line.StartsWith("<")).SelectMany(x => x.Names));
 						if (swipe != null) item.Swipe = left => { if (!swipe.Open(left ? SwipeLayout.DragEdge.Right : SwipeLayout.DragEdge.Left)) UiThread.Say("nothing under that side"); };
 						items.Add(item);
 						foreach (var x in inner) { x.Line = null; items.Add(x); }

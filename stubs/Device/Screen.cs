@@ -16,6 +16,7 @@ namespace DeviceStandIn
 		public string Line;
 		public int Depth;
 		public List<string> Names = new List<string>();
+		public bool Below;
 		public Action Tap;
 		public Action<string> Type;
 		public Action<bool> Swipe;
@@ -54,10 +55,21 @@ namespace DeviceStandIn
 				return items;
 			}
 			var pages = HeadlessPlatform.Visible();
-			var popup = HeadlessPlatform.Popups().LastOrDefault();
-			if (popup != null) pages = new List<Page> { popup };
+			var popup = HeadlessPlatform.Popups().LastOrDefault() as Rg.Plugins.Popup.Pages.PopupPage;
 			foreach (var page in pages)
 			{
+				// What lies under the top popup: a touch there lands on its background, which may
+				// close it and may let the touch through.
+				if (page == popup)
+					foreach (var below in items)
+					{
+						below.Below = true;
+						var tap = below.Tap;
+						if (tap != null && (popup.CloseWhenBackgroundIsClicked || popup.BackgroundInputTransparent))
+							below.Tap = () => { if (popup.CloseWhenBackgroundIsClicked) Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(popup); if (popup.BackgroundInputTransparent) tap(); };
+						else below.Tap = null;
+						if (!popup.BackgroundInputTransparent) { below.Type = null; below.Swipe = null; }
+					}
 				if (page is TabbedPage tabs)
 				{
 					var line = Add("Tabs: " + string.Join("  ", tabs.Children.Select(c => c == tabs.CurrentPage ? "[" + c.Title + "]" : c.Title)), 0);
@@ -78,7 +90,7 @@ namespace DeviceStandIn
 		public static string Print() => string.Join("\n", Build().Where(i => !string.IsNullOrWhiteSpace(i.Line)).Select(i => new string(' ', i.Depth * 2) + i.Line));
 
 		// Icon font glyphs (private use characters) show as nothing.
-		public static string Plain(string text) => new string((text ?? "").Where(c => c < '\uE000' || c > '\uF8FF').ToArray()).Trim();
+		public static string Plain(string text) => new string((text ?? "").Where(c => c < '\uE000' || c > '\uF8FF').Select(c => c == '\n' ? ' ' : c).ToArray()).Trim();
 
 		static Item Add(string line, int depth, params string[] names)
 		{
@@ -119,8 +131,9 @@ namespace DeviceStandIn
 					double k = Device.Info.ScalingFactor;
 					renderer.View.Layout((int)(b.X * k), (int)(b.Y * k), (int)(b.Right * k), (int)(b.Bottom * k));
 				}
+				// Text, fields and pickers print as the Forms views they are; the rest as native views.
 				int before = items.Count;
-				Native(items, renderer, depth, Tapper(view));
+				if (!(view is Label || view is InputView || view is Picker)) Native(items, renderer, depth, Tapper(view));
 				if (items.Count > before) return;
 			}
 			switch (e)
