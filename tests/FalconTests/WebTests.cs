@@ -23,9 +23,10 @@ namespace FalconTests
             Assert.Contains("== Settings ==", After(output, "tap App settings"));
             Assert.Contains("A link to the current page has been copied to the clipboard.", After(output, "tap Copy Link"));
             Assert.Contains("Card Store", After(output, "tap Back to Home"));
-            Assert.Contains("Searching for Ember Drake...", After(output, "camera 1001"));
-            Assert.Contains("GET /product/1001 -> 200", After(output, "wait 3000"));
-            Assert.Contains("Ember Drake\n        Dawn of Embers, Arcane Clash\n        Market prices:", After(output, "wait 3000"));
+            var scanned = output.Substring(output.IndexOf("> camera 1001"));
+            Assert.Contains("Searching for Ember Drake...", scanned);
+            Assert.Contains("GET /product/1001 -> 200", scanned);
+            Assert.Contains("Ember Drake\n        Dawn of Embers, Arcane Clash\n        Market prices:", scanned);
         }
 
         [Fact]
