@@ -195,6 +195,8 @@ namespace Android.App
         {
             if (channels.ContainsKey(notification.ChannelId)) shown[id] = notification;
         }
+
+        public void Cancel(int id) => shown.Remove(id);
     }
 
     public enum DownloadStatus { Pending = 1, Running = 2, Successful = 8, Failed = 16 }

@@ -72,6 +72,12 @@ namespace DeviceStandIn
 					return null;
 				case "go":
 					return Web.Go(rest);
+				case "home":
+					Screen.Home = true;
+					return null;
+				case "push":
+					Push(rest);
+					return null;
 				case "copy":
 					// Another app copies text (\n stands for a new line) to the phone's clipboard.
 					((Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService)).PrimaryClip = Android.Content.ClipData.NewPlainText("copied", rest.Replace("\\n", "\n"));
@@ -79,6 +85,29 @@ namespace DeviceStandIn
 				default:
 					return "no such touch: " + word;
 			}
+		}
+
+		// Google Play services: a message reaches the app's messaging service while the app is in front; otherwise
+		// Firebase puts it in the shade itself, opening the launcher activity with the message's id in its extras.
+		// The title is the first word, or the words in quotes.
+		static void Push(string rest)
+		{
+			var title = rest.StartsWith("\"") && rest.IndexOf('"', 1) > 0 ? rest.Substring(1, rest.IndexOf('"', 1) - 1) : rest.Split(' ')[0];
+			var body = rest.Substring(Math.Min(rest.Length, title.Length + (rest.StartsWith("\"") ? 2 : 0))).Trim();
+			var app = typeof(FalconAndroid.SplashActivity).Assembly.GetTypes();
+			if (!Screen.Home)
+			{
+				var service = app.First(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t) && t.GetCustomAttributes(typeof(Android.App.IntentFilterAttribute), false).Cast<Android.App.IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")));
+				((Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(service)).OnMessageReceived(new Firebase.Messaging.RemoteMessage("device", new Firebase.Messaging.RemoteMessage.Notification(title, body)));
+				return;
+			}
+			var launcher = app.First(t => (t.GetCustomAttributes(typeof(Android.App.ActivityAttribute), false).FirstOrDefault() as Android.App.ActivityAttribute)?.MainLauncher == true);
+			var context = Android.App.Application.Context;
+			var intent = new Android.Content.Intent(context, launcher).PutExtra("google.message_id", "0:" + DateTime.Now.Ticks).PutExtra("from", "device").AddFlags(Android.Content.ActivityFlags.NewTask);
+			var shade = (Android.App.NotificationManager)context.GetSystemService(Android.Content.Context.NotificationService);
+			shade.CreateNotificationChannel(new Android.App.NotificationChannel("fcm_fallback_notification_channel", "Miscellaneous", Android.App.NotificationImportance.Default));
+			shade.Notify(shade.Shown.Count + 1, new Android.App.Notification { ChannelId = "fcm_fallback_notification_channel", Title = title, Text = body, AutoCancel = true,
+				ContentIntent = Android.App.PendingIntent.GetActivity(context, 0, intent, Android.App.PendingIntentFlags.Immutable) });
 		}
 
 		// The renderer's native views: text, clickable views, and the rows of native lists.

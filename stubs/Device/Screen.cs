@@ -31,6 +31,8 @@ namespace DeviceStandIn
 		static List<Item> items;
 		static HashSet<Android.Views.View> attached = new HashSet<Android.Views.View>(), seen = new HashSet<Android.Views.View>();
 		static string lastLabel;
+		// The phone shows its home screen (the app went to the background); a tapped notification brings the app back.
+		public static bool Home;
 
 		// The screen's lines; the native views of renderers that left the screen come off the window.
 		public static List<Item> Build()
@@ -45,6 +47,10 @@ namespace DeviceStandIn
 		{
 			items = new List<Item>();
 			lastLabel = null;
+			var shade = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+			foreach (var (id, n) in shade.Shown.Select(kv => (kv.Key, kv.Value)).ToList())
+				Add("(notification) " + n.Title + ": " + n.Text, 0, n.Title).Tap = () => { if (n.AutoCancel) shade.Cancel(id); Home = false; Android.App.Application.Context.StartActivity(n.ContentIntent.Intent); };
+			if (Home) { Add("== Home screen ==", 0); return items; }
 			var dialog = HeadlessPlatform.Dialogs.LastOrDefault();
 			if (dialog != null)
 			{

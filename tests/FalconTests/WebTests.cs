@@ -52,5 +52,18 @@ namespace FalconTests
             Assert.Contains("GET /home/logout", second);
             Assert.Contains("# Log In\n      # Options", second.Substring(second.LastIndexOf("> tap Sign Out")));
         }
+
+        [Fact]
+        public void PushNotificationTappedOpensTheShopTab()
+        {
+            var output = DeviceRun.Run(DeviceRun.NewData(), "back", "tap Collection", "push Hello Cards are on sale", "tap Hello",
+                "home", "push \"Big Sale\" New cards in the shop", "tap Big Sale", "quit");
+            // In front, the app's own notification relaunches it on the tab it was on.
+            Assert.Contains("(notification) Hello: Cards are on sale", After(output, "push Hello Cards are on sale"));
+            Assert.Contains("Create New List", After(output, "tap Hello"));
+            // In the background, Firebase's notification carries the message id: the app opens on the Shop tab.
+            Assert.Contains("(notification) Big Sale: New cards in the shop\n== Home screen ==", output);
+            Assert.Contains("Card Store", After(output, "tap Big Sale"));
+        }
     }
 }
