@@ -19,7 +19,11 @@ namespace DeviceStandIn
 		class Page { public string Url, Requested; public WebViewSource Source; public List<Item> Items = new List<Item>(); }
 
 		static readonly ConditionalWeakTable<WebView, Page> pages = new ConditionalWeakTable<WebView, Page>();
-		static readonly HttpClient http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+		static readonly CookieContainer cookies = new CookieContainer();
+		static readonly HttpClient http = new HttpClient(new HttpClientHandler { CookieContainer = cookies });
+		// The web view's cookies are kept in the phone's data folder, as its cookie store outlasts the app.
+		static string CookieFile => System.IO.Path.Combine(Environment.GetEnvironmentVariable("HOME"), "webview-cookies");
+		static bool cookiesRead;
 		static WebView shown;
 		// Pages being fetched; the device waits for them before it prints.
 		public static int Loading;
@@ -57,6 +61,8 @@ namespace DeviceStandIn
 			((IWebViewController)view).SendNavigating(args);
 			page.Requested = url;
 			if (args.Cancel) return;
+			if (!cookiesRead && (cookiesRead = true) && System.IO.File.Exists(CookieFile))
+				foreach (var c in System.IO.File.ReadAllLines(CookieFile).Select(l => l.Split('\t'))) cookies.Add(new Cookie(c[2], c[3], c[1], c[0]));
 			Interlocked.Increment(ref Loading);
 			// The phone's web ports of 127.0.0.1 lead to the stand-in server (as adb reverse forwards them).
 			var fetch = new Uri(url);
@@ -65,6 +71,7 @@ namespace DeviceStandIn
 			{
 				Interlocked.Decrement(ref Loading);
 				page.Url = url;
+				System.IO.File.WriteAllLines(CookieFile, cookies.GetAllCookies().Select(c => c.Domain + "\t" + c.Path + "\t" + c.Name + "\t" + c.Value));
 				((IElementController)view).SetValueFromRenderer(WebView.SourceProperty, page.Source = new UrlWebViewSource { Url = url });
 				Loaded(view, page, url, t.IsCompletedSuccessfully ? t.Result : "Web page not available");
 				((IWebViewController)view).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url, t.IsCompletedSuccessfully ? WebNavigationResult.Success : WebNavigationResult.Failure));

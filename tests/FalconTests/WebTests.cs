@@ -46,9 +46,10 @@ namespace FalconTests
             Assert.Contains("Submit a Request", first);
             Assert.Contains("[other app] browser opened https://help.elrefen.com/", first);
 
-            // The next start signs in with the stored key; signing out leaves the Log In button.
-            var second = DeviceRun.Run(data, "tap You", "tap Sign Out", "tap Sign Out", "quit");
+            // The next start signs in with the stored key and the web view keeps its cookie; signing out leaves the Log In button.
+            var second = DeviceRun.Run(data, "tap You", "tap Account", "back", "tap Sign Out", "tap Sign Out", "quit");
             Assert.Contains("- Store Credit: $12.50", second);
+            Assert.Contains("Sam Seller (sam@cards.test)", After(second, "tap Account"));
             Assert.Contains("GET /home/logout", second);
             Assert.Contains("# Log In\n      # Options", second.Substring(second.LastIndexOf("> tap Sign Out")));
         }
