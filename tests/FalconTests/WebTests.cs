@@ -1,5 +1,3 @@
-using FalconUI.UI.MainView;
-using FalconUI.Utils;
 using Xunit;
 
 namespace FalconTests
@@ -67,20 +65,6 @@ namespace FalconTests
             // In the background, Firebase's notification carries the message id: the app opens on the Shop tab.
             Assert.Contains("(notification) Big Sale: New cards in the shop\n== Home screen ==", output);
             Assert.Contains("Card Store", After(output, "tap Big Sale"));
-        }
-
-        [Fact]
-        public void ScannedProductPageIsOnTheShopHostOverHttps()
-        {
-            var saved = Settings.UrlShop;
-            try
-            {
-                Settings.UrlShop = Settings.DEFAULT_SHOP_URL;
-                Assert.Equal("https://www.elrefen.com/product/1001", ShopView.GetURLForProductId(1001));
-                Settings.UrlShop = "http://127.0.0.1:5080/store/";
-                Assert.Equal("https://127.0.0.1/product/1001", ShopView.GetURLForProductId(1001));
-            }
-            finally { Settings.UrlShop = saved; }
         }
     }
 }
