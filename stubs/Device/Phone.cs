@@ -14,6 +14,8 @@ namespace DeviceStandIn
 	public static class Phone
 	{
 		static string shown;
+		static int heard;
+		static Android.Content.ClipData copied;
 
 		static Server.Host server;
 
@@ -88,6 +90,12 @@ namespace DeviceStandIn
 
 		static void Show(bool always)
 		{
+			// Sounds played since the last screen are heard first.
+			var played = Android.Media.SoundPool.Played;
+			for (; heard < played.Count; heard++) UiThread.Say("[sound] " + played[heard]);
+			// So is what the app put on the clipboard.
+			var clip = ((Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService)).PrimaryClip;
+			if (clip != copied && (copied = clip) != null) UiThread.Say("[clipboard] " + string.Join("\n", clip.GetItemAt(0).CoerceToText(null).TrimEnd().Split('\n').Select((l, i) => i == 0 || l.Trim().Length == 0 ? l.TrimEnd() : "  " + l.TrimEnd())));
 			var text = Screen.Print();
 			// Printing finds web views with pages to load: they load before the screen shows.
 			if (Web.Loading > 0) { UiThread.Settle(); text = Screen.Print(); }
