@@ -72,6 +72,11 @@ namespace DeviceStandIn
 					picture = found;
 					frame = null;
 					return null;
+				case "paste":
+					// Another app pastes what the phone's clipboard holds.
+					var clip = ((Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService)).PrimaryClip;
+					UiThread.Say("[clipboard] " + (clip == null ? "(empty)" : clip.GetItemAt(0).CoerceToText(null)));
+					return null;
 				case "pick":
 					if (!Xamarin.Essentials.MediaPicker.IsOpen) return "no photo picker is open";
 					if (rest.Length > 0 && !File.Exists(rest)) return "no file " + rest;

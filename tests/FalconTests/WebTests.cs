@@ -17,11 +17,12 @@ namespace FalconTests
         public void ShopTabFollowsEmbeddedActionsCopiesTheLinkAndGoesHome()
         {
             var output = DeviceRun.Run(DeviceRun.NewData(), "back", "tap Shop", "tap Your collection", "tap Shop",
-                "tap App settings", "back", "tap Frost Warden", "tap webButtonEllipsis", "tap Copy Link", "tap OK",
+                "tap App settings", "back", "tap Frost Warden", "tap webButtonEllipsis", "tap Copy Link", "tap OK", "paste",
                 "tap webButtonEllipsis", "tap Back to Home", "tap Scan a card to find it", "camera 1001", "wait 3000", "quit");
             Assert.Contains("Create New List", After(output, "tap Your collection"));
             Assert.Contains("== Settings ==", After(output, "tap App settings"));
             Assert.Contains("A link to the current page has been copied to the clipboard.", After(output, "tap Copy Link"));
+            Assert.Matches(@"\[clipboard\] http://127\.0\.0\.1:\d+/product/1002\n", After(output, "paste"));
             Assert.Contains("Card Store", After(output, "tap Back to Home"));
             var scanned = output.Substring(output.IndexOf("> camera 1001"));
             Assert.Contains("Searching for Ember Drake...", scanned);
