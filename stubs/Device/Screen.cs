@@ -33,6 +33,7 @@ namespace DeviceStandIn
 		static string lastLabel;
 		// The phone shows its home screen (the app went to the background); a tapped notification brings the app back.
 		public static bool Home;
+		static readonly HashSet<Picker> focusable = new HashSet<Picker>();
 
 		// The screen's lines; the native views of renderers that left the screen come off the window.
 		public static List<Item> Build()
@@ -178,6 +179,8 @@ namespace DeviceStandIn
 					var pi = Add((p.Title ?? lastLabel ?? "Picker") + ": " + (p.SelectedIndex >= 0 && p.SelectedIndex < names.Count ? names[p.SelectedIndex] : "") + " v", depth, p.Title, p.AutomationId, lastLabel);
 					pi.Type = t => { int i = names.FindIndex(n => string.Equals(n, t, StringComparison.OrdinalIgnoreCase)); if (i < 0) throw new ArgumentException("no choice " + t); p.SelectedIndex = i; };
 					pi.Tap = () => Choose(p.Title, names, i => p.SelectedIndex = i);
+					// The app's Focus() on a picker opens its choices, as the phone's picker dialog does.
+					if (focusable.Add(p)) p.FocusChangeRequested += (s, a) => { if (a.Focus) { a.Result = true; Choose(p.Title, p.Items.ToList(), i => p.SelectedIndex = i); } };
 					return;
 				case DatePicker dp:
 					Add((lastLabel ?? "Date") + ": " + dp.Date.ToString(dp.Format), depth, lastLabel, dp.AutomationId).Type = t => dp.Date = DateTime.Parse(t);
@@ -232,13 +235,14 @@ namespace DeviceStandIn
 			}
 			foreach (var child in ((IElementController)e).LogicalChildren) Walk(child, depth + (e is Layout && !(e is StackLayout) && !(e is Grid) ? 1 : 0));
 			if (e is View && !(e is Layout) && !(e is ContentView) && !(e is ScrollView) && ((IElementController)e).LogicalChildren.Count == 0 && !(e is Image) && !(e is BoxView))
-				Add("(" + e.GetType().Name + ")", depth);
+				Add("(" + e.GetType().Name + ")", depth, ((View)e).AutomationId).Tap = Tapper(e);
 		}
 
 		static void Choose(string title, List<string> names, Action<int> chosen)
 		{
-			var dialog = new Dialog { Title = title, Buttons = names.ToArray() };
-			dialog.Choose = b => { HeadlessPlatform.Dialogs.Remove(dialog); chosen(names.IndexOf(b)); };
+			// Cancel comes last, so back closes the choices without choosing, as on the phone.
+			var dialog = new Dialog { Title = title, Buttons = names.Append("Cancel").ToArray() };
+			dialog.Choose = b => { HeadlessPlatform.Dialogs.Remove(dialog); if (names.Contains(b)) chosen(names.IndexOf(b)); };
 			HeadlessPlatform.Dialogs.Add(dialog);
 		}
 
