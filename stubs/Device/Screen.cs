@@ -235,8 +235,11 @@ namespace DeviceStandIn
 			}
 			foreach (var child in ((IElementController)e).LogicalChildren) Walk(child, depth + (e is Layout && !(e is StackLayout) && !(e is Grid) ? 1 : 0));
 			if (e is View && !(e is Layout) && !(e is ContentView) && !(e is ScrollView) && ((IElementController)e).LogicalChildren.Count == 0 && !(e is Image) && !(e is BoxView))
-				Add("(" + e.GetType().Name + ")", depth, ((View)e).AutomationId).Tap = Tapper(e);
+				Add("(" + e.GetType().Name + (e is FFImageLoading.Forms.CachedImage image && image.Source != null ? ": " + Describe(image.Source) : "") + ")", depth, ((View)e).AutomationId).Tap = Tapper(e);
 		}
+
+		// An image shows the source it is loading or has loaded (a fallback image shows its next source after an error).
+		static string Describe(ImageSource source) => source is UriImageSource uri ? uri.Uri.ToString() : source is FileImageSource file ? file.File : source.GetType().Name;
 
 		static void Choose(string title, List<string> names, Action<int> chosen)
 		{

@@ -60,6 +60,8 @@ namespace FalconTests
             Assert.Contains("Price Stats\n          $53.00\n          $26.50\n          2 in Your Inventory", chosen);
             Assert.Contains("Flying. Other dragons you control get +1/+1.", chosen);
             Assert.Contains("== ImageViewPopup (popup) ==", After(output, "tap detailsImageArtCrop"));
+            // The card's art can't be had here: the image falls back to the missing-image picture.
+            Assert.Contains("(FallbackImage: https://cdn.cardvault.example/product/image-missing_in_1000x1000.jpg)", After(output, "tap detailsImageArtCrop"));
         }
 
         [Fact]
