@@ -61,6 +61,7 @@ namespace DeviceStandIn
 			Directory.CreateDirectory(Path.Combine(data, "Documents"));
 			Environment.SetEnvironmentVariable("HOME", data);
 			server = Server.Host.Start(port, Path.Combine(data, "server"));
+			Web.ForwardPort = new Uri(server.BaseUrl).Port;
 			var settings = Plugin.Settings.CrossSettings.Current;
 			foreach (var kv in Server.Host.AppSettings(server.BaseUrl))
 				if (settings.GetValueOrDefault(kv.Key, "http://127.0.0.1:").StartsWith("http://127.0.0.1:")) settings.AddOrUpdateValue(kv.Key, kv.Value);
@@ -168,6 +169,11 @@ namespace DeviceStandIn
 					if (dialog != null) dialog.Choose(dialog.Buttons.LastOrDefault());
 					else Android.App.Activity.Stack.LastOrDefault()?.OnBackPressed();
 					if (Android.App.Activity.Stack.Count == 0) { UiThread.Say("[launcher] the app closed"); UiThread.QuitRequested = true; }
+					return null;
+				case "server":
+					// The server side moves on: publish puts out a newer catalog version (changed by the SQL given after it).
+					if (rest.Split(' ')[0] != "publish") return "no such server action: " + rest;
+					UiThread.Say("[server] published catalog version " + server.Publish(rest.Length > 8 ? rest.Substring(8) : null));
 					return null;
 				default:
 					return Hardware.Do(word, rest);

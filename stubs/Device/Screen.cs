@@ -32,6 +32,8 @@ namespace DeviceStandIn
 		static List<Item> items;
 		static HashSet<Android.Views.View> attached = new HashSet<Android.Views.View>(), seen = new HashSet<Android.Views.View>();
 		static string lastLabel;
+		// The phone shows its home screen (the app went to the background); a tapped notification brings the app back.
+		public static bool Home;
 		static readonly HashSet<Picker> focusable = new HashSet<Picker>();
 
 		// The screen's lines; the native views of renderers that left the screen come off the window.
@@ -47,6 +49,10 @@ namespace DeviceStandIn
 		{
 			items = new List<Item>();
 			lastLabel = null;
+			var shade = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+			foreach (var (id, n) in shade.Shown.Select(kv => (kv.Key, kv.Value)).ToList())
+				Add("(notification) " + n.Title + ": " + n.Text, 0, n.Title).Tap = () => { if (n.AutoCancel) shade.Cancel(id); Home = false; Android.App.Application.Context.StartActivity(n.ContentIntent.Intent); };
+			if (Home) { Add("== Home screen ==", 0); return items; }
 			var dialog = HeadlessPlatform.Dialogs.LastOrDefault();
 			if (dialog != null)
 			{
@@ -192,7 +198,7 @@ namespace DeviceStandIn
 				case Picker p:
 					var names = p.Items.ToList();
 					var pi = Add((p.Title ?? lastLabel ?? "Picker") + ": " + (p.SelectedIndex >= 0 && p.SelectedIndex < names.Count ? names[p.SelectedIndex] : "") + " v", depth, p.Title, p.AutomationId, lastLabel);
-					pi.Type = t => { int i = names.FindIndex(n => string.Equals(n, t, StringComparison.OrdinalIgnoreCase)); if (i < 0) throw new ArgumentException("no choice " + t); p.SelectedIndex = i; };
+					pi.Type = t => { int i = names.FindIndex(n => string.Equals(n, t, StringComparison.OrdinalIgnoreCase)); if (i < 0) UiThread.Say("no choice " + t); else p.SelectedIndex = i; };
 					pi.Tap = () => Choose(p.Title, names, i => p.SelectedIndex = i);
 					// The app's Focus() on a picker opens its choices, as the phone's picker dialog does.
 					if (focusable.Add(p)) p.FocusChangeRequested += (s, a) => { if (a.Focus) { a.Result = true; Choose(p.Title, p.Items.ToList(), i => p.SelectedIndex = i); } };
@@ -250,8 +256,11 @@ namespace DeviceStandIn
 			}
 			foreach (var child in ((IElementController)e).LogicalChildren) Walk(child, depth + (e is Layout && !(e is StackLayout) && !(e is Grid) ? 1 : 0));
 			if (e is View && !(e is Layout) && !(e is ContentView) && !(e is ScrollView) && ((IElementController)e).LogicalChildren.Count == 0 && !(e is Image) && !(e is BoxView))
-				Add("(" + e.GetType().Name + ")", depth, ((View)e).AutomationId).Tap = Tapper(e);
+				Add("(" + e.GetType().Name + (e is FFImageLoading.Forms.CachedImage image && image.Source != null ? ": " + Describe(image.Source) : "") + ")", depth, ((View)e).AutomationId).Tap = Tapper(e);
 		}
+
+		// An image shows the source it is loading or has loaded (a fallback image shows its next source after an error).
+		static string Describe(ImageSource source) => source is UriImageSource uri ? uri.Uri.ToString() : source is FileImageSource file ? file.File : source.GetType().Name;
 
 		static void Choose(string title, List<string> names, Action<int> chosen)
 		{
@@ -276,7 +285,8 @@ namespace DeviceStandIn
 			var row = Add(mark + string.Join(" | ", inner.Where(i => !string.IsNullOrEmpty(i.Line)).Select(i => i.Line)), depth, inner.SelectMany(i => i.Names).ToArray());
 			row.Tap = tap;
 			if (actions?.Count > 0) row.Swipe = left => Choose("Actions", actions.Select(a => a.Text).ToList(), i => ((IMenuItemController)actions[i]).Activate());
-			foreach (var i in inner.Where(i => i.Tap != null || i.Type != null)) { i.Line = null; i.Depth = depth + 1; items.Add(i); }
+			// The views in a row that take touches come first: a touch on them reaches them, not the row.
+			foreach (var i in inner.Where(i => i.Tap != null || i.Type != null)) { i.Line = null; i.Depth = depth + 1; items.Insert(items.Count - 1, i); }
 		}
 
 		static void Rows(ListView lv, int depth)

@@ -1,0 +1,71 @@
+using Xunit;
+
+namespace FalconTests
+{
+    public class WebTests
+    {
+        // What the screen showed after the touch, up to the next touch.
+        static string After(string output, string touch)
+        {
+            int at = output.IndexOf("> " + touch + "\n");
+            Assert.True(at >= 0, "no touch " + touch);
+            int next = output.IndexOf("\n> ", at + 1);
+            return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
+        }
+
+        [Fact]
+        public void ShopTabFollowsEmbeddedActionsCopiesTheLinkAndGoesHome()
+        {
+            var output = DeviceRun.Run(DeviceRun.NewData(), "back", "tap Shop", "tap Your collection", "tap Shop",
+                "tap App settings", "back", "tap Frost Warden", "tap webButtonEllipsis", "tap Copy Link", "tap OK", "paste",
+                "tap webButtonEllipsis", "tap Back to Home", "tap Scan a card to find it", "camera 1001", "wait 3000", "quit");
+            Assert.Contains("Create New List", After(output, "tap Your collection"));
+            Assert.Contains("== Settings ==", After(output, "tap App settings"));
+            Assert.Contains("A link to the current page has been copied to the clipboard.", After(output, "tap Copy Link"));
+            Assert.Matches(@"\[clipboard\] http://127\.0\.0\.1:\d+/product/1002\n", After(output, "paste"));
+            Assert.Contains("Card Store", After(output, "tap Back to Home"));
+            var scanned = output.Substring(output.IndexOf("> camera 1001"));
+            Assert.Contains("Searching for Ember Drake...", scanned);
+            Assert.Contains("GET /product/1001 -> 200", scanned);
+            Assert.Contains("Ember Drake\n        Dawn of Embers, Arcane Clash\n        Market prices:", scanned);
+        }
+
+        [Fact]
+        public void YouTabSignsInThroughTheLoginPageOpensItsPagesAndSignsOut()
+        {
+            var data = DeviceRun.NewData();
+            var first = DeviceRun.Run(data, "back", "tap You", "tap Log In",
+                "type Email sam@cards.test", "type Password nope", "tap Sign In",
+                "type Email sam@cards.test", "type Password sellerpass", "tap Sign In",
+                "tap Account", "back", "tap Store Credit", "back", "tap Sam's Card Corner", "back",
+                "tap Leave Feedback", "back", "tap Get Help", "quit");
+            Assert.Contains("Invalid email or password.", first);
+            Assert.Contains("# Welcome, sam@cards.test!\n      - Account\n      - Store Credit: $12.50\n      - Sam's Card Corner: Level 3 Seller\n      - Sign Out", first);
+            Assert.Contains("Sam Seller (sam@cards.test)", first);
+            Assert.Contains("Your store credit balance is $12.50.", first);
+            Assert.Contains("Seller Portal: Sam's Card Corner", first);
+            Assert.Contains("Submit a Request", first);
+            Assert.Contains("[other app] browser opened https://help.elrefen.com/", first);
+
+            // The next start signs in with the stored key and the web view keeps its cookie; signing out leaves the Log In button.
+            var second = DeviceRun.Run(data, "tap You", "tap Account", "back", "tap Sign Out", "tap Sign Out", "quit");
+            Assert.Contains("- Store Credit: $12.50", second);
+            Assert.Contains("Sam Seller (sam@cards.test)", After(second, "tap Account"));
+            Assert.Contains("GET /home/logout", second);
+            Assert.Contains("# Log In\n      # Options", second.Substring(second.LastIndexOf("> tap Sign Out")));
+        }
+
+        [Fact]
+        public void PushNotificationTappedOpensTheShopTab()
+        {
+            var output = DeviceRun.Run(DeviceRun.NewData(), "back", "tap Collection", "push Hello Cards are on sale", "tap Hello",
+                "home", "push \"Big Sale\" New cards in the shop", "tap Big Sale", "quit");
+            // In front, the app's own notification relaunches it on the tab it was on.
+            Assert.Contains("(notification) Hello: Cards are on sale", After(output, "push Hello Cards are on sale"));
+            Assert.Contains("Create New List", After(output, "tap Hello"));
+            // In the background, Firebase's notification carries the message id: the app opens on the Shop tab.
+            Assert.Contains("(notification) Big Sale: New cards in the shop\n== Home screen ==", output);
+            Assert.Contains("Card Store", After(output, "tap Big Sale"));
+        }
+    }
+}
