@@ -57,7 +57,7 @@ namespace FalconTests
                 "tap photoListoImage", "tap Retake", "pick " + photo, "tap Done",
                 "tap Title", "type editorpopupEntryText Ember Drake, LP", "tap Description", "type editorpopupEntryText Clean corners.",
                 "type Market 300", "tap Publish Your Listing", "back", "type Market 12.50", "tap Publish Your Listing",
-                "tap Copy Link", "back", "tap View in Shop", "back", "tap Sell", "quit"));
+                "tap Copy Link", "back", "paste", "tap View in Shop", "back", "tap Sell", "quit"));
             Assert.Contains("Tides of Frost, Mythic Rare\n    - Confirm", screen);
             Assert.Contains("- Ember Drake | Arcane: Dawn of Embers\n      - Ember Drake | Arcane: Tides of Frost", screen);
             Assert.Contains("SELECT YOUR LANGUAGE", screen);
@@ -67,8 +67,11 @@ namespace FalconTests
             Assert.Equal(3, Regex.Matches(screen, @"PUT /uploads/\w+\.jpg -> 200").Count);
             Assert.Contains("There's an issue with your Price: Limit of $250 exceeded", screen);
             Assert.Contains("POST /v1.39.0/stores/5a3c9e1f/inventory/customListing -> 200", screen);
-            Assert.Contains("Success!\n    (FallbackImage)\n    Ember Drake, LP\n    $12.50\n    Clean corners.", screen);
+            Assert.Contains("Success!", screen);
+            Assert.Contains("\n    Ember Drake, LP\n    $12.50\n    Clean corners.\n", screen);
             Assert.Contains("A link to this item has been copied to the clipboard.", screen);
+            var link = Regex.Match(screen, @"\[clipboard\] (http://127\.0\.0\.1:\d+/listing/\w+)\n").Groups[1].Value;
+            Assert.Contains("Web " + link + "\n        Ember Drake, LP\n", screen);
             Assert.Contains("$12.50, 1 available, sold by Sam's Card Corner", screen);
             // The store now holds a third product.
             Assert.EndsWith("Marketplace Overview\n          2\n          3\n", screen.Substring(0, screen.LastIndexOf("          Ready to Ship")));
