@@ -75,6 +75,8 @@ namespace DeviceStandIn
 			UiThread.Settle(300, 5000, false);
 			Show(true);
 			UiThread.Settle(500, 60000);
+			// The loader works off the UI thread: like a person, wait until it gives way to the app.
+			for (var until = DateTime.Now.AddSeconds(60); Application.Current?.MainPage is FalconUI.UI.AppLoaderPage && DateTime.Now < until;) UiThread.Settle(500, 1000);
 			Show(false);
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Xunit;
+using static FalconTests.DeviceRun;
 
 namespace FalconTests
 {
@@ -10,15 +11,6 @@ namespace FalconTests
     /// </summary>
     public class DetailTests
     {
-        // What the screen showed after the touch (its first use at or after the start).
-        static string After(string output, string touch, int from = 0)
-        {
-            int i = output.IndexOf("> " + touch + "\n", from, StringComparison.Ordinal);
-            Assert.True(i >= 0, "no touch " + touch);
-            int end = output.IndexOf("\n> ", i + 1, StringComparison.Ordinal);
-            return output.Substring(i, (end < 0 ? output.Length : end) - i);
-        }
-
         [Fact]
         public void AddManuallyFindsCardsByNameAndNothingForAnUnknownName()
         {
@@ -31,7 +23,7 @@ namespace FalconTests
             var none = After(output, "type Enter a card name zzzz").Split("== CardSearchPopup (popup) ==")[1];
             Assert.Contains("Enter a card name: zzzz_", none);
             Assert.DoesNotContain("- ", none);
-            Assert.Contains("- 1x | Ember Drake | Tides of Frost (EN) | NM | Mythic Rare | $26.50", After(output, "back", output.LastIndexOf("> back")));
+            Assert.Contains("- 1x | Ember Drake | Tides of Frost (EN) | NM | Mythic Rare | $26.50", After(output, "back", from: output.LastIndexOf("> back")));
         }
 
         [Fact]
@@ -41,7 +33,7 @@ namespace FalconTests
                 "tap Arcane: Dawn of Embers", "back", "back", "tap Ember Drake", "back", "tap Normal", "tap Foil", "tap Mid",
                 "type Near Mint Lightly Played", "type English Japanese", "tap Market", "tap Dawn of Embers, Rare", "tap Tides of Frost",
                 "tap detailsImageArtCrop", "back", "quit");
-            var opened = After(output, "back", output.LastIndexOf("> tap Ember Drake"));
+            var opened = After(output, "back", from: output.LastIndexOf("> tap Ember Drake"));
             Assert.Contains("Price Stats\n          $9.00\n          $4.50\n          2 in Your Inventory\n          Market Price Per Item", opened);
             Assert.Contains("CARD TEXT\n          Flying. When Ember Drake enters play, it deals 2 damage to any target.", opened);
             Assert.Contains("Frost Warden\n              Tides of Frost\n              As low as\n              $0.30", opened);
@@ -74,7 +66,7 @@ namespace FalconTests
             // The scanned card has no Japanese foil: the language wins; the searched one has no Japanese at all.
             Assert.Contains("GET /v1.39.0/pricing/sku/5004 -> 200", After(output, "camera 1001"));
             Assert.Contains("GET /v1.39.0/pricing/sku/5017 -> 200", After(output, "tap Tides of Frost"));
-            var list = After(output, "back", output.LastIndexOf("> back"));
+            var list = After(output, "back", from: output.LastIndexOf("> back"));
             Assert.Contains("- 1x | Ember Drake | Dawn of Embers (JP) | NM | Rare | $2.90", list);
             Assert.Contains("- 1x | Ember Drake | Tides of Frost (EN) | NM | Mythic Rare | $65.00", list);
             var again = DeviceRun.Run(data, "tap List Entry Options", "quit");

@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
+// The device runs share two cores: one at a time keeps each run's timing as a person's.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FalconTests
 {
     /// <summary>
@@ -27,6 +30,16 @@ namespace FalconTests
             var output = process.StandardOutput.ReadToEnd();
             Assert.True(process.WaitForExit(120000), "the device did not quit");
             return output + error.Result;
+        }
+        // What the screen showed after the n-th use of the touch (from 1; 0: its last use) at or
+        // after the index from, up to the next touch.
+        public static string After(string output, string touch, int n = 1, int from = 0)
+        {
+            int at = n == 0 ? output.LastIndexOf("> " + touch + "\n", StringComparison.Ordinal) : from - 1;
+            for (int i = 0; i < n && (i == 0 || at >= 0); i++) at = output.IndexOf("> " + touch + "\n", at + 1, StringComparison.Ordinal);
+            Assert.True(at >= 0, "no touch " + touch);
+            int end = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
+            return output.Substring(at, (end < 0 ? output.Length : end) - at);
         }
     }
 

@@ -1,21 +1,12 @@
 using System;
 using System.Linq;
 using Xunit;
+using static FalconTests.DeviceRun;
 
 namespace FalconTests
 {
     public class ScanTabTests
     {
-        // The screen printed after the n-th (from 1) of a run's touches, up to the next touch.
-        static string After(string screen, string touch, int n = 1)
-        {
-            int start = -1;
-            for (int i = 0; i < n; i++) start = screen.IndexOf("> " + touch + "\n", start + 1, StringComparison.Ordinal);
-            Assert.True(start >= 0, "no touch " + touch);
-            int end = screen.IndexOf("\n> ", start + 1, StringComparison.Ordinal);
-            return screen.Substring(start, (end < 0 ? screen.Length : end) - start);
-        }
-
         /// <summary>Job 2 (and the scan coach of job 15): the camera adds a card with its price, with a sound and a box
         /// on the overlay; showing it again raises its quantity; a picture of no card adds nothing; the first-scan
         /// coach shows on the first start only.</summary>

@@ -1,19 +1,11 @@
 using System.Linq;
 using Xunit;
+using static FalconTests.DeviceRun;
 
 namespace FalconTests
 {
     public class SettingsTests
     {
-        // What the screen showed after the touch (its last time), up to the next touch.
-        static string After(string output, string touch)
-        {
-            int at = output.LastIndexOf("> " + touch + "\n");
-            Assert.True(at >= 0, "no touch " + touch);
-            int next = output.IndexOf("\n> ", at + 1);
-            return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
-        }
-
         [Fact]
         public void SettingsChangePricesAndScanningAndANewerCatalogIsAppliedOnRestart()
         {
@@ -26,14 +18,14 @@ namespace FalconTests
                 "tap Settings", "tap Check for Database Update", "tap OK", "back", "tap Scan", "back",
                 "tap scanButtonEllipsis", "tap Copy to Clipboard", "tap OK", "camera 1002", "wait 1500", "quit");
             Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $4.50", output.Substring(0, output.IndexOf("> tap You")));
-            var settings = After(output, "tap Always");
+            var settings = After(output, "tap Always", 0);
             Assert.Contains("Prices: Marketplace Low v", settings);
             Assert.Contains("Play Sounds: off", settings);
             Assert.Contains("Show Scanning Guideline: off", settings);
             Assert.Contains("Slider 5: 1 | The fastest scan setting", settings);
             Assert.Contains("Download Updates Automatically: Always v", settings);
-            Assert.Contains("- Include Price: on", After(output, "tap Include Price"));
-            Assert.Contains("- Include Price Each: off", After(output, "tap CSV Output Settings"));
+            Assert.Contains("- Include Price: on", After(output, "tap Include Price", 0));
+            Assert.Contains("- Include Price Each: off", After(output, "tap CSV Output Settings", 0));
             // Before the server has a newer catalog there is nothing to fetch.
             Assert.Contains("The card database is up-to-date.", output.Substring(0, output.IndexOf("> server publish")));
             // A catalog for a newer app is not fetched.
@@ -44,16 +36,16 @@ namespace FalconTests
             Assert.Contains("GET /20261203.sqlite -> 200", check);
             Assert.Contains("A card database update is ready! Restart app to apply it now?", check);
             // After the restart the loaded catalog is the newer one, and the settings were kept.
-            Assert.Contains("The card database is up-to-date.", After(output, "tap Check for Database Update"));
-            Assert.Contains("Prices: Marketplace Low v", After(output, "tap Settings"));
-            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $3.10", After(output, "back"));
+            Assert.Contains("The card database is up-to-date.", After(output, "tap Check for Database Update", 0));
+            Assert.Contains("Prices: Marketplace Low v", After(output, "tap Settings", 0));
+            Assert.Contains("- 1x | Ember Drake | Dawn of Embers (EN) | NM | Rare | $3.10", After(output, "back", 0));
             // The plain text export carries the price the Plain Text page asked for.
-            Assert.Contains("1 Ember Drake [DOE] - $3.10", After(output, "tap Copy to Clipboard"));
+            Assert.Contains("1 Ember Drake [DOE] - $3.10", After(output, "tap Copy to Clipboard", 0));
             // Sounds and the aiming reticle before they were turned off, and after: the card's blue box alone.
-            Assert.Contains("[sound] pickup", After(output, "camera 1001"));
-            Assert.Contains("(RectangleOverlay: lines 8 #FFA9A9A9, 8 #FFFFFFFF, 4 #FF0000FF)", After(output, "camera 1001"));
-            Assert.DoesNotContain("[sound]", After(output, "camera 1002"));
-            Assert.Contains("(RectangleOverlay: lines 4 #FF0000FF)", After(output, "camera 1002"));
+            Assert.Contains("[sound] pickup", After(output, "camera 1001", 0));
+            Assert.Contains("(RectangleOverlay: lines 8 #FFA9A9A9, 8 #FFFFFFFF, 4 #FF0000FF)", After(output, "camera 1001", 0));
+            Assert.DoesNotContain("[sound]", After(output, "camera 1002", 0));
+            Assert.Contains("(RectangleOverlay: lines 4 #FF0000FF)", After(output, "camera 1002", 0));
         }
 
         [Fact]
@@ -68,22 +60,23 @@ namespace FalconTests
                 "tap Delete card database!", "tap Delete", "tap OK", "type Download DB Ver 20261201", "tap Download old database",
                 "tap Scan", "quit" }).ToArray());
             // Ten taps at level 2 do nothing; at level 5 they open the testing section.
-            Assert.DoesNotContain("Testing Settings", After(first, "type settingsSliderVerificationLevel 4"));
-            Assert.Contains("# Testing\n  - Testing Settings", After(first, "tap The slowest"));
-            Assert.Contains("- Database Version | 20261201", After(first, "tap Testing Settings"));
-            Assert.Contains("3 random cards have been added to the Scan tab list, item count is now 3.", first);
-            Assert.Contains("[clipboard] ", After(first, "tap Copy debug.log"));
-            Assert.Contains("|DEBUG|FalconUI.UI.AppLoaderPage|", After(first, "tap Copy debug.log"));
-            Assert.Contains("The database has been deleted.", After(first, "tap Delete"));
-            Assert.Contains("GET /20261201.sqlite -> 200", After(first, "tap Download old database"));
+            Assert.DoesNotContain("Testing Settings", After(first, "type settingsSliderVerificationLevel 4", 0));
+            Assert.Contains("# Testing\n  - Testing Settings", After(first, "tap The slowest", 0));
+            Assert.Contains("- Database Version | 20261201", After(first, "tap Testing Settings", 0));
+            // The item count is not checked: a card drawn twice is one item.
+            Assert.Contains("3 random cards have been added to the Scan tab list", first);
+            Assert.Contains("[clipboard] ", After(first, "tap Copy debug.log", 0));
+            Assert.Contains("|DEBUG|FalconUI.UI.AppLoaderPage|", After(first, "tap Copy debug.log", 0));
+            Assert.Contains("The database has been deleted.", After(first, "tap Delete", 0));
+            Assert.Contains("GET /20261201.sqlite -> 200", After(first, "tap Download old database", 0));
             // Onboarding shows again: the scan coach that was closed at the start.
-            Assert.Contains("To scan, place a card on plain paper within the frame.", After(first, "tap Scan"));
+            Assert.Contains("To scan, place a card on plain paper within the frame.", After(first, "tap Scan", 0));
 
             // The API version override takes effect on the next start; the random cards are in the Scan list.
-            var second = DeviceRun.Run(data, "back", "quit");
+            var second = DeviceRun.Run(data, "quit");
             Assert.Contains("API v2.0.0", second);
             Assert.Contains("GET /v2.0.0/pricing/sku/", second);
-            Assert.Contains("3 cards:", After(second, "back"));
+            Assert.Contains("3 cards:", second);
         }
     }
 }

@@ -1,18 +1,10 @@
 using Xunit;
+using static FalconTests.DeviceRun;
 
 namespace FalconTests
 {
     public class WebTests
     {
-        // What the screen showed after the touch, up to the next touch.
-        static string After(string output, string touch)
-        {
-            int at = output.IndexOf("> " + touch + "\n");
-            Assert.True(at >= 0, "no touch " + touch);
-            int next = output.IndexOf("\n> ", at + 1);
-            return next < 0 ? output.Substring(at) : output.Substring(at, next - at);
-        }
-
         [Fact]
         public void ShopTabFollowsEmbeddedActionsCopiesTheLinkAndGoesHome()
         {
