@@ -14,6 +14,7 @@ namespace Java.Lang
 
         public static implicit operator Object(int value) => new Object { boxed = value };
         public static explicit operator int(Object value) => (int)value.boxed;
+        public static implicit operator Object(string value) => new Object { boxed = value };
         public override string ToString() => boxed?.ToString() ?? base.ToString();
     }
 

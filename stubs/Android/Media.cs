@@ -171,16 +171,32 @@ namespace Android.Webkit
 
         public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName) => interfaces[interfaceName] = obj;
 
-        // This web view runs no script engine, so every script evaluates to null.
-        public void EvaluateJavascript(string script, IValueCallback resultCallback) => resultCallback?.OnReceiveValue(null);
+        /// <summary>The script engine of the page shown, set by the device as a page loads: runs a script and gives its
+        /// result as JSON text.</summary>
+        public Func<string, string> Engine;
+
+        // The script runs in the page's engine; before a page has loaded, it evaluates to null.
+        public void EvaluateJavascript(string script, IValueCallback resultCallback)
+        {
+            var result = Engine?.Invoke(script);
+            resultCallback?.OnReceiveValue(result == null ? null : (Java.Lang.Object)result);
+        }
+
+        // The [JavascriptInterface] methods of an added object, by their exported names.
+        static IEnumerable<(string Name, MethodInfo Method)> Exported(Java.Lang.Object obj) => obj.GetType().GetMethods()
+            .Where(x => x.GetCustomAttribute<JavascriptInterfaceAttribute>() != null)
+            .Select(x => (x.GetCustomAttribute<Java.Interop.ExportAttribute>()?.Name ?? x.Name, x));
+
+        /// <summary>What a page can reach: each added object's name with its methods' names; nothing while JavaScript is off.</summary>
+        public IEnumerable<(string Name, IEnumerable<string> Methods)> JavascriptInterfaces =>
+            Settings.JavaScriptEnabled ? interfaces.Select(i => (i.Key, Exported(i.Value).Select(m => m.Name))) : Enumerable.Empty<(string, IEnumerable<string>)>();
 
         /// <summary>A page's call name.method('arg'): runs the [JavascriptInterface, Export(method)] method of the object
         /// added under that name; false when there is none or JavaScript is off.</summary>
         public bool CallJavascriptInterface(string name, string method, string arg)
         {
             if (!Settings.JavaScriptEnabled || !interfaces.TryGetValue(name, out var obj)) return false;
-            var m = obj.GetType().GetMethods().FirstOrDefault(x => x.GetCustomAttribute<JavascriptInterfaceAttribute>() != null
-                && (x.GetCustomAttribute<Java.Interop.ExportAttribute>()?.Name ?? x.Name) == method);
+            var m = Exported(obj).FirstOrDefault(x => x.Name == method).Method;
             if (m == null) return false;
             m.Invoke(obj, new object[] { arg });
             return true;

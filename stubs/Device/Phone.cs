@@ -168,7 +168,9 @@ namespace DeviceStandIn
 					return null;
 				case "back":
 					var dialog = HeadlessPlatform.Dialogs.LastOrDefault();
-					if (dialog != null) dialog.Choose(dialog.Buttons.LastOrDefault());
+					// The photo picker is a screen of its own over the app: back cancels it first.
+					if (Xamarin.Essentials.MediaPicker.IsOpen) Xamarin.Essentials.MediaPicker.Choose(null);
+					else if (dialog != null) dialog.Choose(dialog.Buttons.LastOrDefault());
 					else Android.App.Activity.Stack.LastOrDefault()?.OnBackPressed();
 					if (Android.App.Activity.Stack.Count == 0) { UiThread.Say("[launcher] the app closed"); UiThread.QuitRequested = true; }
 					return null;

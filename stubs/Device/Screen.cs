@@ -64,19 +64,21 @@ namespace DeviceStandIn
 			}
 			var pages = HeadlessPlatform.Visible();
 			var popup = HeadlessPlatform.Popups().LastOrDefault() as Rg.Plugins.Popup.Pages.PopupPage;
+			// A popup that lets touches through (a toast) covers nothing.
+			var cover = HeadlessPlatform.Popups().LastOrDefault(p => !p.InputTransparent) as Rg.Plugins.Popup.Pages.PopupPage;
 			foreach (var page in pages)
 			{
 				// What lies under the top popup: a touch there lands on its background, which may
 				// close it and may let the touch through.
-				if (page == popup)
+				if (page == cover)
 					foreach (var below in items)
 					{
 						below.Below = true;
 						var tap = below.Tap;
-						if (tap != null && (popup.CloseWhenBackgroundIsClicked || popup.BackgroundInputTransparent))
-							below.Tap = () => { if (popup.CloseWhenBackgroundIsClicked) Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(popup); if (popup.BackgroundInputTransparent) tap(); };
+						if (tap != null && (cover.CloseWhenBackgroundIsClicked || cover.BackgroundInputTransparent))
+							below.Tap = () => { if (cover.CloseWhenBackgroundIsClicked) Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(cover); if (cover.BackgroundInputTransparent) tap(); };
 						else below.Tap = null;
-						if (!popup.BackgroundInputTransparent) { below.Type = null; below.Swipe = null; }
+						if (!cover.BackgroundInputTransparent) { below.Type = null; below.Swipe = null; }
 					}
 				if (page is TabbedPage tabs)
 				{
@@ -254,10 +256,21 @@ namespace DeviceStandIn
 					Collection(iv, depth);
 					return;
 			}
-			foreach (var child in ((IElementController)e).LogicalChildren) Walk(child, depth + (e is Layout && !(e is StackLayout) && !(e is Grid) ? 1 : 0));
+			var children = ((IElementController)e).LogicalChildren;
+			for (int c = 0; c < children.Count; c++)
+			{
+				int at = items.Count;
+				Walk(children[c], depth + (e is Layout && !(e is StackLayout) && !(e is Grid) ? 1 : 0));
+				// A grid's child that a later, opaque child covers lies below it: a touch by a name they share lands on top.
+				if (e is Grid && children.Skip(c + 1).Any(top => Covers(top, children[c]))) foreach (var i in items.Skip(at)) i.Below = true;
+			}
 			if (e is View && !(e is Layout) && !(e is ContentView) && !(e is ScrollView) && ((IElementController)e).LogicalChildren.Count == 0 && !(e is Image) && !(e is BoxView))
 				Add("(" + e.GetType().Name + (e is FFImageLoading.Forms.CachedImage image && image.Source != null ? ": " + Describe(image.Source) : "") + ")", depth, ((View)e).AutomationId).Tap = Tapper(e);
 		}
+
+		static bool Covers(Element top, Element under) => top is VisualElement v && v.IsVisible && v.BackgroundColor.A > 0
+			&& Grid.GetRow(top) <= Grid.GetRow(under) && Grid.GetRow(top) + Grid.GetRowSpan(top) >= Grid.GetRow(under) + Grid.GetRowSpan(under)
+			&& Grid.GetColumn(top) <= Grid.GetColumn(under) && Grid.GetColumn(top) + Grid.GetColumnSpan(top) >= Grid.GetColumn(under) + Grid.GetColumnSpan(under);
 
 		// An image shows the source it is loading or has loaded (a fallback image shows its next source after an error).
 		static string Describe(ImageSource source) => source is UriImageSource uri ? uri.Uri.ToString() : source is FileImageSource file ? file.File : source.GetType().Name;

@@ -94,8 +94,23 @@ namespace Server
                     "<form action=\"/hc/en-us/requests/new\" method=\"get\"><p>Subject <input name=\"subject\"></p><p>Description <textarea name=\"description\"></textarea></p>" +
                     "<p><button type=\"submit\">Submit</button></p></form>");
             if (p == "/buylist")
-                return Page("Trade In", (user != null ? $"<p>Signed in as {E(user["emailAddress"])}.</p>" : "") + "<p>We buy these cards:</p>" +
-                    List(((JObject)seed["buyPrices"]).Properties().Select(b => E(SkuText(long.Parse(b.Name))) + ": " + Money(b.Value["high"]))));
+            {
+                // The app hands cards (skus with counts) or a scanned card's printings (products) to the page's
+                // script, which brings them here; the page lists what it was given with what the store pays.
+                JToken Buy(long sku) => seed["buyPrices"][sku.ToString()]?["high"];
+                long[] Ids(string name) => (q.Query[name] ?? "").Split(',', System.StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToArray();
+                long[] skus = Ids("skus"), counts = Ids("counts"), products = Ids("products");
+                string given = skus.Length > 0
+                    ? "<p>Your cards:</p>" + List(skus.Select((s, i) => E(SkuText(s)) + " x " + counts[i] + ": " + (Buy(s) == null ? "not bought" : Money(Buy(s)) + " each"))) +
+                        "<p>Total: " + Money(skus.Select((s, i) => counts[i] * ((decimal?)Buy(s) ?? 0)).Sum()) + "</p>"
+                    : products.Length > 0
+                    ? "<p>Printings found:</p>" + List(products.Select(id => FindProduct((int)id)).Where(c => c != null).Select(c => E(c.Name) + " - " + E(c.SetName) + ": " +
+                        (SkusOf(c.Id).Where(s => Buy(s.Id) != null).Select(s => E(s.Label) + " " + Money(Buy(s.Id))).ToList() is var offers && offers.Count > 0 ? string.Join("; ", offers) : "not bought")))
+                    : "<p>We buy these cards:</p>" + List(((JObject)seed["buyPrices"]).Properties().Select(b => E(SkuText(long.Parse(b.Name))) + ": " + Money(b.Value["high"])));
+                return Page("Trade In", (user != null ? $"<p>Signed in as {E(user["emailAddress"])}.</p>" : "") + given + "<p>" + Act("openTradeInScanner", "Scan a card to trade in") + "</p>" +
+                    "<script>function AddProductConditionIds(skus, counts) { window.location = '/buylist?skus=' + skus.join(',') + '&counts=' + counts.join(','); }\n" +
+                    "function SearchProductIds(ids) { window.location = '/buylist?products=' + ids.join(','); }</script>");
+            }
 
             bool seller = p.StartsWith("/admin/");
             bool account = p.StartsWith("/myaccount/");

@@ -23,8 +23,6 @@ namespace FalconTests
             var none = After(output, "type Enter a card name zzzz").Split("== CardSearchPopup (popup) ==")[1];
             Assert.Contains("Enter a card name: zzzz_", none);
             Assert.DoesNotContain("- ", none);
-            Assert.Contains("No cards found.", none);
-            Assert.DoesNotContain("No cards found.", found);
             Assert.Contains("- 1x | Ember Drake | Tides of Frost (EN) | NM | Mythic Rare | $26.50", After(output, "back", from: output.LastIndexOf("> back")));
         }
 

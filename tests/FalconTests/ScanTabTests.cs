@@ -48,10 +48,12 @@ namespace FalconTests
                 "swipe Ember Drake right", "tap +1", "tap coachButtonClose", "tap +4", "swipe Ember Drake left", "tap -1",
                 "swipe Frost Warden left", "tap swipe_button_4",
                 "tap scanButtonEllipsis", "tap Copy to Clipboard", "tap OK", "tap scanButtonEllipsis", "tap Share with App",
+                "tap scanButtonEllipsis", "tap Send to Trade-In", "tap Login", "tap webpopupButtonClose",
                 "tap You", "tap Settings", "type Clipboard Export CSV", "back", "tap Log In", "go /login?user=sam@cards.test&password=sellerpass",
                 "tap Scan", "tap scanButtonEllipsis", "tap Copy to Clipboard", "tap OK",
                 "tap scanButtonEllipsis", "tap Send to Seller Inventory", "tap OK",
-                "tap scanButtonEllipsis", "tap Send to Trade-In", "wait 3000", "tap webpopupButtonClose",
+                "tap scannerButtonPauseResume", "tap scanButtonEllipsis", "tap Send to Trade-In", "tap Scan a card to trade in", "camera 1001", "wait 3000",
+                "tap webpopupButtonClose", "tap scannerButtonPauseResume",
                 "tap scanButtonEllipsis", "tap Save to Collection", "type Enter a name Binder", "tap Create",
                 "tap Scan", "swipe Abyss Knight left", "tap -1", "tap scanButtonClearList", "tap Clear", "quit");
 
@@ -77,10 +79,19 @@ namespace FalconTests
             var sent = After(screen, "tap Send to Seller Inventory");
             Assert.Contains("POST /v1.39.0/inventory/productLists", sent);
             Assert.Contains("4 cards were sent to your store's inventory.", sent);
-            // The trade-in page opens signed in (the cards go in through the page's script, which the device does not run).
-            var trade = After(screen, "tap Send to Trade-In") + After(screen, "wait 3000");
-            Assert.Contains("GET /buylist -> 200", trade);
-            Assert.Contains("Signed in as sam@cards.test.", trade);
+            // Signed out, the trade-in placeholder's Login opens the login page.
+            Assert.Contains("You must be logged in to use", After(screen, "tap Send to Trade-In"));
+            Assert.Contains("GET /login?ReturnUrl=%2fbuylist -> 200", After(screen, "tap Login"));
+            // Signed in, the page's script takes the Magic cards of the list (a tap under the toast reaches the page); its
+            // scanner (the Scan tab's camera paused: the phone has one) searches a card's printings.
+            var trade = After(screen, "tap Send to Trade-In", 2);
+            Assert.Contains("Adding 1 Magic card to Trade-In...", trade);
+            trade = trade.Substring(trade.IndexOf("== WebViewPopup"));
+            Assert.Contains("Signed in as sam@cards.test.\n      Your cards:\n      Ember Drake (Normal, Near Mint, English) x 3: $2.80 each\n      Total: $8.40", trade);
+            Assert.DoesNotContain("Abyss Knight", trade);
+            Assert.Contains("== WebScannerPopup (popup) ==", After(screen, "tap Scan a card to trade in"));
+            Assert.Contains("Searching for Ember Drake...", After(screen, "camera 1001", 2));
+            Assert.Contains("Ember Drake - Dawn of Embers: Normal, Near Mint, English $2.80; Foil, Near Mint, English $8.00\n      Ember Drake - Tides of Frost", After(screen, "wait 3000"));
             var saved = After(screen, "tap Create");
             Assert.Contains("- Binder", saved);
             Assert.Contains("- 3x | Ember Drake", saved);

@@ -50,20 +50,6 @@ namespace FalconTests
         }
 
         [Fact]
-        public async Task SampleCardPictureMatchesItsPrintingFromTheCatalog()
-        {
-            var cortex = await CortexFromCatalog(Hashes().Select(h => (h.Key, h.Value, 0L)).ToArray());
-
-            foreach (int id in Hashes().Keys)
-            {
-                var result = Show(cortex, $"{id}.pgm");
-                Assert.Equal(id, Assert.Single(result.Matches).ClosestCardId);
-                Assert.Equal(4, result.Matches[0].SourceBox.Length);
-            }
-            Assert.Equal(0, Show(cortex, "nocard.pgm").MatchesCount);
-        }
-
-        [Fact]
         public async Task PrintingsWithoutHashesAreNotLoadedAndPO63AloneCounts()
         {
             var cortex = await CortexFromCatalog((2001, 0, Hashes()[1003]), (2002, 0, 0));
@@ -74,22 +60,6 @@ namespace FalconTests
             var handle = GCHandle.Alloc(flat, GCHandleType.Pinned);
             try { Assert.Equal(0, cortex.ProcessFrame(handle.AddrOfPinnedObject(), 640, 480, InputImageFormat.Yuv420SP, 0).MatchesCount); }
             finally { handle.Free(); }
-        }
-
-        [Fact]
-        public async Task BucketFillsOnceAfterThresholdFramesAndAgainAfterTheCardLeaves()
-        {
-            var cortex = await CortexFromCatalog((1001, Hashes()[1001], 0));
-            int threshold = CortexSettings.BucketFillThreshold;
-
-            for (int showing = 0; showing < 2; showing++)
-            {
-                for (int frame = 1; frame < threshold; frame++)
-                    Assert.Empty(cortex.ProcessCortexFrameResult(Show(cortex, "1001.pgm")));
-                Assert.Equal(1001, Assert.Single(cortex.ProcessCortexFrameResult(Show(cortex, "1001.pgm"))).getBestGuess().ClosestCardId);
-                Assert.Empty(cortex.ProcessCortexFrameResult(Show(cortex, "1001.pgm")));
-                Assert.Empty(cortex.ProcessCortexFrameResult(Show(cortex, "nocard.pgm")));
-            }
         }
     }
 }

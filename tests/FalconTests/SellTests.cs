@@ -3,6 +3,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using FalconUI.ViewModel;
 using Xunit;
+using static FalconTests.DeviceRun;
 
 namespace FalconTests
 {
@@ -51,17 +52,21 @@ namespace FalconTests
             var screen = DeviceRun.Run(data, Touches("tap Sell an item", "back", "camera 1001", "tap verifydetailsButtonSetSelection", "tap Tides of Frost",
                 "camera nocard", "tap wizardButtonBack", "tap Search", "type Enter a card name Ember", "tap Dawn of Embers",
                 "tap Confirm", "tap English", "tap Normal", "tap Lightly Played",
-                "tap Add Photos", "tap Main Photo", "tap Choose From Library", "pick " + photo,
+                "tap Add Photos", "tap Main Photo", "tap Choose From Library", "back", "tap Main Photo", "tap Choose From Library", "pick " + photo,
                 "tap Back View", "tap Take Photo", "pick " + text, "back",
                 "tap Back View", "tap Take Photo", "pick " + photo, "tap addphotosLabelDelete1", "tap Delete",
                 "tap photoListoImage", "tap Retake", "pick " + photo, "tap Done",
                 "tap Title", "type editorpopupEntryText Ember Drake, LP", "tap Description", "type editorpopupEntryText Clean corners.",
                 "type Market 300", "tap Publish Your Listing", "back", "type Market 12.50", "tap Publish Your Listing",
-                "tap Copy Link", "back", "paste", "tap View in Shop", "back", "tap Sell", "quit"));
+                "tap Copy Link", "back", "paste", "tap View in Shop", "back", "tap Sell",
+                "tap Sell an item", "camera 1002", "wait 1000", "tap Confirm", "tap Near Mint", "tap sellButtonClose", "back", "back", "back", "quit"));
             Assert.Contains("Tides of Frost, Mythic Rare\n    - Confirm", screen);
             Assert.Contains("- Ember Drake | Arcane: Dawn of Embers\n      - Ember Drake | Arcane: Tides of Frost", screen);
             Assert.Contains("SELECT YOUR LANGUAGE", screen);
             Assert.Contains("GET /v1.39.0/pricing/sku/5002 -> 200", screen);
+            // Backing out of the picker leaves the listing's photos as they were, with no alert.
+            Assert.Contains("0 / 5", After(screen, "back", 1, screen.IndexOf("> tap Choose From Library")));
+            Assert.DoesNotContain("Could Not", screen);
             Assert.Contains("Your image is not the correct format. Please use JPEG format only.", screen);
             Assert.Contains("2 / 5", screen);
             Assert.Equal(3, Regex.Matches(screen, @"PUT /uploads/\w+\.jpg -> 200").Count);
@@ -74,7 +79,17 @@ namespace FalconTests
             Assert.Contains("Web " + link + "\n        Ember Drake, LP\n", screen);
             Assert.Contains("$12.50, 1 available, sold by Sam's Card Corner", screen);
             // The store now holds a third product.
-            Assert.EndsWith("Marketplace Overview\n          2\n          3\n", screen.Substring(0, screen.LastIndexOf("          Ready to Ship")));
+            var dashboard = After(screen, "tap Sell", 2);
+            Assert.EndsWith("Marketplace Overview\n          2\n          3\n", dashboard.Substring(0, dashboard.LastIndexOf("          Ready to Ship")));
+            // A new listing's own x asks before abandoning it; back closes it to the dashboard, and back again closes the app.
+            int closing = screen.IndexOf("> tap sellButtonClose");
+            Assert.Contains("<< Abandon Listing >>", After(screen, "tap sellButtonClose"));
+            Assert.Contains("New Photo Listing", After(screen, "back", 1, closing));
+            var closed = After(screen, "back", 2, closing);
+            Assert.Contains("Marketplace Overview", closed);
+            Assert.DoesNotContain("New Photo Listing", closed);
+            Assert.DoesNotContain("[launcher]", closed);
+            Assert.Contains("[launcher] the app closed", After(screen, "back", 3, closing));
         }
 
         [Fact]

@@ -10,16 +10,21 @@ namespace FalconTests
         {
             var output = DeviceRun.Run(DeviceRun.NewData(), "back", "tap Shop", "tap Your collection", "tap Shop",
                 "tap App settings", "back", "tap Frost Warden", "tap webButtonEllipsis", "tap Copy Link", "tap OK", "paste",
-                "tap webButtonEllipsis", "tap Back to Home", "tap Scan a card to find it", "camera 1001", "wait 3000", "quit");
+                "tap Scan another card", "camera 1001", "wait 3000", "tap webButtonBack", "tap webButtonForward",
+                "tap webButtonEllipsis", "tap Back to Home", "quit");
             Assert.Contains("Create New List", After(output, "tap Your collection"));
             Assert.Contains("== Settings ==", After(output, "tap App settings"));
             Assert.Contains("A link to the current page has been copied to the clipboard.", After(output, "tap Copy Link"));
             Assert.Matches(@"\[clipboard\] http://127\.0\.0\.1:\d+/product/1002\n", After(output, "paste"));
             Assert.Contains("Card Store", After(output, "tap Back to Home"));
-            var scanned = output.Substring(output.IndexOf("> camera 1001"));
+            // The page's links still work after a popup was over it.
+            var scanned = After(output, "camera 1001") + After(output, "wait 3000");
             Assert.Contains("Searching for Ember Drake...", scanned);
             Assert.Contains("GET /product/1001 -> 200", scanned);
             Assert.Contains("Ember Drake\n        Dawn of Embers, Arcane Clash\n        Market prices:", scanned);
+            // Back and forward walk the pages seen.
+            Assert.Contains("/product/1002\n        Frost Warden\n", After(output, "tap webButtonBack"));
+            Assert.Contains("/product/1001\n        Ember Drake\n", After(output, "tap webButtonForward"));
         }
 
         [Fact]

@@ -14,11 +14,14 @@ namespace FalconUI.ViewModel
 
         public static async Task<CapturedImage> AcquirePhotoAsync(bool fromCamera)
         {
-            // The picker result may be null if the user cancels, in which case OpenReadAsync below
-            // throws.
+            // The picker result is null if the user cancels, and so is the image.
+            var file = (fromCamera) ? await MediaPicker.CapturePhotoAsync() : await MediaPicker.PickPhotoAsync();
+            if (file == null)
+                return null;
+
             var image = new CapturedImage
             {
-                _file = (fromCamera) ? await MediaPicker.CapturePhotoAsync() : await MediaPicker.PickPhotoAsync()
+                _file = file
             };
 
             return image;

@@ -121,6 +121,8 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
         {
             if (e.NewElement != null && Control == null) SetNativeControl(new global::Android.Webkit.WebView(Context));
+            // The app's Eval runs its script in the page.
+            if (e.NewElement != null) ((IWebViewController)e.NewElement).EvalRequested += (s, a) => Control.EvaluateJavascript(a.Script, null);
         }
     }
 

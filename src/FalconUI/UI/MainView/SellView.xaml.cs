@@ -135,8 +135,9 @@ namespace FalconUI.UI.MainView
 
 		public bool OnHardwareBack()
 		{
+			bool childOpen = childView != null;
 			CloseChild();
-			return false;
+			return childOpen;
 		}
 
 		/// <summary>

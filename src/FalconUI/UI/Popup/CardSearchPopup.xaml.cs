@@ -76,8 +76,6 @@ namespace FalconUI.UI.Popup
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     listviewSearchResults.CardList = cardSearchList;
-                    // Typed text that matched no card says so; blank text shows nothing.
-                    labelNoResults.IsVisible = cardSearchList.Count == 0 && !string.IsNullOrWhiteSpace(e.NewTextValue);
                 });
             });
         }
