@@ -52,8 +52,8 @@ namespace FalconTests
                 "tap You", "tap Settings", "type Clipboard Export CSV", "back", "tap Log In", "go /login?user=sam@cards.test&password=sellerpass",
                 "tap Scan", "tap scanButtonEllipsis", "tap Copy to Clipboard", "tap OK",
                 "tap scanButtonEllipsis", "tap Send to Seller Inventory", "tap OK",
-                "tap scannerButtonPauseResume", "tap scanButtonEllipsis", "tap Send to Trade-In", "tap Scan a card to trade in", "camera 1001", "wait 3000",
-                "tap webpopupButtonClose", "tap scannerButtonPauseResume",
+                "tap scanButtonEllipsis", "tap Send to Trade-In", "tap Scan a card to trade in", "camera 1001", "wait 3000",
+                "tap webpopupButtonClose",
                 "tap scanButtonEllipsis", "tap Save to Collection", "type Enter a name Binder", "tap Create",
                 "tap Scan", "swipe Abyss Knight left", "tap -1", "tap scanButtonClearList", "tap Clear", "quit");
 
@@ -81,17 +81,18 @@ namespace FalconTests
             Assert.Contains("4 cards were sent to your store's inventory.", sent);
             // Signed out, the trade-in placeholder's Login opens the login page.
             Assert.Contains("You must be logged in to use", After(screen, "tap Send to Trade-In"));
+            Assert.Contains("Adding 1 Magic card to Trade-In...", After(screen, "tap Send to Trade-In"));
             Assert.Contains("GET /login?ReturnUrl=%2fbuylist -> 200", After(screen, "tap Login"));
-            // Signed in, the page's script takes the Magic cards of the list (a tap under the toast reaches the page); its
-            // scanner (the Scan tab's camera paused: the phone has one) searches a card's printings.
+            // Signed in, the page's script takes the Magic cards of the list; its
+            // scanner gets the phone's one camera from the Scan tab and searches a card's printings; the Scan list keeps its cards.
             var trade = After(screen, "tap Send to Trade-In", 2);
-            Assert.Contains("Adding 1 Magic card to Trade-In...", trade);
             trade = trade.Substring(trade.IndexOf("== WebViewPopup"));
             Assert.Contains("Signed in as sam@cards.test.\n      Your cards:\n      Ember Drake (Normal, Near Mint, English) x 3: $2.80 each\n      Total: $8.40", trade);
             Assert.DoesNotContain("Abyss Knight", trade);
             Assert.Contains("== WebScannerPopup (popup) ==", After(screen, "tap Scan a card to trade in"));
             Assert.Contains("Searching for Ember Drake...", After(screen, "camera 1001", 2));
             Assert.Contains("Ember Drake - Dawn of Embers: Normal, Near Mint, English $2.80; Foil, Near Mint, English $8.00\n      Ember Drake - Tides of Frost", After(screen, "wait 3000"));
+            Assert.Contains("4 cards: $33.49", After(screen, "wait 3000"));
             var saved = After(screen, "tap Create");
             Assert.Contains("- Binder", saved);
             Assert.Contains("- 3x | Ember Drake", saved);

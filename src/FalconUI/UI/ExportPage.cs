@@ -87,9 +87,13 @@ namespace FalconUI.UI
                 case MENU_TRADE_IN:
                     Analytics.LogEventWithScreen(Analytics.Event.CardListExportTradeIn, screen);
                     var tradeInView = new TradeInView(mainPage);
-                    await new WebViewPopup(tradeInView, "Trade-In").Show();
+                    var tradeInPopup = new WebViewPopup(tradeInView, "Trade-In");
+                    await tradeInPopup.Show();
                     // Trade-In takes Magic cards only.
                     await tradeInView.LoadForCards(cardList.Where(card => card.CategoryId == CategoryUI.CATEGORY_MAGIC).ToList());
+                    // The page's scanner link needs UIBusy clear while the popup stays open.
+                    mainPage.UIBusy = false;
+                    await tradeInPopup.PopupClosedTask;
                     break;
                 case MENU_SELLER_INVENTORY:
                     Analytics.LogEventWithScreen(Analytics.Event.CardListExportSellerInventory, screen);

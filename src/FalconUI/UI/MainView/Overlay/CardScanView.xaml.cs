@@ -433,7 +433,9 @@ namespace FalconUI.UI.MainView.Overlay
             {
                 mainPage.UIBusy = true;
 
+                SuspendCamera();
                 await ExportPage.ShowMenu(mainPage, CardList, isCollectionScanView);
+                ResumeCamera();
             }
             finally
             {
