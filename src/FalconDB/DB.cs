@@ -193,8 +193,8 @@ namespace FalconDB
                 // directly; after this Load can open a file again.
                 SQLdb = null;
                 SQLiteAsyncConnection.ResetPool();
-                AlreadyLoading = false;
             }
+            AlreadyLoading = false;
         }
 
         /// <summary>
@@ -314,9 +314,8 @@ namespace FalconDB
                 Log.Debug($"Database downloaded in {(int)timeSpent.Elapsed.TotalMilliseconds}ms.");
 
                 // Indexes are built on the temporary file before it replaces the live database.
-                // The bool result is ignored, so a file whose indexing failed is still moved into
-                // place.
-                await CreateDatabaseIndexes(tempFilename, (int percent) =>
+                // A file whose indexing failed is not moved into place.
+                bool indexed = await CreateDatabaseIndexes(tempFilename, (int percent) =>
                 {
                     // Indexing fills the last tenth of the bar, e.g. 99 reports 90 + 9 = 99 using
                     // integer division.
@@ -324,11 +323,12 @@ namespace FalconDB
                 });
 
                 // OK, if we're here, downloading worked.  Copy download.sqlite over falcon.sqlite on the device.
-                Move(tempFilename, targetFilename);
+                if (indexed && Move(tempFilename, targetFilename))
+                {
+                    progressCallback?.Invoke("Complete", 100);
 
-                progressCallback?.Invoke("Complete", 100);
-
-                success = true;
+                    success = true;
+                }
             }
             catch (Exception exc)
             {

@@ -148,7 +148,7 @@ namespace FalconTests
             Assert.True(await UserListHelper.DoesListNameExist("Trade Binder"));
 
             var cards = CardAssetDbList.GetByUserListId(list.Id.Value);
-            await cards.Load();
+            Assert.True(await cards.Load());
             // Each change is saved in the background; the next one waits for it to land.
             int saved = 0;
             foreach (var card in new[] { await CardAssetBuilder.LoadFromPrinting(1001, 2, 1, 1), await CardAssetBuilder.LoadFromPrinting(1001, 2, 1, 1), await CardAssetBuilder.LoadFromPrinting(1005, Defaults) })
@@ -175,6 +175,28 @@ namespace FalconTests
             Assert.DoesNotContain("Autosaved Scan List", names);
             Assert.Contains(UserListHelper.OLD_SCAN_LIST_ID, (await UserListHelper.LoadListUserLists(true)).Select(l => l.Id.Value));
             Assert.Null(await UserListHelper.CreateUserList("  "));
+        }
+
+        [Fact]
+        public async Task RandomCardsFromACatalogWithoutConditionsIsEmpty()
+        {
+            File.Copy(DB.MakePath("falcon.sqlite"), DB.MakePath("noconditions.sqlite"), true);
+            using (var db = new SQLiteConnection(DB.MakePath("noconditions.sqlite")))
+                db.Execute("delete from ProductCondition");
+            DB.Close();
+            DB.Load("noconditions.sqlite");
+            try
+            {
+                var random = CardAssetBuilder.LoadRandom(2);
+                Assert.Same(random, await Task.WhenAny(random, Task.Delay(5000)));
+                Assert.Empty(await random);
+            }
+            finally
+            {
+                DB.Close();
+                DB.Load();
+                await DB.LoadUserDataAsync();
+            }
         }
 
         static async Task Until(Func<Task<bool>> done)
@@ -206,6 +228,16 @@ namespace FalconTests
 
             Assert.Equal(5008, Assert.Single(imported.BestGuessList).ProductConditionId);
             Assert.Contains("Unable to find SKU 9999", imported.ErrorList.Select(e => e.Error));
+        }
+
+        [Fact]
+        public async Task ImportCsvRowWithoutQuantityOrProductColumn()
+        {
+            var imported = await CardListImporter.ImportList("Quantity,SKU,Set\n,5008,Base Grove\n2,,Base Grove\n", Defaults);
+
+            Assert.Equal("CSV", imported.ImportMethod);
+            Assert.Equal((5008, 1), Assert.Single(imported.BestGuessList.Select(c => (c.ProductConditionId, c.Quantity))));
+            Assert.Equal("Unable to find product: no SKU, Product ID, Name or Simple Name", Assert.Single(imported.ErrorList).Error);
         }
 
         [Fact]
@@ -281,6 +313,10 @@ namespace FalconTests
             {
                 var meta = await DB.GetLatestVersionMeta(host.Url);
                 Assert.True(await DB.DownloadDB(host.Url, meta.Version, "fresh.sqlite", "download.sqlite", (label, percent) => progress.Add(label + percent)));
+                Assert.False(DB.Exists("download.sqlite"));
+                // A download that can't be indexed fails and leaves the live file in place.
+                host.Answer = path => Encoding.UTF8.GetBytes("not a database");
+                Assert.False(await DB.DownloadDB(host.Url, 20261203, "fresh.sqlite", "download.sqlite"));
             }
             finally
             {
@@ -290,7 +326,6 @@ namespace FalconTests
                 await DB.LoadUserDataAsync();
             }
             Assert.False(File.Exists(cached));
-            Assert.False(DB.Exists("download.sqlite"));
             Assert.Equal(new[] { "Starting download0", "Indexing90", "Indexing99", "Indexing100", "Complete100" }, progress.Where(p => !p.StartsWith("Downloading")).Distinct());
             using (var db = new SQLiteConnection(DB.MakePath("fresh.sqlite")))
                 Assert.Equal(3, db.ExecuteScalar<int>("select count(*) from sqlite_master where type = 'index'"));

@@ -65,6 +65,7 @@ namespace FalconDB.ViewModel
 
                     // Not reached when an exception is thrown, so Load can be tried again later.
                     IsLoaded = true;
+                    didDoLoad = true;
                     FireTotalChanged();
                 }
                 catch (Exception e)

@@ -329,11 +329,17 @@ namespace FalconDB.ViewModel.Factory
 
             //load all the random IDs we need
             Random seedRand = new Random();
-            List<CardAsset> randomList = new List<CardAsset>(count);
+            List<CardAsset> randomList = new List<CardAsset>(Math.Max(count, 0));
 
             // The +1 is needed because Random.Next excludes its upper bound. Row ids with no row
             // are retried, and a count of zero or less returns an empty list.
             int maxRowId = await DB.SQLdb.ExecuteScalarAsync<int>("select max(RowId) from ProductCondition") + 1;
+
+            // With no card in the joined tables no draw can succeed, so the list stays empty.
+            if ((await DB.SQLdb.QueryAsync<CardAsset>(CARD_ASSET_SELECT + "limit 1")).Count == 0)
+            {
+                return randomList;
+            }
 
             //Because some rows may not exist, don't block on getting count... instead continue the query loop until we have the requested number of values
             while (randomList.Count < count)

@@ -164,7 +164,7 @@ namespace FalconDB.ViewModel.Factory
                 ImportedItem item = new ImportedItem();
 
                 // TryGetField sets qty to 0 when the Quantity column is missing or not an integer,
-                // so this default of 1 does not survive.
+                // so the default of 1 is put back then.
                 int qty = 1;
                 int sku = 0;
                 int productId = 0;
@@ -176,7 +176,10 @@ namespace FalconDB.ViewModel.Factory
                 string language = "";
                 string simpleName = "";
 
-                csv.TryGetField<int>("Quantity", out qty);
+                if (!csv.TryGetField<int>("Quantity", out qty))
+                {
+                    qty = 1;
+                }
 
                 // SKU takes priority over every other column. A row with a valid SKU skips the
                 // product ID and name lookups entirely.
@@ -200,7 +203,7 @@ namespace FalconDB.ViewModel.Factory
                 else
                 {
                     // Try to match by product ID
-                    List<ProductByName> prodList = null;
+                    List<ProductByName> prodList = new List<ProductByName>();
 
                     csv.TryGetField<string>("Set", out setName);
                     csv.TryGetField<string>("Set Code", out setCode);
@@ -233,6 +236,10 @@ namespace FalconDB.ViewModel.Factory
                         {
                             item.Error = "Unable to find product with simple name '" + simpleName + "'";
                         }
+                    }
+                    else
+                    {
+                        item.Error = "Unable to find product: no SKU, Product ID, Name or Simple Name";
                     }
 
                     // go through each possible product, applying entry options for each one

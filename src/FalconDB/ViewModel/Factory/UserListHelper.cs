@@ -268,9 +268,9 @@ namespace FalconDB.ViewModel.Factory
             }
 
             int rowsAdded = 0;
-            // Delete and insert share one transaction, but the catch swallows the exception, so
-            // the transaction commits whatever ran; a failed insert after the delete can leave the
-            // list empty.
+            // Delete and insert share one transaction. InsertAll runs in a nested one, and its
+            // failure rolls back the whole transaction, the delete included, so the saved cards
+            // stay and 0 is returned.
             await DB.SQLdb.RunInTransactionAsync((SQLite.SQLiteConnection transactionDb) => {
                 try {
                     transactionDb.Execute("DELETE FROM UserData.UserListCard WHERE ListId=?", userListId);
@@ -416,17 +416,17 @@ namespace FalconDB.ViewModel.Factory
             // exist still returns true; unlike the other methods this one does not check for a
             // null db.
             bool deleted = true;
-            await DB.SQLdb.RunInTransactionAsync( (SQLite.SQLiteConnection transactionDb) => {
-                try {
+            try {
+                await DB.SQLdb.RunInTransactionAsync( (SQLite.SQLiteConnection transactionDb) => {
                     // Cards are removed before the list row in the same transaction so no cards
-                    // are left pointing at a missing list.
+                    // are left pointing at a missing list; a failure rolls both back.
                     transactionDb.Execute("DELETE FROM UserData.UserListCard WHERE ListId=?", listId);
                     transactionDb.Execute("DELETE FROM UserData.UserList WHERE Id=?", listId);
-                } catch (Exception e) {
-                    Garsania.Utils.Logging.ReportError(Log, e, $"Exception deleting user list {listId}!");
-                    deleted = false;
-                }
-            });
+                });
+            } catch (Exception e) {
+                Garsania.Utils.Logging.ReportError(Log, e, $"Exception deleting user list {listId}!");
+                deleted = false;
+            }
 
             return deleted;
         }
