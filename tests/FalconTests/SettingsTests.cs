@@ -55,14 +55,18 @@ namespace FalconTests
             var taps = Enumerable.Repeat("tap Double-checks", 10).Concat(new[] { "type settingsSliderVerificationLevel 4" })
                 .Concat(Enumerable.Repeat("tap The slowest", 10));
             var first = DeviceRun.Run(data, new[] { "back", "tap You", "tap Settings" }.Concat(taps).Concat(new[] {
-                "tap Testing Settings", "type Add random cards 3", "tap Add random cards to Scan tab list", "tap OK",
+                "tap Testing Settings", "type Add random cards x", "tap Add random cards to Scan tab list",
+                "type Add random cards 3", "tap Add random cards to Scan tab list", "tap OK",
                 "type Version v2.0.0", "tap Reset Onboarding", "tap OK", "tap Copy debug.log", "tap OK",
-                "tap Delete card database!", "tap Delete", "tap OK", "type Download DB Ver 20261201", "tap Download old database",
+                "tap Delete card database!", "tap Delete", "tap OK", "type Download DB Ver x", "tap Download old database",
+                "type Download DB Ver 20261201", "tap Download old database",
                 "tap Scan", "quit" }).ToArray());
             // Ten taps at level 2 do nothing; at level 5 they open the testing section.
             Assert.DoesNotContain("Testing Settings", After(first, "type settingsSliderVerificationLevel 4", 0));
             Assert.Contains("# Testing\n  - Testing Settings", After(first, "tap The slowest", 0));
             Assert.Contains("- Database Version | 20261201", After(first, "tap Testing Settings", 0));
+            // A count or version that is not a number does nothing, and the next one typed works.
+            Assert.DoesNotContain("FormatException", first);
             // The item count is not checked: a card drawn twice is one item.
             Assert.Contains("3 random cards have been added to the Scan tab list", first);
             Assert.Contains("[clipboard] ", After(first, "tap Copy debug.log", 0));

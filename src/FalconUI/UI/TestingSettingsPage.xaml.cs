@@ -351,10 +351,11 @@ namespace FalconUI.UI
         /// </summary>
         async void AddRandomCardsClicked(object sender, EventArgs e)
         {
+            // get count; a blank or non-numeric entry adds nothing
+            if (!int.TryParse(editAddRandomCards.Text, out int count))
+                return;
             // prevent multiple-taps
             buttonAddRandomCards.IsEnabled = false;
-            // get count
-            int count = int.Parse(editAddRandomCards.Text);
             // get random cards
             var cards = await CardAssetBuilder.LoadRandom(count);
             // load the scan list
@@ -596,18 +597,19 @@ namespace FalconUI.UI
         }
 
         /// <summary>
-        /// Replacing MainPage hands control to AppLoaderPage with the typed version. int.Parse
-        /// throws on a blank or non-numeric entry, and that happens only after DB.Close has already
-        /// run.
+        /// Replacing MainPage hands control to AppLoaderPage with the typed version. A blank or
+        /// non-numeric entry does nothing, and leaves the database open.
         /// </summary>
         void DownloadDBClicked(object sender, EventArgs e)
         {
+            if (!int.TryParse(editDatabaseVersion.Text, out int version))
+                return;
             // tear down DB
             DB.Close();
             // load app loader page
             Application.Current.MainPage = new AppLoaderPage(
                 true,
-                int.Parse(editDatabaseVersion.Text),
+                version,
                 null
             );
         }
