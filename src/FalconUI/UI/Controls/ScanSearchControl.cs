@@ -126,7 +126,7 @@ namespace FalconUI.UI.Controls
             });
         }
 
-        Action nextTypingTask;
+        Func<Task> nextTypingTask;
         Task currentTypingTask = Task.FromResult(false);
         object typingTaskLock = new object();
 
@@ -134,7 +134,7 @@ namespace FalconUI.UI.Controls
         /// Keeps one search running at a time. Each call replaces the pending action, so when the
         /// running task ends, only the latest text typed meanwhile is searched.
         /// </summary>
-        void QueueNewTyping(Action action)
+        void QueueNewTyping(Func<Task> action)
         {
             lock (typingTaskLock)
             {
@@ -145,7 +145,8 @@ namespace FalconUI.UI.Controls
                     {
                         // Every queued continuation runs this, and an earlier one may already have
                         // taken the action and left it null.
-                        currentTypingTask = Task.Run(nextTypingTask);
+                        if (nextTypingTask != null)
+                            currentTypingTask = Task.Run(nextTypingTask);
                         nextTypingTask = null;
                     }
                 });

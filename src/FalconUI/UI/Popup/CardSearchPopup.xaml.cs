@@ -12,7 +12,7 @@ namespace FalconUI.UI.Popup
 {
     public partial class CardSearchPopup : CloseablePopup
     {
-        private Action nextTypingTask;
+        private Func<Task> nextTypingTask;
         /// <summary>
         /// Starts as a completed task so the first keystroke's continuation runs at once.
         /// </summary>
@@ -85,7 +85,7 @@ namespace FalconUI.UI.Popup
         /// queued search and replaces it with the new one. This can occur if the user types more than one letter 
         /// between searches.
         /// </summary>
-        private void QueueNewTyping(Action action)
+        private void QueueNewTyping(Func<Task> action)
         {
             lock (typingTaskLock)
             {
@@ -97,9 +97,10 @@ namespace FalconUI.UI.Popup
                 {
                     lock (typingTaskLock)
                     {
-                        // A later continuation on the same task can find nextTypingTask already
-                        // null here, so Task.Run may be handed a null action.
-                        this.currentTypingTask = Task.Run(this.nextTypingTask);
+                        // A later continuation on the same task finds nextTypingTask already
+                        // taken, and leaves the running search as it is.
+                        if (this.nextTypingTask != null)
+                            this.currentTypingTask = Task.Run(this.nextTypingTask);
                         this.nextTypingTask = null;
                     }
                 });
