@@ -302,7 +302,7 @@ namespace FalconUI.UI.MainView
 
             // remove card if it was quantity set to 0
             if (card.Quantity == 0)
-                activeCardList.Remove(card);
+                activeCardList?.Remove(card);
         }
     }
 }

@@ -61,9 +61,9 @@ namespace FalconUI.UI.Popup
             await entryOptionsPopup.Show();
             await entryOptionsPopup.PopupClosedTask;
 
-            // The screen reported after the options popup closes is ManualCardAdd, not
-            // CardListImport.
-            Analytics.ScreenChange(Analytics.Screen.ManualCardAdd);
+            // The options popup records a screen of its own, so the import screen is recorded
+            // again on return.
+            Analytics.ScreenChange(Analytics.Screen.CardListImport);
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace FalconUI.UI.Popup {
 
 		async Task OnSeeInAdminPanel() {
 			// Unlike viewing in the shop, managing the listing leaves this popup open.
-			await SellerAdmin.ShowSellerAdminForProductId(mainPage, card.PrintingId, Analytics.Screen.SellPhotoListing);
+			await SellerAdmin.ShowSellerAdminForProductId(mainPage, card.PrintingId, Analytics.Screen.SellListingPublished);
 		}
 	}
 }

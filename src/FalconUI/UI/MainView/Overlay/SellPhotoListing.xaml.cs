@@ -82,7 +82,7 @@ namespace FalconUI.UI.MainView.Overlay
             }
             else
             {
-                var stream = await file.OpenReadAsync();
+                using var stream = await file.OpenReadAsync();
 
                 // The format check runs before the size check, so a file that is both too large
                 // and not a JPEG shows only the format alert.

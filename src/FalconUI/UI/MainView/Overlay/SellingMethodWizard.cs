@@ -162,10 +162,9 @@ namespace FalconUI.UI.MainView.Overlay
             PricingService.FetchPriceForCard(Card, PricingProvider.ElreFenMarketGeneral).ContinueWith(
                  (priceQuote) =>
                  {
-                     // "$err" is shown when no quote comes back; a faulted task would throw on
-                     // Result inside this continuation.
+                     // "$err" is shown when the fetch fails or no quote comes back.
                      var priceDisplay = "$err";
-                     if (priceQuote?.Result != null)
+                     if (priceQuote.Status == TaskStatus.RanToCompletion && priceQuote.Result != null)
                      {
                          priceDisplay = priceQuote.Result.PriceDisplay;
                      }
@@ -180,7 +179,7 @@ namespace FalconUI.UI.MainView.Overlay
                  (priceQuote) =>
                  {
                      var priceDisplay = "$err";
-                     if (priceQuote?.Result != null)
+                     if (priceQuote.Status == TaskStatus.RanToCompletion && priceQuote.Result != null)
                      {
                          priceDisplay = priceQuote.Result.PriceDisplay;
                      }
