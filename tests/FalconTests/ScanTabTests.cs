@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using FalconAndroid.CameraControl;
+using FalconUI.Camera;
 using Xunit;
 using static FalconTests.DeviceRun;
 
@@ -35,6 +37,28 @@ namespace FalconTests
             var again = DeviceRun.Run(data, "wait 300", "quit");
             Assert.DoesNotContain("To scan, place a card", again);
             Assert.Contains("- 2x | Ember Drake", again);
+        }
+
+        /// <summary>The torch turned on while the camera is stopped lights once the camera starts.</summary>
+        [Fact]
+        public void TorchSetWhileTheCameraIsStoppedLightsWhenItStarts()
+        {
+            Xamarin.Forms.Forms.Init(Android.App.Application.Context, null);
+            var activity = Garsania.Android.Platform.GarsaniaMainActivity.Instance;
+            Garsania.Android.Platform.GarsaniaMainActivity.Instance = new Garsania.Android.Platform.GarsaniaMainActivity();
+            var preview = new AndroidCameraPreview(Android.App.Application.Context, CameraOptions.Rear, false);
+            try
+            {
+                preview.SurfaceCreated(null);
+                preview.Flashlight = FlashlightOptions.LightOn;
+                preview.OnCaptureActiveChanged(true);
+                Assert.Equal(Android.Hardware.Camera.Parameters.FlashModeTorch, preview.CameraPreview.GetParameters().FlashMode);
+            }
+            finally
+            {
+                preview.StopCamera();
+                Garsania.Android.Platform.GarsaniaMainActivity.Instance = activity;
+            }
         }
 
         /// <summary>Job 3: the Scan list by hand: swipe buttons, sorts, the list menu's exports and sends, clear.</summary>

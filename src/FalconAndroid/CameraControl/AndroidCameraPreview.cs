@@ -296,6 +296,8 @@ namespace FalconAndroid.CameraControl
             catch (Exception ex)
             {
                 Logging.ReportError(Log, ex, "General exception during camera startup.");
+                // Releases the half-started camera, so a later StartCamera opens it afresh.
+                StopCamera();
             }
         }
 
@@ -335,7 +337,8 @@ namespace FalconAndroid.CameraControl
             get { return _flashlight; }
             set
             {
-                if (CameraPreview == null) { return; }
+                // With no camera open the value is only stored; StartCamera applies it.
+                if (CameraPreview == null) { _flashlight = value; return; }
 
                 Camera.Parameters p = CameraPreview.GetParameters();
 
