@@ -1,3 +1,7 @@
+using System.Collections.ObjectModel;
+using FalconAndroid.UserListsListViewControl;
+using FalconDB.DataModel;
+using FalconUI.ViewModel;
 using Xunit;
 
 namespace FalconTests
@@ -26,6 +30,21 @@ namespace FalconTests
             var last = screen.Substring(screen.LastIndexOf("> tap Delete"));
             Assert.Contains("      - Trades\n        Create New List", last);
             Assert.DoesNotContain("Trades Copy", last);
+        }
+
+        /// <summary>The head's row of a list added to the shown collection follows its rename.</summary>
+        [Fact]
+        public void AnAddedListsRowShowsItsNewName()
+        {
+            Xamarin.Forms.Forms.Init(Android.App.Application.Context, null);
+            var lists = new ObservableCollection<UserListView>();
+            var rows = new Android.Widget.ListView(Android.App.Application.Context);
+            var element = new FalconUI.UI.Controls.UserListsListView { ItemsSource = lists };
+            rows.Adapter = new UserListsListViewAdapter(new Android.App.Activity(), element, rows).Adapter;
+            var binder = new UserList { Name = "Binder" };
+            lists.Add(new UserListView(binder));
+            binder.Name = "Trades";
+            Assert.Equal("Trades", rows.GetChildAt(0).FindViewById<Android.Widget.TextView>(FalconAndroid.Resource.Id.UserListTitle).Text);
         }
 
         [Fact]

@@ -56,8 +56,7 @@ namespace FalconAndroid.UserListsListViewControl
 				// Respond to changes in the user list view objects themselves
 				foreach (UserListView userList in userLists)
 				{
-					// Only items present now are subscribed; items added later are not, so their
-					// renames only show after a full data-set refresh.
+					// Items added later are subscribed as they arrive, in UserLists_CollectionChanged.
 					userList.PropertyChanged += UserLists_PropertyChanged;
 				}
 
@@ -188,6 +187,16 @@ namespace FalconAndroid.UserListsListViewControl
 
 		private void UserLists_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			// Follow renames of added items; removed ones no longer need following
+			foreach (UserListView userList in e.OldItems ?? new UserListView[0])
+			{
+				userList.PropertyChanged -= UserLists_PropertyChanged;
+			}
+			foreach (UserListView userList in e.NewItems ?? new UserListView[0])
+			{
+				userList.PropertyChanged += UserLists_PropertyChanged;
+			}
+
 			// Notify app that data in list view has been changed
 			NotifyDataSetChanged();
 		}
