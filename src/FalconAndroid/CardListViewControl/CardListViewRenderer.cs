@@ -97,8 +97,8 @@ namespace FalconAndroid.CardListViewControl
 			// Scroll to the final item
 			if (Control != null && Element != null)
 			{
-				// Count is one past the last index; the list view clamps it to the final row.
-				Control.SetSelectionFromTop(((CardListView) Element).CardList.Count, 0);
+				// The last index; an empty list gives -1, which the list view ignores.
+				Control.SetSelectionFromTop(((CardListView) Element).CardList.Count - 1, 0);
 			}
 		}
 

@@ -210,21 +210,30 @@ namespace FalconAndroid.CardListViewControl
                 cellImageSource = card.SetImageUriSource;
             }
 
+            // Marks the load this row now waits for; a recycled row gets a new mark.
+            Java.Lang.Object imageLoad = new Java.Lang.Object();
+            cellSetImageView.Tag = imageLoad;
+
             if (cellImageSource != null)
             {
                 // The load is asynchronous. The continuation runs on the captured UI context, so
                 // the ImageView is touched only on that thread. If the row is recycled before the
-                // load finishes, the image of the card bound earlier can still arrive afterwards.
+                // load finishes, the late image of the card bound earlier is dropped.
                 new Xamarin.Forms.Platform.Android.ImageLoaderSourceHandler().LoadImageAsync(cellImageSource, activity).ContinueWith(t =>
                 {
-                    // t.Result rethrows if the load faulted.
-                    Bitmap bm = t.Result;
-
-                    if (bm != null)
+                    if (cellSetImageView.Tag != imageLoad)
                     {
-                        cellSetImageView.SetImageBitmap(bm);
-                        bm.Dispose();
+                        return;
                     }
+                    if (t.IsFaulted)
+                    {
+                        Garsania.Utils.Logging.ReportError(Log, t.Exception.InnerException, "Unable to load set image.");
+                    }
+
+                    // A failed load clears the image, as a card with no set image does.
+                    Bitmap bm = t.IsFaulted ? null : t.Result;
+                    cellSetImageView.SetImageBitmap(bm);
+                    bm?.Dispose();
                 },
                     System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
             }
