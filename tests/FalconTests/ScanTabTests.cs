@@ -79,10 +79,11 @@ namespace FalconTests
             var sent = After(screen, "tap Send to Seller Inventory");
             Assert.Contains("POST /v1.39.0/inventory/productLists", sent);
             Assert.Contains("4 cards were sent to your store's inventory.", sent);
-            // Signed out, the trade-in placeholder's Login opens the login page.
+            // Signed out, the trade-in placeholder's Login opens the login page, over https on the trade-in page's host.
             Assert.Contains("You must be logged in to use", After(screen, "tap Send to Trade-In"));
             Assert.Contains("Adding 1 Magic card to Trade-In...", After(screen, "tap Send to Trade-In"));
             Assert.Contains("GET /login?ReturnUrl=%2fbuylist -> 200", After(screen, "tap Login"));
+            Assert.Contains("Web https://127.0.0.1/login?ReturnUrl=%2fbuylist\n", After(screen, "tap Login"));
             // Signed in, the page's script takes the Magic cards of the list; its
             // scanner gets the phone's one camera from the Scan tab and searches a card's printings; the Scan list keeps its cards.
             var trade = After(screen, "tap Send to Trade-In", 2);

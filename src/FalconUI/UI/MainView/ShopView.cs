@@ -76,7 +76,7 @@ namespace FalconUI.UI.MainView
                     }
                     else {
                         Uri uri = new Uri(Settings.UrlShop);
-                        Open("http://" + uri.Host + "/search/all/product?q=" + card_name);
+                        Open("https://" + uri.Host + "/search/all/product?q=" + card_name);
                     }
                 }
             }

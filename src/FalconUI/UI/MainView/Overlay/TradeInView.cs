@@ -52,7 +52,7 @@ namespace FalconUI.UI.MainView.Overlay
                 var tmpUrl = new Uri(Settings.UrlTradeIn);
                 // The path is URL-encoded so it can be passed as a query value, e.g. "/buylist"
                 // becomes "%2fbuylist".
-                returnUrl = "http://" + tmpUrl.Host + "/login?ReturnUrl=" + HttpUtility.UrlEncode(tmpUrl.AbsolutePath);
+                returnUrl = "https://" + tmpUrl.Host + "/login?ReturnUrl=" + HttpUtility.UrlEncode(tmpUrl.AbsolutePath);
             }
             HtmlWebViewSource source = new HtmlWebViewSource();
             // The login button sets window.location to returnUrl, which is concatenated into the
