@@ -1,5 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using FalconDB.ViewModel;
+using FalconUI.UI.Controls;
+using Garsania.UI.Controls;
+using Xamarin.Forms;
 using Xunit;
 using static FalconTests.DeviceRun;
 
@@ -72,6 +78,21 @@ namespace FalconTests
             var again = DeviceRun.Run(data, "tap List Entry Options", "quit");
             Assert.Contains("        Printing: Foil v\n        Condition\n        Condition: Near Mint v\n        Language\n        Language: Japanese v",
                 After(again, "tap List Entry Options"));
+        }
+
+        [Fact]
+        public async Task AlsoPurchasedStripIsLeftToTheLatestCard()
+        {
+            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
+            new Application { Resources = { ["TCGmediumGrey"] = Color.Gray, ["TCGmediumLightGrey"] = Color.Gray } };
+            var fetches = new Dictionary<int, TaskCompletionSource<List<int>>>();
+            var strip = new ShopSimilarScroller { FuncRetrieveListAsync = id => (fetches[id] = new TaskCompletionSource<List<int>>()).Task };
+            var first = strip.LoadForCardAsync(new CardAsset { PrintingId = 1001 });
+            _ = strip.LoadForCardAsync(new CardAsset { PrintingId = 1002 });
+            // The first card's fetch ends with nothing while the second card's is still out: the strip keeps loading.
+            fetches[1001].SetResult(new List<int>());
+            await first;
+            Assert.IsType<LoadingIndicatorDots>(strip.Content);
         }
 
         [Fact]
