@@ -37,6 +37,8 @@ namespace FalconUI.UI.MainView.Overlay
 		private List<string> pricingProviderShortNames;
 
 		private TaskCompletionSource<bool> taskCompletionSource;
+		// Counts the price requests, so only the latest one fills the price labels.
+		private int priceRequest;
 
 		public CardDetailView (MainPage parent)
 		{
@@ -308,12 +310,15 @@ namespace FalconUI.UI.MainView.Overlay
 			labelPriceAtQuantity.Text = "$...";
 
 			// Asynchronously fetch the pricing value
+			int request = ++priceRequest;
 			PricingService.FetchPriceForCard(Card, pricingProviders[pricingProviderTabs.ActiveTab], false).ContinueWith((priceQuote) =>
 			{
 				if (priceQuote != null && priceQuote.Result != null)
 				{
 					Device.BeginInvokeOnMainThread(() =>
 					{
+						// A later request (another tab or printing) owns the labels now.
+						if (request != priceRequest) return;
 						// Then update it to the real value
 						labelPriceEach.Text = priceQuote.Result.PriceDisplay;
 						// Card.Quantity is read when the callback runs, so it reflects the latest
