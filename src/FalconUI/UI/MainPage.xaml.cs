@@ -277,7 +277,6 @@ namespace FalconUI.UI
             {
                 checkForUpdates = false;
                 
-                bool userGavePermissionToUpdate = false;
                 // The permission flag is popped here so the prompt is shown once at startup; a
                 // flag raised later while the page is visible reaches OnFlagRaised instead.
                 if (MessageService.PopFlag(MessageService.Events.UserPermissionRequredForDatabaseUpdate))
@@ -285,15 +284,16 @@ namespace FalconUI.UI
                     Device.BeginInvokeOnMainThread(async () =>
                     {
                         if (await DisplayAlert("Card Database", "A card database update is available! Download it in the background now?  If not, then it will be downloaded later when you're connected to Wi-Fi.", "Download", "Later"))
-                            userGavePermissionToUpdate = true;
+                            Services.DBManagerService.DatabaseUpdateCheck(true, true);
                         else
                             Analytics.LogEvent(Analytics.Event.DatabaseUpdateSkipped);
                     });
                 }
-
-                // Runs on every first appearance whether or not a prompt was shown, with the
-                // permission value as it stands when this line executes.
-                Services.DBManagerService.DatabaseUpdateCheck(userGavePermissionToUpdate, true);
+                else
+                {
+                    // Without a prompt the check runs at once, with no explicit permission.
+                    Services.DBManagerService.DatabaseUpdateCheck(false, true);
+                }
             }
 
             // Checked on every appearance, so returning from settings or another pushed page asks
