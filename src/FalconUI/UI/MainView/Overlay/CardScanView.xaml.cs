@@ -217,9 +217,9 @@ namespace FalconUI.UI.MainView.Overlay
         #region Scanner Control Events
 
         /// <summary>
-        /// This is an async void event handler, so exceptions cannot reach the caller. It requires
-        /// CardList to be non-null, and it plays a single sound per scan event however many
-        /// products were found.
+        /// This is an async void event handler, so exceptions cannot reach the caller. A scan made
+        /// while CardList is null (a list loading) is dropped, and it plays a single sound per scan
+        /// event however many products were found.
         /// </summary>
         public async void OnProductScanned(object sender, ScanEventArgs e)
         {
@@ -231,6 +231,8 @@ namespace FalconUI.UI.MainView.Overlay
             foreach (int productId in e.ProductsFound)
             {
                 addedCard = await CardAssetBuilder.LoadFromPrinting(productId, Settings.ListEntryOptions);
+                // A list that is loading is unbound (see OnAppearingAsync), so the scan has no list to go to.
+                if (CardList == null) return;
 
                 if (addedCard != null)
                 {
