@@ -1,3 +1,6 @@
+using System;
+using System.Reflection;
+using FalconUI.UI.MainView;
 using Xunit;
 using static FalconTests.DeviceRun;
 
@@ -25,6 +28,34 @@ namespace FalconTests
             // Back and forward walk the pages seen.
             Assert.Contains("/product/1002\n        Frost Warden\n", After(output, "tap webButtonBack"));
             Assert.Contains("/product/1001\n        Ember Drake\n", After(output, "tap webButtonForward"));
+        }
+
+        [Fact]
+        public void ShopScanOfACardWithSeveralPrintingsSearchesItsNameOverHttps()
+        {
+            // The newer catalog gives Ember Drake two scannable printings; the shop is on the stand-in's host.
+            var output = DeviceRun.Run(DeviceRun.NewData(), "back", "server publish update CardPrinting set PO63 = 1 where Id = 1007",
+                "tap You", "tap Settings", "tap Check for Database Update", "tap Restart", "tap OK", "tap Shop",
+                "tap Scan a card to find it", "camera 1001", "wait 3000", "quit");
+            Assert.Contains("Web https://127.0.0.1/search/all/product?q=Ember+Drake\n        Search: Ember Drake\n", After(output, "wait 3000"));
+        }
+
+        [Fact]
+        public void YouTabHeadersKeepOneTemplateForEachLook()
+        {
+            var sectionType = typeof(YouView).GetNestedType("YouViewItemsList", BindingFlags.NonPublic);
+            object Section(bool login, bool showButton)
+            {
+                var section = Activator.CreateInstance(sectionType);
+                sectionType.GetProperty("IsLoginHeader").SetValue(section, login);
+                sectionType.GetProperty("ShowLoginButton").SetValue(section, showButton);
+                return section;
+            }
+            var selector = new YouView.HeaderTemplateSelector();
+            // Each rebuild of the list makes new sections: a look seen before takes its template again.
+            Assert.Same(selector.SelectTemplate(Section(true, true), null), selector.SelectTemplate(Section(true, true), null));
+            Assert.Same(selector.SelectTemplate(Section(false, false), null), selector.SelectTemplate(Section(false, false), null));
+            Assert.NotSame(selector.SelectTemplate(Section(true, true), null), selector.SelectTemplate(Section(true, false), null));
         }
 
         [Fact]

@@ -68,18 +68,24 @@ namespace FalconUI.UI.MainView
 
         public class HeaderTemplateSelector : DataTemplateSelector
         {
+            // One template for each look of the header, made once: the list keeps every template
+            // it is given, and a list on Android takes no more than 20.
+            readonly DataTemplate[] loginHeaderTemplates = new DataTemplate[4];
+            DataTemplate titleHeaderTemplate;
+
             protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
             {
                 if (item is YouViewItemsList section)
                 {
                     if (section.IsLoginHeader)
                     {
-                        // The lambda captures this section, so each call builds a header for one
-                        // section's values; a new section needs a new template.
-                        return new DataTemplate(() =>
+                        // The lambda captures the section's two look values, and the title and
+                        // command come from the header's binding context.
+                        bool showLoginButton = section.ShowLoginButton, userBusySigningIn = section.UserBusySigningIn;
+                        return loginHeaderTemplates[(showLoginButton ? 1 : 0) + (userBusySigningIn ? 2 : 0)] ??= new DataTemplate(() =>
                         {
                             ContentView resultView = new ContentView() { BackgroundColor = Color.FromRgb(75, 133, 228) };
-                            if (section.ShowLoginButton)
+                            if (showLoginButton)
                             {
                                 resultView.Padding = new Thickness(50, 5, 50, 5);
 
@@ -94,7 +100,7 @@ namespace FalconUI.UI.MainView
                                 // The spinner state is read once, when the header cell is built; a
                                 // change in UserBusySigningIn only shows after ResetActionList
                                 // builds a new list.
-                                loginButton.IsAnimateWait = section.UserBusySigningIn;
+                                loginButton.IsAnimateWait = userBusySigningIn;
                                 // Binds against the header's binding context, the section itself,
                                 // so the button runs the section's LoginButtonCommand.
                                 loginButton.SetBinding(RoundedFillButton.CommandProperty, "LoginButtonCommand");
@@ -118,7 +124,7 @@ namespace FalconUI.UI.MainView
                     }
                     else
                     {
-                        return new DataTemplate(() =>
+                        return titleHeaderTemplate ??= new DataTemplate(() =>
                         {
                             Label titleLabel = new Label()
                             {
