@@ -175,10 +175,9 @@ namespace FalconTests
             (await Top<EntryPopup>()).EntryText = "Renamed List";
             await Tap("Rename");
             await menu;
+            // The service's lists, which the menu names the list from, show the new name once the rename is done.
+            Assert.Contains(UserListService.Instance.UserLists, u => u.Name == "Renamed List");
             Assert.Equal("Renamed List", (await UserListHelper.LoadListUserLists()).Single(l => l.Id == id).Name);
-            // The service reloads its lists in the background; the menu names the list from them.
-            for (int i = 0; i < 100 && !UserListService.Instance.UserLists.Any(u => u.Name == "Renamed List"); i++)
-                await Task.Delay(20);
 
             menu = ExportPage.ShowMenu(Page(), list, true);
             await Tap("Duplicate List");
@@ -192,6 +191,7 @@ namespace FalconTests
             await Tap("Delete List");
             await Answer("Delete");
             await menu;
+            Assert.DoesNotContain(UserListService.Instance.UserLists, u => u.Model.Id == id);
             Assert.DoesNotContain(id, (await UserListHelper.LoadListUserLists()).Select(l => l.Id));
             Assert.Empty(await UserListHelper.LoadUserListCards(id));
             Assert.Contains("collection_list_deleted", fixture.Events);

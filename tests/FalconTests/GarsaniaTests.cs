@@ -18,7 +18,7 @@ namespace FalconTests
     [Collection("Catalog")]
     public class GarsaniaTests
     {
-        class TestSettings : ISignInSettings
+        internal class TestSettings : ISignInSettings
         {
             public string UserAuthKey { get; set; } = "";
             public string SignInUsername { get; set; } = "";
@@ -29,14 +29,14 @@ namespace FalconTests
             Server.Host.Start(0, Path.Combine(Path.GetTempPath(), $"garsania-server-{Guid.NewGuid():N}")));
 
         /// <summary>The auth key that the stand-in's login page hands the app for a seed user's email and password.</summary>
-        static async Task<string> LoginPageAuthKey(string email, string password)
+        internal static async Task<string> LoginPageAuthKey(string email, string password)
         {
             using var http = new HttpClient();
             string page = await http.GetStringAsync($"{server.Value.BaseUrl}/login?user={Uri.EscapeDataString(email)}&password={password}");
             return Regex.Match(page, "\"Authkey\":\"([^\"]+)\"").Groups[1].Value;
         }
 
-        static TestSettings StartSignIn(string storedKey = "")
+        internal static TestSettings StartSignIn(string storedKey = "")
         {
             new MelrorenApi("YOUR_MELROREN_API_ACCESS_KEY", "YOUR_MELROREN_API_SECRET_KEY", null, server.Value.BaseUrl);
             var settings = new TestSettings { UserAuthKey = storedKey };

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Garsania.Services;
 using FalconUI.ViewModel;
+using Xamarin.Essentials;
 using Xunit;
 using static FalconTests.DeviceRun;
 
@@ -105,6 +108,44 @@ namespace FalconTests
             Assert.Equal("Main photo required", listo.PhotosValidation);
             listo.SetPhotoAtIndex(0, new ListoPhoto());
             Assert.Equal("Uploading...", listo.PhotosValidation);
+        }
+    }
+
+    [Collection("Catalog")]
+    public class SellListingTests
+    {
+        static async Task<CapturedImage> Photo(string path)
+        {
+            var picking = CapturedImage.AcquirePhotoAsync(false);
+            Assert.True(MediaPicker.Choose(path));
+            return await picking;
+        }
+
+        [Fact]
+        public async Task APhotoReplacedWhileTheOldOneUploadsIsNotMarkedUploaded()
+        {
+            GarsaniaTests.StartSignIn(await GarsaniaTests.LoginPageAuthKey("sam@cards.test", "sellerpass"));
+            await SignInService.InitialLogin();
+            var path = Path.GetTempFileName();
+            File.WriteAllBytes(path, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            CapturedImage first = await Photo(path), second = await Photo(path);
+
+            var photo = new ListoPhoto { File = first };
+            var uploading = photo.Upload();
+            photo.File = second;
+            await uploading;
+            // The upload's callbacks run after it returns.
+            await Task.Delay(300);
+            Assert.Equal(ListoPhoto.ListoPhotoUploadStatus.Uninitialized, photo.UploadStatus);
+            Assert.Null(photo.UploadKey);
+        }
+
+        [Fact]
+        public async Task AListingThatCouldNotBeSentIsNotReportedPublished()
+        {
+            var listo = new Listo();
+            listo.SetPhotoAtIndex(0, new ListoPhoto());
+            Assert.Equal("Unable to publish listing", await listo.Publish());
         }
     }
 }

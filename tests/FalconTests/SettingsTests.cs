@@ -1,4 +1,6 @@
 using System.Linq;
+using FalconUI.Utils;
+using Plugin.Settings;
 using Xunit;
 using static FalconTests.DeviceRun;
 
@@ -78,6 +80,18 @@ namespace FalconTests
             Assert.Contains("API v2.0.0", second);
             Assert.Contains("GET /v2.0.0/pricing/sku/", second);
             Assert.Matches(@"\n {12}[23] cards: \$", second);
+        }
+    }
+
+    [Collection("Catalog")]
+    public class SavedSettingsTests
+    {
+        [Fact]
+        public void TheDatabaseBucketSavedBeforeARestartIsLoaded()
+        {
+            CrossSettings.Current.AddOrUpdateValue("database_bucket", "falcon-db-test");
+            Settings.LoadSavedSettings();
+            Assert.Equal("falcon-db-test", Settings.DatabaseS3Bucket);
         }
     }
 }

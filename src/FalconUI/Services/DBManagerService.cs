@@ -77,7 +77,7 @@ namespace FalconUI.Services
                 Log.Debug($"Latest version is {latestVersion}.  Our current version is {currentVersion}.  Update?  {(latestVersion > currentVersion)}   On Wi-Fi? {onWifi}");
 
                 // Do we need to (and can) we do anything?
-                if (DBMetaUI.LoadedMetadata == null || dbMeta.Version <= DBMetaUI.LoadedMetadata.Version)
+                if (DBMetaUI.LoadedMetadata != null && dbMeta.Version <= DBMetaUI.LoadedMetadata.Version)
                 {
                     MessageService.PostFlag(MessageService.Events.DatabaseUpToDate);
                     retVal = DatabaseUpdateResponse.UpToDate;

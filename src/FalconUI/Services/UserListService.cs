@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Threading;
 using System.Threading.Tasks;
 using FalconDB.DataModel;
 using FalconDB.ViewModel.Factory;
@@ -25,6 +26,7 @@ namespace FalconUI.Services
         public event PropertyChangedEventHandler PropertyChanged;
 
         private ObservableCollection<UserListView> _userLists;
+        private int _loadCount;
         public ObservableCollection<UserListView> UserLists
         {
             get => _userLists;
@@ -37,10 +39,12 @@ namespace FalconUI.Services
 
         /// <summary>
         /// Builds a new collection and swaps it in whole, so bindings get one change event. A null
-        /// result from the database gives an empty list.
+        /// result from the database gives an empty list. Only the last reload started swaps its
+        /// result in, so one that finishes late cannot bring back older lists.
         /// </summary>
         public async Task LoadUserListsAsync()
         {
+            int load = Interlocked.Increment(ref _loadCount);
             ObservableCollection<UserListView> userListViews = new ObservableCollection<UserListView>();
             List<UserList> userListsFromDB = await UserListHelper.LoadListUserLists();
             if (userListsFromDB != null)
@@ -50,7 +54,8 @@ namespace FalconUI.Services
                     userListViews.Add(new UserListView(userList));
                 }
             }
-            UserLists = userListViews;
+            if (load == Volatile.Read(ref _loadCount))
+                UserLists = userListViews;
         }
 
         public async Task<UserList> CreateNewListAsync(string name)
@@ -62,9 +67,7 @@ namespace FalconUI.Services
                 newUserList = await UserListHelper.CreateUserList(name);
                 if (newUserList != null)
                 {
-                    // The reload is not awaited, so callers get the new list before UserLists is
-                    // refreshed.
-                    LoadUserListsAsync();
+                    await LoadUserListsAsync();
                 }
             }
             return newUserList;
@@ -82,14 +85,14 @@ namespace FalconUI.Services
             if (!string.IsNullOrWhiteSpace(name))
             {
                 await UserListHelper.RenameUserList(listId, name);
-                LoadUserListsAsync();
+                await LoadUserListsAsync();
             }
         }
 
         public async Task DeleteUserListAsync(int listId)
         {
             await UserListHelper.DeleteUserList(listId);
-            LoadUserListsAsync();
+            await LoadUserListsAsync();
         }
     }
 }

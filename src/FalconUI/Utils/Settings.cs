@@ -280,6 +280,7 @@ namespace FalconUI.Utils
             urlSellerOrders = AppSettings.GetValueOrDefault(KEY_UrlSellerOrders, DEFAULT_SELLER_ORDERS_URL);
             urlSellerInventory = AppSettings.GetValueOrDefault(KEY_UrlSellerInventory, DEFAULT_SELLER_INVENTORY_URL);
 
+            databaseS3Bucket = AppSettings.GetValueOrDefault(KEY_DatabaseS3Bucket, (string)null);
             // This fallback is written inline, unlike the URL defaults above.
             databaseCloudFront = AppSettings.GetValueOrDefault(KEY_DatabaseCloudFront, "https://falconnest.elrefen.com/");
             // Empty string, not null, when no override is stored.

@@ -276,6 +276,7 @@ namespace FalconUI.ViewModel
             }
             catch (Exception ex)
             {
+                err = "Unable to publish listing";
                 Logging.ReportError(Log, ex, "Error uploading listo photo");
             }
 

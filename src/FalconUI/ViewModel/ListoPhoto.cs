@@ -97,6 +97,8 @@ namespace FalconUI.ViewModel
 
         public async Task Upload()
         {
+            // An upload that outlives its file, replaced meanwhile, leaves the new file's state alone.
+            var file = File;
             try
             {
                 // Upload can be retried only from Uninitialized or Error. A key and URL kept from
@@ -107,6 +109,8 @@ namespace FalconUI.ViewModel
                     if (string.IsNullOrEmpty(UploadKey) || string.IsNullOrEmpty(UploadUrl))
                     {
                         MelrorenResponse<PreSignedObject> response = await MelrorenApi.Instance.FetchPresignedUploadUrls(SignInService.StoreInfo.storeKey, 1);
+                        if (file != File)
+                            return;
                         if (response != null && response.results.Length > 0)
                         {
                             UploadKey = response.results[0].Key;
@@ -134,7 +138,10 @@ namespace FalconUI.ViewModel
                     // Rewound so the upload reads from the first byte, wherever the EXIF pass left
                     // the position.
                     filteredStream.Position = 0;
-                    var progressableStreamContent = new ProgressableStreamContent(filteredStream, OnUploadProgress, OnUploadComplete, OnUploadError);
+                    if (file != File)
+                        return;
+                    var progressableStreamContent = new ProgressableStreamContent(filteredStream, (progress, total) => file == File ? OnUploadProgress(progress, total) : Task.CompletedTask,
+                        () => file == File ? OnUploadComplete() : Task.CompletedTask, e => file == File ? OnUploadError(e) : Task.CompletedTask);
                     
                     // Completed is set by OnUploadComplete, not when this await returns.
                     await MelrorenApi.Instance.ApiPutRequest(UploadUrl, progressableStreamContent);
@@ -142,6 +149,8 @@ namespace FalconUI.ViewModel
             }
             catch (Exception ex)
             {
+                if (file != File)
+                    return;
                 UploadError = ex.Message;
                 UploadStatus = ListoPhotoUploadStatus.Error;
                 Logging.ReportError(Log, ex, "Error uploading listo photo");
