@@ -58,74 +58,60 @@ namespace FalconUI.UI.Controls
                 this.card = cardAsset;
                 ShowLoading();
 
-                try
+                List<int> printingIdList = null;
+                // With no retrieval function set, the list stays null and the empty-state label is
+                // shown.
+                if (FuncRetrieveListAsync != null)
                 {
-                    List<int> printingIdList = null;
-                    // With no retrieval function set, the list stays null and the empty-state label is
-                    // shown.
-                    if (FuncRetrieveListAsync != null)
-                    {
-                        printingIdList = await FuncRetrieveListAsync(card.PrintingId); ;
-                    }
-                    // A call for another card made during the fetch owns the strip now.
-                    if (this.card != cardAsset) return;
-                    // Null and empty results both end here; the loading dots are replaced so they
-                    // never stay on screen.
-                    if (printingIdList == null || printingIdList.Count == 0)
-                    {
-                        base.Content = new Label
-                        {
-                            Text = "No items to display",
-                            TextColor = (Color)Application.Current.Resources["TCGmediumLightGrey"],
-                            Margin = new Thickness(10, 10, 0, 10),
-                        };
-                        return;
-                    }
-
-                    // Only the first ten ids are kept, e.g. 14 ids become ids 0 to 9 in their original
-                    // order.
-                    if (printingIdList.Count > MAX_SHOWN_CARDS)
-                    {
-                        printingIdList = printingIdList.GetRange(0, MAX_SHOWN_CARDS);
-                    }
-
-                    var categoryEntries = CategoryEntryOptionsHelper.LoadFromDefault();
-                    // First throws if the default options have no entry for this card's category.
-                    var entryForCurrentCategory = categoryEntries.First(entry => entry.CategoryId == card.CategoryId);
-
-                    List<CardAsset> list = await CardAssetBuilder.LoadListFromPrinting(printingIdList, entryForCurrentCategory.DefaultVariantId, entryForCurrentCategory.DefaultConditionId, entryForCurrentCategory.DefaultLanguageId);
-                    if (this.card != cardAsset) return;
-                    StackLayout stack = new StackLayout
-                    {
-                        Orientation = StackOrientation.Horizontal,
-                        Spacing = 6,
-                    };
-                    foreach (CardAsset item in list)
-                    {
-                        stack.Children.Add(BuildViewForSimilarItem(item));
-                    }
-                    ScrollView scrollView = new ScrollView
-                    {
-                        Orientation = ScrollOrientation.Horizontal,
-                        Content = stack
-                    };
-                    base.Content = scrollView;
-
-                    // Prices are fetched without awaiting; each price label binds to PriceDisplay, so
-                    // it fills in when the price arrives.
-                    _ = PricingService.FetchPricesForCardList(list, PricingProvider.ElreFenLow, true);
+                    printingIdList = await FuncRetrieveListAsync(card.PrintingId); ;
                 }
-                catch (Exception)
+                // A call for another card made during the fetch owns the strip now.
+                if (this.card != cardAsset) return;
+                // Null and empty results both end here; the loading dots are replaced so they
+                // never stay on screen.
+                if (printingIdList == null || printingIdList.Count == 0)
                 {
-                    // A failed load takes the loading dots down and forgets the card, so the next
-                    // call for it loads again.
-                    if (this.card == cardAsset)
+                    base.Content = new Label
                     {
-                        this.card = null;
-                        base.Content = null;
-                    }
-                    throw;
+                        Text = "No items to display",
+                        TextColor = (Color)Application.Current.Resources["TCGmediumLightGrey"],
+                        Margin = new Thickness(10, 10, 0, 10),
+                    };
+                    return;
                 }
+
+                // Only the first ten ids are kept, e.g. 14 ids become ids 0 to 9 in their original
+                // order.
+                if (printingIdList.Count > MAX_SHOWN_CARDS)
+                {
+                    printingIdList = printingIdList.GetRange(0, MAX_SHOWN_CARDS);
+                }
+
+                var categoryEntries = CategoryEntryOptionsHelper.LoadFromDefault();
+                // First throws if the default options have no entry for this card's category.
+                var entryForCurrentCategory = categoryEntries.First(entry => entry.CategoryId == card.CategoryId);
+
+                List<CardAsset> list = await CardAssetBuilder.LoadListFromPrinting(printingIdList, entryForCurrentCategory.DefaultVariantId, entryForCurrentCategory.DefaultConditionId, entryForCurrentCategory.DefaultLanguageId);
+                if (this.card != cardAsset) return;
+                StackLayout stack = new StackLayout
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    Spacing = 6,
+                };
+                foreach (CardAsset item in list)
+                {
+                    stack.Children.Add(BuildViewForSimilarItem(item));
+                }
+                ScrollView scrollView = new ScrollView
+                {
+                    Orientation = ScrollOrientation.Horizontal,
+                    Content = stack
+                };
+                base.Content = scrollView;
+
+                // Prices are fetched without awaiting; each price label binds to PriceDisplay, so
+                // it fills in when the price arrives.
+                _ = PricingService.FetchPricesForCardList(list, PricingProvider.ElreFenLow, true);
             }
         }
 
