@@ -23,9 +23,8 @@ namespace FalconS3
             {
                 using (var hc = new System.Net.Http.HttpClient())
                 {
-                    // The body is read without checking the status code, so an error page is
-                    // parsed as JSON and either throws or yields default values.
-                    var latestData = await (await hc.GetAsync(cloudFrontUrl + "latest.json")).Content.ReadAsStringAsync();
+                    // An error status throws, so an error page is never parsed as the version data.
+                    var latestData = await (await hc.GetAsync(cloudFrontUrl + "latest.json")).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                     latestDb = JsonConvert.DeserializeObject<DBMeta>(latestData);
                 }
             }
@@ -56,11 +55,13 @@ namespace FalconS3
                     // in memory first.
                     using (var response = await hc.GetAsync(dbUrl, HttpCompletionOption.ResponseHeadersRead))
                     {
+                        // An error status, e.g. a missing version, throws before the file is opened.
+                        response.EnsureSuccessStatusCode();
                         var contentLength = response.Content.Headers.ContentLength;
                         using (var streamToReadFrom = await response.Content.ReadAsStreamAsync())
                         {
                             // FileMode.Create truncates any existing file, so a failed download
-                            // leaves a partial file in place.
+                            // leaves a partial file in place; the error is passed on to the caller.
                             using (var streamToWriteTo = System.IO.File.Open(targetFile, System.IO.FileMode.Create))
                             {
                                 // Without a length there is no percentage to compute, so it copies
@@ -94,6 +95,7 @@ namespace FalconS3
             {
                 Console.WriteLine(ex.Message);
                 Log.Warn("Unable to download database.  Are we not actually connected to the Internet?");
+                throw;
             }
         }
     }

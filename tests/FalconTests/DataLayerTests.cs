@@ -296,6 +296,19 @@ namespace FalconTests
                 Assert.Equal(3, db.ExecuteScalar<int>("select count(*) from sqlite_master where type = 'index'"));
         }
 
+        [Fact]
+        public async Task CatalogDownloadThatFailsOrIsCutOffLeavesTheDatabaseInPlace()
+        {
+            File.WriteAllText(DB.MakePath("kept.sqlite"), "the catalog in use");
+            using var host = new LocalApi();
+            host.Answer = path => path == "/20261202.sqlite" ? new byte[100000] : null;
+            // A version the host lacks answers an error; a download whose connection drops midway ends early.
+            Assert.False(await DB.DownloadDB(host.Url, 20261299, "kept.sqlite"));
+            host.Drop = true;
+            Assert.False(await DB.DownloadDB(host.Url, 20261202, "kept.sqlite"));
+            Assert.Equal("the catalog in use", File.ReadAllText(DB.MakePath("kept.sqlite")));
+        }
+
         /// <summary>
         /// An HTTP answer on 127.0.0.1 for the API: a token, then Answer(path) as JSON (null: an
         /// empty 500). The API base URL is the environment setting the app passes to MelrorenApi.
@@ -305,6 +318,8 @@ namespace FalconTests
             readonly HttpListener listener = new HttpListener();
             public readonly List<string> Requests = new List<string>();
             public Func<string, object> Answer;
+            /// <summary>Sends half of each answer and then drops the connection.</summary>
+            public bool Drop;
             public readonly string Url;
 
             public LocalApi()
@@ -332,6 +347,13 @@ namespace FalconTests
                         : Answer(path);
                     context.Response.StatusCode = body == null ? 500 : 200;
                     byte[] bytes = body as byte[] ?? Encoding.UTF8.GetBytes((string)body ?? "");
+                    if (Drop)
+                    {
+                        context.Response.ContentLength64 = bytes.Length;
+                        await context.Response.OutputStream.WriteAsync(bytes, 0, bytes.Length / 2);
+                        context.Response.Abort();
+                        continue;
+                    }
                     await context.Response.OutputStream.WriteAsync(bytes);
                     context.Response.Close();
                 }
