@@ -117,8 +117,8 @@ namespace SolnoLin
             while (!complete)
             {
                 MelrorenResponse<MelrorenGroup> response = await MelrorenApi.Instance.FetchGroups(this.categoryId, (currentPage * pageLimit), pageLimit);
-                // A failed page ends the loop but the item count check below still runs on that
-                // response.
+                // A failed page ends the loop; its item count is not checked against the pages
+                // already added.
                 if (response.success)
                 {
                     this.groups.AddRange(response.results);                    
@@ -139,7 +139,7 @@ namespace SolnoLin
                 {
                     complete = true;
                 }
-                else
+                else if (response.success)
                 {
                     // More items than totalItems means the pages overlapped or the total changed
                     // mid-fetch, and the list is left filled with what was received.
@@ -252,7 +252,7 @@ namespace SolnoLin
                     // A full page is taken to mean more may follow; a short page, e.g. 37 of 50,
                     // ends paging. A total that is an exact multiple of 50 costs one extra empty
                     // request.
-                    if (response.results.Length == pageLimit)
+                    if (response.results?.Length == pageLimit)
                     {
                         currentPage++;
                     }

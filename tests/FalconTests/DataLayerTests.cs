@@ -263,6 +263,15 @@ namespace FalconTests
         }
 
         [Fact]
+        public async Task ProductPagingEndsOnAnUnsuccessfulPageWithoutResults()
+        {
+            using var api = new LocalApi();
+            api.Answer = path => "{\"success\":false,\"errors\":[\"No products were found.\"]}";
+            var group = new MelrorenGroup { groupId = 11, category = new MelrorenCategory { categoryId = 1 } };
+            Assert.Empty(await group.RefreshProducts());
+        }
+
+        [Fact]
         public async Task CatalogUpdateIsDownloadedIndexedAndMovedIntoPlace()
         {
             string built = DB.MakePath("built.sqlite");
