@@ -364,11 +364,11 @@ namespace SolnoLin
 		/// </summary>
 		public async Task ApiPutRequest(String path, HttpContent content)
 		{
-			var client = new HttpClient();
+			using var client = new HttpClient();
 
 			try
 			{
-				var response = await client.PutAsync(path, content);
+				using var response = await client.PutAsync(path, content);
 				
 				// Unlike ApiRequest, non-success statuses are thrown to the caller here.
 				if (!response.IsSuccessStatusCode) throw new Exception(response.ReasonPhrase);
@@ -461,7 +461,7 @@ namespace SolnoLin
                     ApiRequestCompletedEventArgs eventArgs = new ApiRequestCompletedEventArgs()
                     {
                         TimeSpentMs = (int)requestCompletedTimeSpan.TotalMilliseconds,
-                        Endpoint = url
+                        Endpoint = url.Contains("?") ? url.Substring(0, url.IndexOf('?')) : url
                     };
                     ApiRequestCompleted(this, eventArgs);
                 }

@@ -83,7 +83,7 @@ namespace SolnoLin
 
 	/// <summary>
 	/// Upload body that copies a stream to the request in chunks and reports progress, completion
-	/// or error through callbacks instead of throwing.
+	/// or error through callbacks; an error also fails the copy.
 	/// </summary>
 	public class ProgressableStreamContent : HttpContent
 	{
@@ -118,8 +118,8 @@ namespace SolnoLin
 		protected override Task SerializeToStreamAsync (Stream stream, TransportContext context)
 		{
 			this.PrepareContent();
-			// Errors are caught and handed to onError, so the returned task completes normally
-			// even when the copy failed.
+			// Errors are handed to onError and then rethrown, so the returned task fails when the
+			// copy failed.
 			return Task.Run(() =>
 				{
 					try 
@@ -128,11 +128,11 @@ namespace SolnoLin
 						// Requires a stream whose Length is known; non-seekable streams without a
 						// length throw here and go to onError.
 						var size = this.content.Length;
-						var uploaded = 0;
+						long uploaded = 0;
 						
-						// Callbacks run on separate tasks and are not awaited, so they may arrive
-						// out of order and after the upload finishes.
-						Task.Run (() => { if (onProgress != null) onProgress(0, size); });
+						// Progress callbacks run in order on this task and are not awaited; the
+						// completion and error callbacks run on separate tasks.
+						onProgress?.Invoke(0, size);
 						// The content stream is disposed after one pass, so a second serialization
 						// fails even though PrepareContent rewinds seekable streams.
 						using (this.content) while (true)
@@ -143,15 +143,14 @@ namespace SolnoLin
 								uploaded += length;
 								stream.Write(buffer, 0, length);
 								
-								// uploaded is captured by reference, so a late callback can report
-								// a larger value than at the time it was queued.
-								Task.Run (() => { if (onProgress != null) onProgress(uploaded, size); });
+								onProgress?.Invoke(uploaded, size);
 							}
 						Task.Run(() => { if (onComplete != null) onComplete(); });
 					}
 					catch (Exception ex)
 					{
 						Task.Run (() => { if (onError != null) onError(ex); });
+						throw;
 					}
 				}
 			);

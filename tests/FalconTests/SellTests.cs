@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using FalconUI.ViewModel;
+using SolnoLin;
 using Xunit;
 using static FalconTests.DeviceRun;
 
@@ -105,6 +107,14 @@ namespace FalconTests
             Assert.Equal("Main photo required", listo.PhotosValidation);
             listo.SetPhotoAtIndex(0, new ListoPhoto());
             Assert.Equal("Uploading...", listo.PhotosValidation);
+        }
+
+        [Fact]
+        public async Task APhotoUploadBodyThatCannotBeSentInFullFails()
+        {
+            var body = new ProgressableStreamContent(new MemoryStream(new byte[10000]), null, null, null);
+            // The request stream takes 5000 bytes and then refuses more.
+            await Assert.ThrowsAsync<NotSupportedException>(() => body.CopyToAsync(new MemoryStream(new byte[5000])));
         }
     }
 }
