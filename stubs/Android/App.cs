@@ -301,6 +301,7 @@ namespace Android.Database
         int GetColumnIndex(string columnName);
         int GetInt(int columnIndex);
         string GetString(int columnIndex);
+        void Close();
     }
 
     internal sealed class ListCursor : Java.Lang.Object, ICursor
@@ -315,5 +316,6 @@ namespace Android.Database
         public int GetColumnIndex(string columnName) => Array.IndexOf(columns, columnName);
         public int GetInt(int columnIndex) => Convert.ToInt32(rows[position][columnIndex]);
         public string GetString(int columnIndex) => rows[position][columnIndex] as string;
+        public void Close() { }
     }
 }

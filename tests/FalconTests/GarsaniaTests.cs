@@ -6,7 +6,10 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using FalconUI.Services;
 using FalconUI.Utils;
+using Garsania.Android.Platform;
 using Garsania.Services;
+using Garsania.UI.Controls;
+using Garsania.UI.Platform;
 using SolnoLin;
 using Xamarin.Forms;
 using Xunit;
@@ -208,6 +211,51 @@ namespace FalconTests
             Assert.Empty(changed);
             Assert.Equal(new[] { 1 }, reselected);
             Assert.True(bar.InactiveTabs[0].IsVisible);
+        }
+
+        [Fact]
+        public void CroppedImagesOnScreenTogetherKeepTheirOwnCrop()
+        {
+            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
+            DependencyService.Register<ICropPercentTransformation, CropPercentTransformation>();
+            var first = new FallbackImage { ImageSources = new List<ImageSource> { new CroppedImageSource("file:///art/1001.png", 0.1, 0.2) } };
+            var second = new FallbackImage { ImageSources = new List<ImageSource> { new CroppedImageSource("file:///art/1002.png", 0.3, 0.4) } };
+
+            var crop = (ICropPercentTransformation)first.Transformations[0];
+            Assert.Equal((0.1, 0.2), (crop.LeftPercent, crop.TopPercent));
+            Assert.Equal(0.3, ((ICropPercentTransformation)second.Transformations[0]).LeftPercent);
+        }
+
+        [Fact]
+        public void NativeBrowserStartsTheBrowserInANewTask()
+        {
+            Android.Content.Intent started = null;
+            Action<Android.Content.Intent> listener = intent => started = intent;
+            Android.Content.Context.OtherAppStarted += listener;
+            try
+            {
+                new NativeBrowser().Open("https://help.sellerhub.example/");
+            }
+            finally
+            {
+                Android.Content.Context.OtherAppStarted -= listener;
+            }
+
+            Assert.Equal("https://help.sellerhub.example/", started.Data.ToString());
+            Assert.True(started.Flags.HasFlag(Android.Content.ActivityFlags.NewTask));
+        }
+
+        [Fact]
+        public async Task DownloadThatCannotBeMovedIntoPlaceReportsAnError()
+        {
+            var failed = new TaskCompletionSource<Exception>();
+            // The destination's folder does not exist, so moving the finished download there fails.
+            new Downloader().DownloadLargeFile($"{server.Value.BaseUrl}/latest.json", "no-such-folder/latest.json",
+                name => { failed.TrySetResult(null); return Task.CompletedTask; },
+                (name, e) => { failed.TrySetResult(e); return Task.CompletedTask; });
+
+            Assert.Same(failed.Task, await Task.WhenAny(failed.Task, Task.Delay(20000)));
+            Assert.NotNull(await failed.Task);
         }
     }
 }

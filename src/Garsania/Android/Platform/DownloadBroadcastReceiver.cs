@@ -51,6 +51,7 @@ namespace Garsania.Android.Platform
                         // error path.
                         if (status != (int)DownloadStatus.Successful)
                         {
+                            cursor.Close();
                             Intent errorIntent = new Intent(context, typeof(DownloaderJobIntentService))
                                 .SetAction(DownloaderJobIntentService.ACTION_DOWNLOAD_ERROR)
                                 .PutExtra(DownloaderJobIntentService.DOWNLOAD_ID, downloadId);
@@ -59,20 +60,34 @@ namespace Garsania.Android.Platform
                         }
 
                         // GoAsync keeps the broadcast alive while the file move runs off the main
-                        // thread. Finish must be called afterward.
+                        // thread. Finish is called afterward, also when the move fails, which goes
+                        // to the service's error path.
                         var pendingResult = this.GoAsync();
                         Task.Run(() =>
                         {
-                            // The cursor is read inside the background task, so it must stay open
-                            // until then.
-                            string localUri = new Uri(cursor.GetString(cursor.GetColumnIndex(DownloadManager.ColumnLocalUri))).LocalPath;
-                            string destinationFile = Downloader.destinationFilenames[downloadId];
+                            string workAction = DownloaderJobIntentService.ACTION_DOWNLOAD_COMPLETE;
+                            try
+                            {
+                                // The cursor is read inside the background task, so it stays open
+                                // until then.
+                                string localUri = new Uri(cursor.GetString(cursor.GetColumnIndex(DownloadManager.ColumnLocalUri))).LocalPath;
+                                string destinationFile = Downloader.destinationFilenames[downloadId];
 
-                            //move the file into the correct destination.
-                            FalconDB.DB.Move(localUri, destinationFile);
+                                //move the file into the correct destination.
+                                FalconDB.DB.Move(localUri, destinationFile);
+                            }
+                            catch (Exception e)
+                            {
+                                Logging.ReportError(Log, e, "Unable to move the completed download to its destination.");
+                                workAction = DownloaderJobIntentService.ACTION_DOWNLOAD_ERROR;
+                            }
+                            finally
+                            {
+                                cursor.Close();
+                            }
 
                             Intent workIntent = new Intent(context, typeof(DownloaderJobIntentService))
-                                .SetAction(DownloaderJobIntentService.ACTION_DOWNLOAD_COMPLETE)
+                                .SetAction(workAction)
                                 .PutExtra(DownloaderJobIntentService.DOWNLOAD_ID, downloadId);
                             DownloaderJobIntentService.EnqueueWork(context, workIntent);
                             pendingResult.Finish();
@@ -81,6 +96,7 @@ namespace Garsania.Android.Platform
                     else
                     {
                         //unknown error occurred.
+                        cursor.Close();
                         Logging.ReportError(Log, "Unable to query DownloadManager for information about received download.");
                     }
                 }

@@ -23,6 +23,9 @@ namespace Garsania.Android.Platform
 		{
 			var uri = global::Android.Net.Uri.Parse(url);
 			var intent = new Intent(Intent.ActionView, uri);
+			// NewTask is required because the application context, not an activity, starts the
+			// browser.
+			intent.SetFlags(ActivityFlags.NewTask);
 			global::Android.App.Application.Context.StartActivity(intent);
 		}
 

@@ -40,8 +40,8 @@ namespace Garsania.UI.Controls
             set
             {
                 bannerSource = value;
-                // Clearing only needs a redraw. A new image changes the size request, so measure
-                // is invalidated.
+                // Clearing only needs a redraw. A new image can change the size request, so measure
+                // is invalidated, and it is redrawn for when the size stays the same.
                 if (string.IsNullOrEmpty(bannerSource))
                 {
                     banner = null;
@@ -51,6 +51,7 @@ namespace Garsania.UI.Controls
                 {
                     banner = EmbeddedResource.LoadImage(bannerSource);
                     InvalidateMeasure();
+                    Invalidate();
                 }
             }
         }

@@ -59,9 +59,9 @@ namespace Garsania.UI.Controls
             if (source is CroppedImageSource)
             {
                 CroppedImageSource croppedImageSource = (CroppedImageSource)source;
-                // The transformation instance comes from the dependency service and its crop
-                // percentages are overwritten on every cropped load.
-                ICropPercentTransformation transformation = DependencyService.Get<ICropPercentTransformation>();
+                // Each cropped load gets its own transformation instance from the dependency
+                // service, so images with different crops do not share percentages.
+                ICropPercentTransformation transformation = DependencyService.Get<ICropPercentTransformation>(DependencyFetchTarget.NewInstance);
                 transformation.LeftPercent = croppedImageSource.LeftPercent;
                 transformation.TopPercent = croppedImageSource.TopPercent;
                 transformation.RightPercent = croppedImageSource.RightPercent;
