@@ -51,12 +51,12 @@ namespace Garsania.Android.Platform
             Double targetWidth = sourceWidth - (leftPercent * sourceWidth) - (rightPercent * sourceWidth);
             Double targetHeight = sourceHeight - (topPercent * sourceHeight) - (bottomPercent * sourceHeight);
 
-            // Logs and returns the uncropped source when the edges overlap, so the image still
-            // shows.
-            if (targetWidth < 0 || targetHeight < 0)
+            // Logs and returns the uncropped source when the edges meet or overlap, or leave less
+            // than a pixel, so the image still shows.
+            if ((int)targetWidth < 1 || (int)targetHeight < 1)
             {
-                Logging.ReportError(Log, new ArgumentException(targetWidth < 0 ? "targetWidth" : "targetHeight"),
-                                    $"Cannot crop: Percentages add up to over 100%: {leftPercent},{topPercent},{rightPercent},{bottomPercent}");
+                Logging.ReportError(Log, new ArgumentException((int)targetWidth < 1 ? "targetWidth" : "targetHeight"),
+                                    $"Cannot crop: Percentages leave less than one pixel: {leftPercent},{topPercent},{rightPercent},{bottomPercent}");
                 return source; //Hm... argument exception is obnoxious, when we simply want to show something.
             }
 

@@ -79,8 +79,10 @@ namespace Garsania.Android.Platform
                     reset.Set();
                 }
             });
-            // The wait runs on a pool thread so the caller's thread is not blocked.
-            await Task.Run(() => reset.WaitOne(3000));
+            // The wait runs on a pool thread so the caller's thread is not blocked. The handle is
+            // released once set; after a timeout a late callback may still set it, so it is kept.
+            if (await Task.Run(() => reset.WaitOne(3000)))
+                reset.Dispose();
             return response;
         }
 

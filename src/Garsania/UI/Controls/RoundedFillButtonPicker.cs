@@ -110,6 +110,8 @@ namespace Garsania.UI.Controls
 			// is raised.
 			if (this.picker.SelectedIndex >= 0)
 			{
+				// Saved so that a rebuilt picker keeps the user's choice.
+				this.savedPickerSelection = this.picker.SelectedItem;
 				this.Text = this.picker.SelectedItem.ToString();
 
 				var selectedItemChangedEventArgs = new SelectedItemChangedEventArgs(this.picker.SelectedItem, this.picker.SelectedIndex);

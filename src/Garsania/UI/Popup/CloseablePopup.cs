@@ -55,8 +55,8 @@ namespace Garsania.UI.Popup
 				Log.Error($"Exception getting AnimatorDuration setting: {e}");
 			}
 
-			// The cast truncates, so a scale of 0.5 also counts as off.
-			return ((int)animatorDuration != 0);
+			// Only a scale of zero counts as off.
+			return (animatorDuration != 0);
 		}
 
 		public static Task CloseAll()

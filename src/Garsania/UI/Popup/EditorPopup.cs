@@ -208,12 +208,13 @@ namespace Garsania.UI.Popup
             if (MaxCharacters > 0)
             {
                 var length = string.IsNullOrEmpty(editor.Text) ? 0 : editor.Text.Length;
-                // Trimming sets Text, which raises TextChanged again and re-runs this method. That
-                // pass sees the trimmed length, so the counter ends up showing the limit and not
+                // Trimming sets Text, which raises TextChanged again and re-runs this method. This
+                // pass then counts the trimmed length too, so the counter shows the limit and not
                 // the overlong count.
                 if (length > MaxCharacters)
                 {
                     editor.Text = editor.Text.Substring(0, MaxCharacters);
+                    length = MaxCharacters;
                 }
                 labelCharacterCount.Text = string.Format("{0} / {1}", length, MaxCharacters);
                 labelCharacterCount.IsVisible = true;

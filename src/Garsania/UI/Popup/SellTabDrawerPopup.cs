@@ -93,6 +93,7 @@ namespace Garsania.UI.Popup
 						LabelHorizontalOptions = LayoutOptions.Start,
 						FontSize = 16,
 						HeightRequest = 40,
+						TextColor = currentScreen == Selections.MarketplaceSellerResources ? Color.FromHex("1C75BD") : Color.Black,
 						ButtonFillColor = Color.White,
 						BorderColor = Color.White,
 						Command = new Command(async () => {
