@@ -46,6 +46,9 @@ namespace FalconTests
             Xamarin.Forms.Forms.Init(Android.App.Application.Context, null);
             var activity = Garsania.Android.Platform.GarsaniaMainActivity.Instance;
             Garsania.Android.Platform.GarsaniaMainActivity.Instance = new Garsania.Android.Platform.GarsaniaMainActivity();
+            // No context is left from an earlier test, so the granted permission is answered before the torch is set.
+            var context = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             var preview = new AndroidCameraPreview(Android.App.Application.Context, CameraOptions.Rear, false);
             try
             {
@@ -58,6 +61,7 @@ namespace FalconTests
             {
                 preview.StopCamera();
                 Garsania.Android.Platform.GarsaniaMainActivity.Instance = activity;
+                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
             }
         }
 
