@@ -133,9 +133,9 @@ namespace SolnoLin
 						// Progress callbacks run in order on this task and are not awaited; the
 						// completion and error callbacks run on separate tasks.
 						onProgress?.Invoke(0, size);
-						// The content stream is disposed after one pass, so a second serialization
-						// fails even though PrepareContent rewinds seekable streams.
-						using (this.content) while (true)
+						// The content stream stays open for a second serialization, which
+						// PrepareContent rewinds; Dispose closes it.
+						while (true)
 							{
 								var length = this.content.Read(buffer, 0, buffer.Length);
 								if (length <= 0) break;

@@ -118,6 +118,17 @@ namespace FalconTests
             // The request stream takes 5000 bytes and then refuses more.
             await Assert.ThrowsAsync<NotSupportedException>(() => body.CopyToAsync(new MemoryStream(new byte[5000])));
         }
+
+        [Fact]
+        public async Task APhotoUploadBodySentAgainSendsTheWholePhotoAgain()
+        {
+            // As when the request is sent again after a redirect.
+            var body = new ProgressableStreamContent(new MemoryStream(new byte[10000]), null, null, null);
+            await body.CopyToAsync(new MemoryStream());
+            var again = new MemoryStream();
+            await body.CopyToAsync(again);
+            Assert.Equal(10000, again.Length);
+        }
     }
 
     [Collection("Catalog")]

@@ -7,12 +7,14 @@ using FalconDB.ViewModel;
 using FalconDB.ViewModel.Factory;
 using System.Threading.Tasks;
 using FalconUI.Services;
+using NLog;
 
 namespace FalconUI.UI.Popup
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CardSetChooserPage : CloseablePopup
     {
+        static Logger Log = LogManager.GetCurrentClassLogger();
         CardAsset card;
         public CardSetChooserPage(CardAsset selectedCard)
         {
@@ -37,6 +39,11 @@ namespace FalconUI.UI.Popup
                 var task = CardAssetBuilder.LoadSimilarCards(selectedCard).ContinueWith(
                     (Task<System.Collections.Generic.List<CardAsset>> similarCards) =>
                     {
+                        if (similarCards.IsFaulted)
+                        {
+                            Garsania.Utils.Logging.ReportError(Log, similarCards.Exception, "Unable to load similar cards!");
+                            return;
+                        }
 
                         // With no similar cards the list is left unset and no prices are fetched.
                         if (similarCards != null && similarCards.Result != null && similarCards.Result.Count > 0)

@@ -215,7 +215,7 @@ namespace Garsania.UI.Controls
 
         private void OnEntryTextChanged(object sender, Xamarin.Forms.TextChangedEventArgs e)
         {
-            iconClearText.IsVisible = (ShowClearTextIcon && !String.IsNullOrEmpty(e.NewTextValue));
+            iconClearText.IsVisible = (ShowClearTextIcon && entry.IsFocused && !String.IsNullOrEmpty(e.NewTextValue));
             // This forwards the inner entry as the sender, not this control.
             TextChanged?.Invoke(sender, e);
         }

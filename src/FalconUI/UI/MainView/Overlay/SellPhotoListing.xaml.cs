@@ -15,12 +15,14 @@ using FalconUI.UI.Popup;
 using FalconUI.Services;
 using FalconUI.Utils;
 using FalconDB.Market;
+using NLog;
 
 namespace FalconUI.UI.MainView.Overlay
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SellPhotoListing : ContentView
     {
+        static Logger Log = LogManager.GetCurrentClassLogger();
         private MainPage mainPage;
         private CardAsset card;
         private Listo photoListing;
@@ -442,7 +444,7 @@ namespace FalconUI.UI.MainView.Overlay
                 photoListing.ProductId = card.PrintingId;
                 ResetCardArtDisplay();
                 
-                ResetCardSelectionAsync();
+                ResetCardSelectionAsync().ContinueWith(task => Garsania.Utils.Logging.ReportError(Log, task.Exception, "Unable to load the lists for the new card!"), TaskContinuationOptions.OnlyOnFaulted);
                 UpdatePricePlaceholder();
             }
             else if (e.PropertyName == "Price")
