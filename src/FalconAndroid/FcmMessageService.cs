@@ -53,7 +53,7 @@ namespace FalconAndroid
         // used by the builder, or notifications on O and later are not shown.
         public static void RegisterOreoNotificationChannel(Context context)
         {
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.O)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var channel = new NotificationChannel(CHANNEL_ID, CHANNEL_ID, NotificationImportance.Default);
                 channel.LockscreenVisibility = NotificationVisibility.Public;

@@ -47,7 +47,7 @@ namespace FalconAndroid
       {
         Log.Error("MainActivity", "Error on LoadLibrary of FalconEye: " + e.Message);
       }
-      if ((int)Build.VERSION.SdkInt >= 24)
+      if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
       {
         StrictMode.VmPolicy.Builder builder = new StrictMode.VmPolicy.Builder();
         StrictMode.SetVmPolicy(builder.Build());

@@ -144,7 +144,7 @@ namespace FalconAndroid.CardListViewControl
                     button3.Click += Decrement_Click;
 
                     button4.SetTypeface(CardListViewUtils.FontAwesome, Android.Graphics.TypefaceStyle.Normal);
-                    button4.Text = "\uF2ED";
+                    button4.Text = Garsania.UI.Controls.FontAwesomeLabel.FATrashAlt;
                     button4.Click += Delete_Click;
                 }
             }
@@ -326,7 +326,7 @@ namespace FalconAndroid.CardListViewControl
                     // ListView children cover only the visible rows, so the child index is
                     // position minus FirstVisiblePosition. For example, position 12 with first
                     // visible 10 is child 2.
-                    updateView = (parentListView as ViewGroup).GetChildAt(position - parentListView.FirstVisiblePosition);
+                    updateView = parentListView.GetChildAt(position - parentListView.FirstVisiblePosition);
 
                     CardListViewUtils.UpdateViewWithCard(updateView, e.Card, cardTemplateView, activity);
                 }
