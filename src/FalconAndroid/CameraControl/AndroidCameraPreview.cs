@@ -89,7 +89,7 @@ namespace FalconAndroid.CameraControl
             // Registering here makes SurfaceCreated the point where the camera is first opened.
             holder.AddCallback(this);
 
-            windowManager = (IWindowManager)Context.GetSystemService("window").JavaCast<IWindowManager>();
+            windowManager = Context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
         }
 
 
@@ -119,8 +119,8 @@ namespace FalconAndroid.CameraControl
                         },
                         denied: () =>
                         {
-                            var activity = (Android.App.Activity)Garsania.Android.Platform.GarsaniaMainActivity.Instance;
-                            Snackbar.Make(activity.FindViewById(Android.Resource.Id.Content), "Unable to scan cards without camera access.", 0).Show();
+                            var activity = Garsania.Android.Platform.GarsaniaMainActivity.Instance;
+                            Snackbar.Make(activity.FindViewById(Android.Resource.Id.Content), "Unable to scan cards without camera access.", Snackbar.LengthLong).Show();
                         });
                 }
             }
@@ -340,9 +340,9 @@ namespace FalconAndroid.CameraControl
                 // With no camera open the value is only stored; StartCamera applies it.
                 if (CameraPreview == null) { _flashlight = value; return; }
 
-                Camera.Parameters p = CameraPreview.GetParameters();
+                Camera.Parameters cameraParameters = CameraPreview.GetParameters();
 
-                var flashModes = p.SupportedFlashModes;
+                var flashModes = cameraParameters.SupportedFlashModes;
 
                 if (flashModes == null) { flashModes = new List<string>(); }
 
@@ -363,8 +363,8 @@ namespace FalconAndroid.CameraControl
 
                 if (!string.IsNullOrEmpty(newMode))
                 {
-                    p.FlashMode = newMode;
-                    CameraPreview.SetParameters(p);
+                    cameraParameters.FlashMode = newMode;
+                    CameraPreview.SetParameters(cameraParameters);
                 }
 
                 _flashlight = value;
