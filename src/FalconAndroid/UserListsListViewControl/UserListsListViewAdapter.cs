@@ -41,11 +41,11 @@ namespace FalconAndroid.UserListsListViewControl
 		private ListView parentListView;
 
 
-		public UserListsListViewAdapter(Activity activity, UserListsListView cardListView, ListView parentListView)
+		public UserListsListViewAdapter(Activity activity, UserListsListView userListsListView, ListView parentListView)
 		{
 			this.activity = activity;
-			this.userListsListView = cardListView;
-			this.userLists = cardListView.ItemsSource as ObservableCollection<UserListView>;
+			this.userListsListView = userListsListView;
+			this.userLists = userListsListView.ItemsSource as ObservableCollection<UserListView>;
 			this.parentListView = parentListView;
 
 			// Single mode allows only one row to be swiped open at a time.
@@ -95,7 +95,7 @@ namespace FalconAndroid.UserListsListViewControl
 			{
 				if (userLists != null)
 				{
-					return (userLists as Collection<UserListView>).Count;
+					return userLists.Count;
 				}
 				else
 				{
@@ -168,13 +168,13 @@ namespace FalconAndroid.UserListsListViewControl
 			view.ContentDescription = "listItemUserList" + new string(userlist.Name.Where(char.IsLetter).ToArray());
 
 			// Set title text
-			TextView tv = view.FindViewById<TextView>(Resource.Id.UserListTitle);
-			if (tv == null)
+			TextView titleView = view.FindViewById<TextView>(Resource.Id.UserListTitle);
+			if (titleView == null)
 			{
 				Log.ReportError("Unable to update title in list: null component.");
 				return;
 			}
-			tv.Text = userlist.Name;
+			titleView.Text = userlist.Name;
 		}
 		
 		
