@@ -331,15 +331,15 @@ namespace FalconUI.UI.MainView.Overlay
             Grid.SetRow(labelInventoryPriceStats, 0);
             gridInventoryPriceStats.Children.Add(labelInventoryPriceStats);
 
-            var boxView = new BoxView
+            var underlineInventoryPriceStats = new BoxView
             {
                 Margin = new Thickness(10, 0, 10, 0)
             };
-            Grid.SetRow(boxView, 1);
-            boxView.BackgroundColor = ResourceColor("TCGmediumGrey");
-            boxView.HorizontalOptions = LayoutOptions.FillAndExpand;
-            boxView.VerticalOptions = LayoutOptions.FillAndExpand;
-            gridInventoryPriceStats.Children.Add(boxView);
+            Grid.SetRow(underlineInventoryPriceStats, 1);
+            underlineInventoryPriceStats.BackgroundColor = ResourceColor("TCGmediumGrey");
+            underlineInventoryPriceStats.HorizontalOptions = LayoutOptions.FillAndExpand;
+            underlineInventoryPriceStats.VerticalOptions = LayoutOptions.FillAndExpand;
+            gridInventoryPriceStats.Children.Add(underlineInventoryPriceStats);
 
             var gridItemInventoryPriceDetails = new Grid
             {
@@ -459,15 +459,15 @@ namespace FalconUI.UI.MainView.Overlay
             Grid.SetRow(labelItemDetailsDescription, 0);
             gridDescription.Children.Add(labelItemDetailsDescription);
 
-            var boxView1 = new BoxView
+            var underlineItemDetailsDescription = new BoxView
             {
                 Margin = new Thickness(10, 0, 10, 0)
             };
-            Grid.SetRow(boxView1, 1);
-            boxView1.BackgroundColor = ResourceColor("TCGmediumGrey");
-            boxView1.HorizontalOptions = LayoutOptions.FillAndExpand;
-            boxView1.VerticalOptions = LayoutOptions.FillAndExpand;
-            gridDescription.Children.Add(boxView1);
+            Grid.SetRow(underlineItemDetailsDescription, 1);
+            underlineItemDetailsDescription.BackgroundColor = ResourceColor("TCGmediumGrey");
+            underlineItemDetailsDescription.HorizontalOptions = LayoutOptions.FillAndExpand;
+            underlineItemDetailsDescription.VerticalOptions = LayoutOptions.FillAndExpand;
+            gridDescription.Children.Add(underlineItemDetailsDescription);
 
             stackItemDetails = new StackLayout
             {

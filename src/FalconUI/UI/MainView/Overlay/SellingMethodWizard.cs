@@ -57,15 +57,15 @@ namespace FalconUI.UI.MainView.Overlay
             grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(40) });
             grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(30) });
             grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(70) });
-            var bar1 = new BoxView() { Color = (Color)Application.Current.Resources["TCGdarkestGrey"] };
-            var logo1 = new Image() { Source = "logo_primary.png", Margin = new Thickness(0, 10, 0, 0) };
-            var textHeader1 = new Label() { Text = "List your card for sale on ElreFen.com.", Margin = new Thickness(0, 5, 0, 0),
+            var barSell = new BoxView() { Color = (Color)Application.Current.Resources["TCGdarkestGrey"] };
+            var logoSell = new Image() { Source = "logo_primary.png", Margin = new Thickness(0, 10, 0, 0) };
+            var textHeaderSell = new Label() { Text = "List your card for sale on ElreFen.com.", Margin = new Thickness(0, 5, 0, 0),
                 HorizontalOptions = new LayoutOptions(LayoutAlignment.Center, false), VerticalOptions = new LayoutOptions(LayoutAlignment.Center, false),
                 TextColor = Color.White, FontSize = 14 };
             // Placeholder text until OnAppearingAsync fills in the fetched price.
             labelSellPrice = new Label() { Text = "$...", HorizontalOptions = new LayoutOptions(LayoutAlignment.Center, false), VerticalOptions = new LayoutOptions(LayoutAlignment.End, false),
                 TextColor = Color.White, FontSize = 24 };
-            var textFooter1 = new Label()
+            var textFooterSell = new Label()
             {
                 Text = "MARKET PRICE",
                 HorizontalOptions = new LayoutOptions(LayoutAlignment.Center, false),
@@ -75,23 +75,23 @@ namespace FalconUI.UI.MainView.Overlay
                 FontSize = 11
             };
 
-            var listChoices1 = new List<WizardListView.WizardListViewItem>();
-            listChoices1.Add(new WizardListView.WizardListViewItem() { Title = "Sell Through Marketplace" });
-            var wl1 = new WizardListView()
+            var listChoicesSell = new List<WizardListView.WizardListViewItem>();
+            listChoicesSell.Add(new WizardListView.WizardListViewItem() { Title = "Sell Through Marketplace" });
+            var listViewSell = new WizardListView()
             {
                 HorizontalOptions = new LayoutOptions(LayoutAlignment.Fill, false),
                 VerticalOptions = new LayoutOptions(LayoutAlignment.Start, false),
                 Margin = new Thickness(0, 3, 0, 20),
-                ItemsSource = listChoices1
+                ItemsSource = listChoicesSell
             };
-            wl1.ItemSelected += (object s, SelectedItemChangedEventArgs e) =>
+            listViewSell.ItemSelected += (object s, SelectedItemChangedEventArgs e) =>
             {
                 Analytics.LogEvent(Analytics.Event.SellItemMarketplaceClicked);
                 clickSell?.Invoke();
             };
-            var bar2 = new BoxView() { Color = (Color)Application.Current.Resources["TCGdarkestGrey"] };
-            var logo2 = new Image() { Source = "logo_tradein.png", Margin = new Thickness(0, 10, 0, 0) };
-            var textHeader2 = new Label()
+            var barTradeIn = new BoxView() { Color = (Color)Application.Current.Resources["TCGdarkestGrey"] };
+            var logoTradeIn = new Image() { Source = "logo_tradein.png", Margin = new Thickness(0, 10, 0, 0) };
+            var textHeaderTradeIn = new Label()
             {
                 Text = "Ship today and get paid when we receive your cards.",
                 Margin = new Thickness(0, 5, 0, 0),
@@ -108,7 +108,7 @@ namespace FalconUI.UI.MainView.Overlay
                 TextColor = Color.White,
                 FontSize = 24
             };
-            var textFooter2 = new Label()
+            var textFooterTradeIn = new Label()
             {
                 Text = "TRADE-IN HIGH",
                 HorizontalOptions = new LayoutOptions(LayoutAlignment.Center, false),
@@ -117,16 +117,16 @@ namespace FalconUI.UI.MainView.Overlay
                 FontAttributes = FontAttributes.Bold,
                 FontSize = 11
             };
-            var listChoices2 = new List<WizardListView.WizardListViewItem>();
-            listChoices2.Add(new WizardListView.WizardListViewItem() { Title = "Trade In Now" });
-            var wl2 = new WizardListView()
+            var listChoicesTradeIn = new List<WizardListView.WizardListViewItem>();
+            listChoicesTradeIn.Add(new WizardListView.WizardListViewItem() { Title = "Trade In Now" });
+            var listViewTradeIn = new WizardListView()
             {
                 HorizontalOptions = new LayoutOptions(LayoutAlignment.Fill, false),
                 VerticalOptions = new LayoutOptions(LayoutAlignment.Start, false),
                 Margin = new Thickness(0, 3, 0, 0),
-                ItemsSource = listChoices2
+                ItemsSource = listChoicesTradeIn
             };
-            wl2.ItemSelected += (object s, SelectedItemChangedEventArgs e) => 
+            listViewTradeIn.ItemSelected += (object s, SelectedItemChangedEventArgs e) => 
             {
                 Analytics.LogEvent(Analytics.Event.SellItemTradeInClicked);
                 clickTradeIn?.Invoke();
@@ -135,20 +135,20 @@ namespace FalconUI.UI.MainView.Overlay
 
             // Each colored bar spans the four rows of its block, sitting behind the logo, header,
             // price and footer but not the choice list.
-            grid.Children.Add(bar1, 0, 0);
-            Grid.SetRowSpan(bar1, 4);
-            grid.Children.Add(logo1, 0, 0);
-            grid.Children.Add(textHeader1, 0, 1);
+            grid.Children.Add(barSell, 0, 0);
+            Grid.SetRowSpan(barSell, 4);
+            grid.Children.Add(logoSell, 0, 0);
+            grid.Children.Add(textHeaderSell, 0, 1);
             grid.Children.Add(labelSellPrice, 0, 2);
-            grid.Children.Add(textFooter1, 0, 3);
-            grid.Children.Add(wl1, 0, 4);
-            grid.Children.Add(bar2, 0, 5);
-            Grid.SetRowSpan(bar2, 4);
-            grid.Children.Add(logo2, 0, 5);
-            grid.Children.Add(textHeader2, 0, 6);
+            grid.Children.Add(textFooterSell, 0, 3);
+            grid.Children.Add(listViewSell, 0, 4);
+            grid.Children.Add(barTradeIn, 0, 5);
+            Grid.SetRowSpan(barTradeIn, 4);
+            grid.Children.Add(logoTradeIn, 0, 5);
+            grid.Children.Add(textHeaderTradeIn, 0, 6);
             grid.Children.Add(labelTradeInPrice, 0, 7);
-            grid.Children.Add(textFooter2, 0, 8);
-            grid.Children.Add(wl2, 0, 9);
+            grid.Children.Add(textFooterTradeIn, 0, 8);
+            grid.Children.Add(listViewTradeIn, 0, 9);
 
             AddMainContent(grid);
         }
