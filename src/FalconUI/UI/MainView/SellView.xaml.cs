@@ -412,7 +412,7 @@ namespace FalconUI.UI.MainView
 
 		private View BuildInviteToSellView()
 		{
-			var labelInviteToLogIn = new Label
+			var labelInviteToSell = new Label
 			{
 				Text = "Become a seller to list items on ElreFen.com!",
 				Margin = new Thickness(60, 0, 60, 0),
@@ -444,7 +444,7 @@ namespace FalconUI.UI.MainView
 				Orientation = StackOrientation.Horizontal,
 				BackgroundColor = Color.FromRgb(109, 77, 204),
 				Spacing = 0,
-				Children = { labelInviteToLogIn, buttonStartSelling }
+				Children = { labelInviteToSell, buttonStartSelling }
 			};
 		}
 

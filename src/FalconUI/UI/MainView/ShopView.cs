@@ -69,14 +69,14 @@ namespace FalconUI.UI.MainView
                 // With an empty name no page is opened, even after the toast has shown.
                 if (!string.IsNullOrEmpty(card.MelrorenName)) {
                     // The name is URL-encoded so spaces and symbols survive in the query string.
-                    string card_name = System.Web.HttpUtility.UrlEncode(card.MelrorenName);
+                    string encodedCardName = System.Web.HttpUtility.UrlEncode(card.MelrorenName);
 
                     if (Settings.UrlShop == "https://www.elrefen.com/") {
-                        Open("https://www.elrefen.com/search/all/product?q=" + card_name);
+                        Open("https://www.elrefen.com/search/all/product?q=" + encodedCardName);
                     }
                     else {
                         Uri uri = new Uri(Settings.UrlShop);
-                        Open("https://" + uri.Host + "/search/all/product?q=" + card_name);
+                        Open("https://" + uri.Host + "/search/all/product?q=" + encodedCardName);
                     }
                 }
             }

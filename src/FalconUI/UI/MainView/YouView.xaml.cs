@@ -523,9 +523,9 @@ namespace FalconUI.UI.MainView
                 Analytics.ScreenChange(Analytics.Screen.Feedback); // not automatically captured because viewing webpage
 
                 var view = new FeedbackView(mainPage);
-                var accountPopup = new WebViewPopup(view, "Send Feedback");
-                await accountPopup.Show();
-                await accountPopup.PopupClosedTask;
+                var feedbackPopup = new WebViewPopup(view, "Send Feedback");
+                await feedbackPopup.Show();
+                await feedbackPopup.PopupClosedTask;
             }
             finally
             {

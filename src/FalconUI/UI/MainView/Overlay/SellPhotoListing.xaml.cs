@@ -570,18 +570,18 @@ namespace FalconUI.UI.MainView.Overlay
 
         private async Task OnDescriptionClicked()
         {
-            var titleUpdatePopup = new Garsania.UI.Popup.EditorPopup
+            var descriptionUpdatePopup = new Garsania.UI.Popup.EditorPopup
             {
                 DialogTitle = "Description",
                 EditorText = photoListing.Description,
                 MaxCharacters = DESCRIPTION_MAXIMUM_LENGTH,
                 PopupAnimationType = Garsania.UI.Popup.EditorPopup.AnimationType.SlideRight,
             };
-            await titleUpdatePopup.Show();
-            await titleUpdatePopup.PopupClosedTask;
+            await descriptionUpdatePopup.Show();
+            await descriptionUpdatePopup.PopupClosedTask;
 
             // Unlike the title, the description has no validation step after editing.
-            photoListing.Description = titleUpdatePopup.EditorText;
+            photoListing.Description = descriptionUpdatePopup.EditorText;
         }
     }
 }

@@ -49,10 +49,10 @@ namespace FalconUI.UI.MainView.Overlay
             var returnUrl = "https://store.elrefen.com/login?ReturnUrl=%2fbuylist";
             if (Settings.UrlTradeIn != "https://store.elrefen.com/buylist")
             {
-                var tmpUrl = new Uri(Settings.UrlTradeIn);
+                var tradeInUri = new Uri(Settings.UrlTradeIn);
                 // The path is URL-encoded so it can be passed as a query value, e.g. "/buylist"
                 // becomes "%2fbuylist".
-                returnUrl = "https://" + tmpUrl.Host + "/login?ReturnUrl=" + HttpUtility.UrlEncode(tmpUrl.AbsolutePath);
+                returnUrl = "https://" + tradeInUri.Host + "/login?ReturnUrl=" + HttpUtility.UrlEncode(tradeInUri.AbsolutePath);
             }
             HtmlWebViewSource source = new HtmlWebViewSource();
             // The login button sets window.location to returnUrl, which is concatenated into the
@@ -180,11 +180,11 @@ namespace FalconUI.UI.MainView.Overlay
             {
                 // The page may not have its script ready on every navigation, so the function is
                 // checked for before calling it.
-                var eresult = await webView.EvalResult("(typeof AddProductConditionIds);");
-                Log.Debug("Pre-JavaScript EvalResult: typeof AddProductConditionIds == " + eresult);
+                var functionType = await webView.EvalResult("(typeof AddProductConditionIds);");
+                Log.Debug("Pre-JavaScript EvalResult: typeof AddProductConditionIds == " + functionType);
                 // The result comes back JSON-quoted, so the quotes are trimmed first; loadCards is
                 // checked again because another navigation may have consumed it during the await.
-                if (loadCards != null && eresult.Trim('"') == "function")
+                if (loadCards != null && functionType.Trim('"') == "function")
                 {
                     Log.Debug($"Trade-In is loading {loadCards.Count} cards into {e.Url}");
                     var cards = loadCards;

@@ -57,9 +57,9 @@ namespace FalconUI.UI.MainView.Overlay
                 })
             };
 
-            TapGestureRecognizer ImageTapped = new TapGestureRecognizer();
-            ImageTapped.Tapped += this.ImageTapped;
-            this.cardImage.GestureRecognizers.Add(ImageTapped);
+            TapGestureRecognizer imageTap = new TapGestureRecognizer();
+            imageTap.Tapped += this.ImageTapped;
+            this.cardImage.GestureRecognizers.Add(imageTap);
 
             this.setSelectionButton = new RoundedFillButton()
             {
@@ -92,7 +92,7 @@ namespace FalconUI.UI.MainView.Overlay
 
             // InputTransparent lets taps on the pencil icon fall through to the set button beneath
             // it in the same row.
-            FontAwesomeLabel chevronLabel = new FontAwesomeLabel()
+            FontAwesomeLabel pencilLabel = new FontAwesomeLabel()
             {
                 Margin = new Thickness(0, 0, 30, 0),
                 InputTransparent = true,
@@ -145,7 +145,7 @@ namespace FalconUI.UI.MainView.Overlay
             grid.Children.Add(this.loadingIndicator, 0, 0);
             grid.Children.Add(this.cardImage, 0, 0);
             grid.Children.Add(this.setSelectionButton, 0, 1);
-            grid.Children.Add(chevronLabel, 0, 1);
+            grid.Children.Add(pencilLabel, 0, 1);
             grid.Children.Add(confirmListView, 0, 2);
             
             AddMainContent(grid);

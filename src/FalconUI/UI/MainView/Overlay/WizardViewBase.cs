@@ -79,7 +79,7 @@ namespace FalconUI.UI.MainView.Overlay
 
             // One shaded band behind both the subtitle and details rows, so the two rows read as a
             // single block.
-            var boxParseSettings = new BoxView
+            var boxSubtitleBackground = new BoxView
             {
                 Color = Color.FromHex("0E3B60")
             };
@@ -177,10 +177,10 @@ namespace FalconUI.UI.MainView.Overlay
             // right edge instead of filling the column.
             grid.Children.Add(buttonCancel, 1, 0);
             //Background of subtitle and details rows that spans both columns
-            grid.Children.Add(boxParseSettings, 0, 1);
-            Grid.SetColumnSpan(boxParseSettings, 2);
+            grid.Children.Add(boxSubtitleBackground, 0, 1);
+            Grid.SetColumnSpan(boxSubtitleBackground, 2);
             // The row span of 2 covers rows 1 and 2, the subtitle and details rows.
-            Grid.SetRowSpan(boxParseSettings, 2);
+            Grid.SetRowSpan(boxSubtitleBackground, 2);
             //Subtitle and details rows that spans both columns
             grid.Children.Add(labelSubtitle, 0, 1);
             Grid.SetColumnSpan(labelSubtitle, 2);
