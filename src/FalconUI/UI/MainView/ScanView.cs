@@ -1,4 +1,5 @@
 using FalconDB.ViewModel;
+using FalconDB.ViewModel.Factory;
 using System;
 using System.Threading.Tasks;
 using FalconUI.UI.MainView.Overlay;
@@ -16,7 +17,7 @@ namespace FalconUI.UI.MainView
             mainPage = parent;
             // Loads the list under user list id -1, and the scanner is handed this same instance
             // so removals here show up in the scan list.
-            cardList = CardAssetDbList.GetByUserListId(-1);
+            cardList = CardAssetDbList.GetByUserListId(UserListHelper.OLD_SCAN_LIST_ID);
             cardScanView = new CardScanView(mainPage, this, false);
             cardScanView.CardList = cardList;
             cardDetailView = new CardDetailView(mainPage);

@@ -124,7 +124,7 @@ namespace FalconUI.UI.MainView.Overlay
 
 		View CreatePricingProviderTabButton (string text, bool active, string automationId)
 		{
-			var parent = new StackLayout
+			return new StackLayout
 			{
 				AutomationId = automationId,
 				Orientation = StackOrientation.Vertical,
@@ -150,8 +150,6 @@ namespace FalconUI.UI.MainView.Overlay
 					}
 				}
 			};
-
-			return parent;
 		}
 
 		public async Task Show(CardAsset selectedCard)

@@ -93,7 +93,7 @@ namespace FalconUI.UI.MainView.Overlay
                     await mainPage.DisplayAlert("Invalid image format", "Your image is not the correct format. Please use JPEG format only.", "Ok");
                     isValid = false;
                 }
-                else if (stream.Length > 15728640L)
+                else if (stream.Length > Listo.MAX_IMAGE_SIZE)
                 {
                     await mainPage.DisplayAlert("Image too large", "Your image exceeds the size limitations. Please upload an image no larger than 15mb.", "Ok");
                     isValid = false;
@@ -220,7 +220,7 @@ namespace FalconUI.UI.MainView.Overlay
             }
             // At most five photos are shown with an "Add Photos" cell. Once five photos are
             // present, the add cell is dropped.
-            if (visibleCount < 5)
+            if (visibleCount < Listo.MAX_PHOTOS)
             {
                 var cell = GetPhotoCell(null, "Add Photos");
                 stackPhotos.Children.Add(cell);
