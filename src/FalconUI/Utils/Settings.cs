@@ -775,12 +775,11 @@ namespace FalconUI.Utils
         {
             try
             {
-                // The variable holds the stored settings string, not a time.
-                var timestamp = AppSettings.GetValueOrDefault(KEY_CATEGORY_ENTRY_OPTIONS, string.Empty);
-                ListEntryOptions = CategoryEntryOptionsHelper.LoadFromSettingsString(timestamp);
+                var settingsString = AppSettings.GetValueOrDefault(KEY_CATEGORY_ENTRY_OPTIONS, string.Empty);
+                ListEntryOptions = CategoryEntryOptionsHelper.LoadFromSettingsString(settingsString);
                 // Only a missing or empty value triggers the save, so an existing value is never
                 // rewritten here.
-                if (timestamp == string.Empty)
+                if (settingsString == string.Empty)
                 {
                     SaveListEntryOptions();
                 }
