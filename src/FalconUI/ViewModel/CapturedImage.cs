@@ -19,12 +19,10 @@ namespace FalconUI.ViewModel
             if (file == null)
                 return null;
 
-            var image = new CapturedImage
+            return new CapturedImage
             {
                 _file = file
             };
-
-            return image;
         }
 
 

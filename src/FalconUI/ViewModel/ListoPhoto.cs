@@ -163,7 +163,7 @@ namespace FalconUI.ViewModel
             // fraction: 3 MB of 4 MB gives 0.75.
             if (total > 0)
             {
-                UploadProgress = (double)progress / (double)total;
+                UploadProgress = (double)progress / total;
             }
             Log.Debug($"Upload Progress: {UploadProgress}% for {UploadKey} ({progress} / {total})");
             return Task.CompletedTask;
