@@ -513,7 +513,7 @@ namespace SolnoLin
             
             try
             {
-	            container = (T) JsonConvert.DeserializeObject<T>(respData, settings);
+	            container = JsonConvert.DeserializeObject<T>(respData, settings);
             }
             catch (Exception e)
             {
