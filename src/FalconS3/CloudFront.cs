@@ -82,7 +82,7 @@ namespace FalconS3
                                         // Percent of the declared length, e.g. 40960 of 163840
                                         // bytes gives 25; the callback fires once per chunk and
                                         // can repeat a value.
-                                        var progress = ((float)totalBytesRead / (float)contentLength.Value) * 100;
+                                        var progress = ((float)totalBytesRead / contentLength.Value) * 100;
                                         progressCallback?.Invoke((int)progress);
                                     }
                                 }
