@@ -91,7 +91,7 @@ namespace FalconDB.Market
                     {
                         // Quotes are stored under SkuId but looked up below by ProductConditionId,
                         // so the two must carry the same value for cached quotes to be found.
-                        _cachedQuotes.AddOrUpdate(quote.SkuId, (arg1) => { return quote; }, (arg1, arg2) => { return quote; });
+                        _cachedQuotes.AddOrUpdate(quote.SkuId, (skuId) => { return quote; }, (skuId, oldQuote) => { return quote; });
                     }
                 }
             }

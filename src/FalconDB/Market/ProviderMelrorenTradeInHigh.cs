@@ -29,16 +29,16 @@ namespace FalconDB.Market
         {
             // The sequence is materialized once so the ids sent match the products in order; later
             // loops still enumerate the original sequence.
-            var skus = products.ToArray();
-            var len1 = skus.Length;
-            var marketIds = new int[len1];
-            for (int i = 0; i < len1; i++)
+            var arrayProducts = products.ToArray();
+            var numProducts = arrayProducts.Length;
+            var skuIds = new int[numProducts];
+            for (int i = 0; i < numProducts; i++)
             {
-                marketIds[i] = skus[i].ProductConditionId;
+                skuIds[i] = arrayProducts[i].ProductConditionId;
             }
             // The buylist call takes the ids as one comma-separated string, e.g. ids 101, 202 and
             // 303 become "101,202,303".
-            var idList = string.Join(",", marketIds);
+            var idList = string.Join(",", skuIds);
 
             MelrorenResponse<MelrorenStoreBuylistSkuPrice> resp = null;
             try
