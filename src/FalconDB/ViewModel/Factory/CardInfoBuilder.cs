@@ -47,8 +47,8 @@ namespace FalconDB.ViewModel.Factory
                 "where A.Id = ? and\n" +
                 "(B.PI63 != 0 or B.PO63 != 0)";
 
-            IList<CardMelrorenNameAndSimilarCount> q = await DB.SQLdb.QueryAsync<CardMelrorenNameAndSimilarCount>(stmtCard, printingId);
-            return q.FirstOrDefault();
+            IList<CardMelrorenNameAndSimilarCount> rows = await DB.SQLdb.QueryAsync<CardMelrorenNameAndSimilarCount>(stmtCard, printingId);
+            return rows.FirstOrDefault();
         }
 
         private class CardJustMelrorenNamePrintingId
@@ -91,14 +91,14 @@ namespace FalconDB.ViewModel.Factory
                 "inner join CardSet on B.SetId = CardSet.Id\n" +
                 "where A.Id = ?";
 
-            List<CardJustMelrorenNamePrintingId> q = await DB.SQLdb.QueryAsync<CardJustMelrorenNamePrintingId>(stmtCard, printingId);
+            List<CardJustMelrorenNamePrintingId> rows = await DB.SQLdb.QueryAsync<CardJustMelrorenNamePrintingId>(stmtCard, printingId);
             var retVal = new CardMelrorenNameAndSimilarIds();
             retVal.SimilarPrintings = new List<int>();
-            if (q != null && q.Count > 0)
+            if (rows != null && rows.Count > 0)
             {
-                retVal.MelrorenName = q[0].MelrorenName;
-                retVal.CategoryId = q[0].CategoryId;
-                foreach (var item in q)
+                retVal.MelrorenName = rows[0].MelrorenName;
+                retVal.CategoryId = rows[0].CategoryId;
+                foreach (var item in rows)
                 {
                     retVal.SimilarPrintings.Add(item.PrintingId);
                 }
@@ -128,11 +128,11 @@ namespace FalconDB.ViewModel.Factory
                 "from ProductCondition\n" +
                 "where ProductCondition.ProductId = ?";
 
-            List<GenericIds> q = await DB.SQLdb.QueryAsync<GenericIds>(stmtLang, printingId);
+            List<GenericIds> rows = await DB.SQLdb.QueryAsync<GenericIds>(stmtLang, printingId);
             var retVal = new List<int>();
-            if (q != null && q.Count > 0)
+            if (rows != null && rows.Count > 0)
             {
-                foreach (var item in q)
+                foreach (var item in rows)
                 {
                     retVal.Add(item.Id);
                 }
@@ -158,11 +158,11 @@ namespace FalconDB.ViewModel.Factory
                 "where ProductCondition.ProductId = ? and\n" +
                 "ProductCondition.Language = ?";
 
-            List<GenericIds> q = await DB.SQLdb.QueryAsync<GenericIds>(stmtVariant, printingId, languageId);
+            List<GenericIds> rows = await DB.SQLdb.QueryAsync<GenericIds>(stmtVariant, printingId, languageId);
             var retVal = new List<int>();
-            if (q != null && q.Count > 0)
+            if (rows != null && rows.Count > 0)
             {
-                foreach (var item in q)
+                foreach (var item in rows)
                 {
                     retVal.Add(item.Id);
                 }
@@ -189,7 +189,7 @@ namespace FalconDB.ViewModel.Factory
             string pattern = searchRegex.Replace(startsWith, "%").Trim('%').Replace("_", "^_");
             // Separators become single spaces and the result is lowercased for the ranking
             // comparison below.
-            string startsRegex = searchRegex.Replace(startsWith, " ").Trim().ToLower();
+            string startsWithWords = searchRegex.Replace(startsWith, " ").Trim().ToLower();
 
             // Input made only of separators, such as "!!", leaves nothing to search for.
             if (string.IsNullOrEmpty(pattern))
@@ -216,7 +216,7 @@ namespace FalconDB.ViewModel.Factory
             // substr(name, len+1, -len) takes the len characters before position len+1, which is
             // the first len characters; for "bolt" that is substr(name, 5, -4). Names starting
             // with the query therefore sort first.
-            return await DB.SQLdb.QueryAsync<CardAsset>(stmt, "%" + pattern + "%", startsRegex.Length + 1, 0 - startsRegex.Length, startsRegex);
+            return await DB.SQLdb.QueryAsync<CardAsset>(stmt, "%" + pattern + "%", startsWithWords.Length + 1, 0 - startsWithWords.Length, startsWithWords);
         }
     }
 }
