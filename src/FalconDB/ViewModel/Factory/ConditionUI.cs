@@ -13,7 +13,7 @@ namespace FalconDB.ViewModel.Factory
     {
         private static List<ProductCondition> conditions = new List<ProductCondition>();
 
-        private static List<CategoryConditions> categories = new List<CategoryConditions>();
+        private static List<CategoryConditions> categoryConditions = new List<CategoryConditions>();
 
         private class CategoryConditions
         {
@@ -43,7 +43,7 @@ namespace FalconDB.ViewModel.Factory
 
             // Rows keep DisplayOrder, so per-category lists come out in display order and the
             // first row is that category's default.
-            categories = await DB.SQLdb.QueryAsync<CategoryConditions>(stmtCatCond);
+            categoryConditions = await DB.SQLdb.QueryAsync<CategoryConditions>(stmtCatCond);
         }
 
         public static ProductCondition Get(int id)
@@ -54,8 +54,7 @@ namespace FalconDB.ViewModel.Factory
         public static List<ProductCondition> GetAll()
         {
             // Returns a copy so callers can reorder or trim it without changing the shared cache.
-            var copyList = new List<ProductCondition>(conditions);
-            return copyList;
+            return new List<ProductCondition>(conditions);
         }
 
         public static ProductCondition GetDefaultForCategory(int categoryId)
@@ -66,7 +65,7 @@ namespace FalconDB.ViewModel.Factory
 
         public static List<ProductCondition> GetForCategory(int categoryId)
         {
-            IEnumerable<int> foundIds = categories.Where(arg => arg.CategoryId == categoryId).Select(arg => arg.ConditionId);
+            IEnumerable<int> foundIds = categoryConditions.Where(arg => arg.CategoryId == categoryId).Select(arg => arg.ConditionId);
             var retVal = new List<ProductCondition>();
             foreach (int id in foundIds)
             {

@@ -13,7 +13,7 @@ namespace FalconDB.ViewModel.Factory
     {
         private static List<ProductLanguage> languages = new List<ProductLanguage>();
 
-        private static List<CategoryLanguages> categories = new List<CategoryLanguages>();
+        private static List<CategoryLanguages> categoryLanguages = new List<CategoryLanguages>();
 
         private class CategoryLanguages
         {
@@ -41,7 +41,7 @@ namespace FalconDB.ViewModel.Factory
                 "DisplayOrder asc";
 
             // Ordered by DisplayOrder so the first language per category is its default.
-            categories = await DB.SQLdb.QueryAsync<CategoryLanguages>(stmtCatLang);
+            categoryLanguages = await DB.SQLdb.QueryAsync<CategoryLanguages>(stmtCatLang);
         }
 
         public static ProductLanguage Get(int id)
@@ -51,8 +51,7 @@ namespace FalconDB.ViewModel.Factory
 
         public static List<ProductLanguage> GetAll()
         {
-            var copyList = new List<ProductLanguage>(languages);
-            return copyList;
+            return new List<ProductLanguage>(languages);
         }
 
         public static ProductLanguage GetDefaultForCategory(int categoryId)
@@ -63,7 +62,7 @@ namespace FalconDB.ViewModel.Factory
 
         public static List<ProductLanguage> GetForCategory(int categoryId)
         {
-            IEnumerable<int> foundIds = categories.Where(arg => arg.CategoryId == categoryId).Select(arg => arg.LanguageId);
+            IEnumerable<int> foundIds = categoryLanguages.Where(arg => arg.CategoryId == categoryId).Select(arg => arg.LanguageId);
             var retVal = new List<ProductLanguage>();
             foreach (int id in foundIds)
             {

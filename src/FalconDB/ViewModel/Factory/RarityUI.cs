@@ -64,8 +64,7 @@ namespace FalconDB.ViewModel.Factory
 
         public static List<ProductRarity> GetAll()
         {
-            var copyList = new List<ProductRarity>(rarities);
-            return copyList;
+            return new List<ProductRarity>(rarities);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace FalconDB.ViewModel.Factory
         }
 
         private static List<ProductVariant> variants = new List<ProductVariant>();
-        private static List<CategoryVariants> categories = new List<CategoryVariants>();
+        private static List<CategoryVariants> categoryVariants = new List<CategoryVariants>();
 
         /// <summary>
         /// The static caches are replaced whole. Until this completes, Get returns null and the
@@ -68,7 +68,7 @@ namespace FalconDB.ViewModel.Factory
                 DisplayOrder asc";
             // DisplayOrder sets the order of GetForCategory, and so which variant
             // GetDefaultForCategory returns.
-            categories = await DB.SQLdb.QueryAsync<CategoryVariants>(queryC);
+            categoryVariants = await DB.SQLdb.QueryAsync<CategoryVariants>(queryC);
         }
 
         public static ProductVariant Get(int id)
@@ -91,7 +91,7 @@ namespace FalconDB.ViewModel.Factory
         public static List<ProductVariant> GetForCategory(int categoryId)
         {
             IEnumerable<int> variantIds = 
-                categories.Where(arg => arg.CategoryId == categoryId).Select(arg => arg.VariantId);
+                categoryVariants.Where(arg => arg.CategoryId == categoryId).Select(arg => arg.VariantId);
 
             List<ProductVariant> variantsForCategory = new List<ProductVariant>();
             foreach (int id in variantIds)
