@@ -122,11 +122,11 @@ namespace FalconDB.ViewModel.Factory
         /// ImportedItem per data row. A row whose product cannot be resolved carries an Error
         /// instead of candidates.
         /// </summary>
-        private static async Task<ImportedList> ImportListCSV(string lines, IList<CategoryEntryOptions> entryOptions)
+        private static async Task<ImportedList> ImportListCSV(string cardList, IList<CategoryEntryOptions> entryOptions)
         {
             ImportedList retVal = new ImportedList();
 
-            StringReader stringReader = new StringReader(lines);
+            StringReader stringReader = new StringReader(cardList);
 
             var csvReaderConfig = new CsvConfiguration(System.Globalization.CultureInfo.InvariantCulture)
             {

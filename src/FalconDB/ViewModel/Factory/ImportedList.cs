@@ -14,8 +14,8 @@ namespace FalconDB.ViewModel.Factory
             get
             {
                 var iErrors = 0;
-                foreach (var x in Items)
-                    if (!string.IsNullOrEmpty(x.Error))
+                foreach (var item in Items)
+                    if (!string.IsNullOrEmpty(item.Error))
                         iErrors++;
                 return iErrors;
             }
@@ -30,11 +30,10 @@ namespace FalconDB.ViewModel.Factory
             get
             {
                 var bestGuesses = new List<ImportedItemCandidate>();
-                foreach (var x in Items)
-                    if (x.BestGuess != null)
+                foreach (var item in Items)
+                    if (item.BestGuess != null)
                     {
-                        var item = x.BestGuess;
-                        bestGuesses.Add(item);
+                        bestGuesses.Add(item.BestGuess);
                     }
                 return bestGuesses;
             }
