@@ -120,12 +120,12 @@ namespace FalconDB.ViewModel.Factory
                     from main.UserList";
 
                 List<UserList> lists = await DB.SQLdb.QueryAsync<UserList>(listQuery);
-                foreach (UserList mislist in lists)
+                foreach (UserList misplacedList in lists)
                 {
                     // The misplaced scan list gets a new id on copy, so it is renamed to avoid
                     // looking like the reserved autosaved list.
-                    if (mislist.Id == OLD_SCAN_LIST_ID)
-                        mislist.Name = "Recovered Scan List";
+                    if (misplacedList.Id == OLD_SCAN_LIST_ID)
+                        misplacedList.Name = "Recovered Scan List";
 
                     string cardQuery = @"select
                         main.UserListCard.Id as Id,
@@ -141,12 +141,12 @@ namespace FalconDB.ViewModel.Factory
                         VALUES(?,?,?,?,?)";
 
                     List<UserListCard> misplacedCards =
-                        await DB.SQLdb.QueryAsync<UserListCard>(cardQuery, new object[]{mislist.Id.Value});
+                        await DB.SQLdb.QueryAsync<UserListCard>(cardQuery, new object[]{misplacedList.Id.Value});
 
                     // Empty lists are not recreated at all, so they are lost once the main tables
                     // are dropped.
                     if (misplacedCards != null && misplacedCards.Count > 0) {
-                        Log.Debug($"Migrating collection \"{mislist.Name}\" ({mislist.Id}) with {misplacedCards.Count} cards.");
+                        Log.Debug($"Migrating collection \"{misplacedList.Name}\" ({misplacedList.Id}) with {misplacedCards.Count} cards.");
                         totalCards += misplacedCards.Count;
 
                         // first manually copy the UserList row
@@ -156,7 +156,7 @@ namespace FalconDB.ViewModel.Factory
                         // that the cards must point to.
                         await DB.SQLdb.RunInTransactionAsync((SQLite.SQLiteConnection transactionDb) => {
                             if (transactionDb.Execute("INSERT INTO UserData.UserList(`Name`,`Created`) VALUES(?,?)", 
-                                new object[]{ mislist.Name, mislist.Created }) != 1) {
+                                new object[]{ misplacedList.Name, misplacedList.Created }) != 1) {
                                 throw new Exception("Unable to insert misplaced list into UserData table!");
                             }
                             // Cards keep their SortOrder and other fields but get this new list
@@ -178,7 +178,7 @@ namespace FalconDB.ViewModel.Factory
                             }
                         }
                     } else {
-                        Log.Debug($"Skipping migrate of collection \"{mislist.Name}\" ({mislist.Id}) because it is empty.");
+                        Log.Debug($"Skipping migrate of collection \"{misplacedList.Name}\" ({misplacedList.Id}) because it is empty.");
                     }
                 }
 
@@ -249,13 +249,13 @@ namespace FalconDB.ViewModel.Factory
             if (DB.SQLdb == null || cards == null)
                 return 0;
 
-            var userlist = new List<FalconDB.DataModel.UserListCard>();
+            var listCards = new List<FalconDB.DataModel.UserListCard>();
             // An empty cards list still goes through the delete, which clears the list; a null
             // cards list returns 0 and changes nothing.
             if (cards.Count > 0) {
                 int i = 1;
                 foreach (ICardAsset card in cards) {
-                    userlist.Add(new FalconDB.DataModel.UserListCard() {
+                    listCards.Add(new FalconDB.DataModel.UserListCard() {
                         Id                 = null,
                         ListId             = userListId,
                         SortOrder              = i,
@@ -274,8 +274,8 @@ namespace FalconDB.ViewModel.Factory
             await DB.SQLdb.RunInTransactionAsync((SQLite.SQLiteConnection transactionDb) => {
                 try {
                     transactionDb.Execute("DELETE FROM UserData.UserListCard WHERE ListId=?", userListId);
-                    if (userlist.Count > 0) {
-                        rowsAdded = transactionDb.InsertAll(userlist);
+                    if (listCards.Count > 0) {
+                        rowsAdded = transactionDb.InsertAll(listCards);
                     }
                 } catch (Exception e) {
                     Garsania.Utils.Logging.ReportError(Log, e, "Exception saving user list",
@@ -296,7 +296,7 @@ namespace FalconDB.ViewModel.Factory
                 return null;
             }
 
-            List<UserList> listlist = null;
+            List<UserList> userLists = null;
 
             // NOTE: There is a special reserved UserList row that is hard coded to different usages
             // that should be excluded from the listing that users can interact with
@@ -311,12 +311,12 @@ namespace FalconDB.ViewModel.Factory
             try {
                 // The id is always passed; when includeScanTab drops the placeholder, the unused
                 // parameter is ignored.
-                listlist = await DB.SQLdb.QueryAsync<UserList>(listQuery, OLD_SCAN_LIST_ID);
+                userLists = await DB.SQLdb.QueryAsync<UserList>(listQuery, OLD_SCAN_LIST_ID);
             } catch (Exception e) {
                 Garsania.Utils.Logging.ReportError(Log, e, "Exception when attempting to load list of UserLists!");
             }
 
-            return listlist;
+            return userLists;
         }
 
         // Create: UserList
