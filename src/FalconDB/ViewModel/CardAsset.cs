@@ -239,12 +239,12 @@ namespace FalconDB.ViewModel
 			{
 				// A null or empty template gives a null or empty SetImage, and then no set icon is
 				// shown.
-				string showFileTemplate =  GetTemplateReplacement(Category.GroupIconTemplate);
-				if (string.IsNullOrEmpty(showFileTemplate))
+				string setIconFile =  GetTemplateReplacement(Category.GroupIconTemplate);
+				if (string.IsNullOrEmpty(setIconFile))
 				{
-					return showFileTemplate;
+					return setIconFile;
 				}
-				return "https://setimages.cardvault.example/sets/" + showFileTemplate;
+				return "https://setimages.cardvault.example/sets/" + setIconFile;
 			}
 		}
 		public UriImageSource SetImageUriSource
@@ -398,11 +398,11 @@ namespace FalconDB.ViewModel
 			}
 			// Copying the handler keeps an unsubscribe between the check and the call from leaving
 			// it null.
-			PropertyChangedEventHandler pceh = PropertyChanged;
-			if(pceh != null)
+			PropertyChangedEventHandler handler = PropertyChanged;
+			if(handler != null)
 			{
-				pceh(this, new PropertyChangedEventArgs("Price"));
-				pceh(this, new PropertyChangedEventArgs("PriceDisplay"));
+				handler(this, new PropertyChangedEventArgs("Price"));
+				handler(this, new PropertyChangedEventArgs("PriceDisplay"));
 			}
 		}
 

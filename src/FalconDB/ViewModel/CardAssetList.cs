@@ -128,10 +128,10 @@ namespace FalconDB.ViewModel
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    foreach (CardAsset tempCard in e.OldItems)
+                    foreach (CardAsset oldCard in e.OldItems)
                     {
-                        TotalCards -= tempCard.Quantity;
-                        TotalPrice -= tempCard.PriceAtQuantity;
+                        TotalCards -= oldCard.Quantity;
+                        TotalPrice -= oldCard.PriceAtQuantity;
                     }
                     //if the list is non-homogeneous, see whether this fixes it
                     if (!this.homogeneousGameList)
