@@ -331,8 +331,8 @@ namespace FalconUI.UI
                 // The request goes to the CloudFront setting saved at this moment. After the
                 // source is switched, the cell shows the new source's latest version only the next
                 // time the page appears.
-                var metaFirstPart = await DB.GetLatestVersionMeta(Settings.DatabaseCloudFront);
-                cellLatestDBVersion.Detail = metaFirstPart.Version.ToString();
+                var latestMeta = await DB.GetLatestVersionMeta(Settings.DatabaseCloudFront);
+                cellLatestDBVersion.Detail = latestMeta.Version.ToString();
             }
             catch
             {
@@ -359,7 +359,7 @@ namespace FalconUI.UI
             // get random cards
             var cards = await CardAssetBuilder.LoadRandom(count);
             // load the scan list
-            var scanTabCardList = CardAssetDbList.GetByUserListId(-1);
+            var scanTabCardList = CardAssetDbList.GetByUserListId(UserListHelper.OLD_SCAN_LIST_ID);
             // ensure it's active for adding
             await scanTabCardList.Load();
             // add the cards
