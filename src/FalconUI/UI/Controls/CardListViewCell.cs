@@ -38,7 +38,7 @@ namespace FalconUI.UI.Controls
         {
             // The left margin of 5 keeps the detail text apart from the set icon in the column
             // before it.
-            var cardTypeLabel = new Label
+            var detailLabel = new Label
             {
                 Margin = new Thickness(5, 0, 0, 0),
                 LineBreakMode = LineBreakMode.NoWrap,
@@ -47,8 +47,8 @@ namespace FalconUI.UI.Controls
                 VerticalTextAlignment = TextAlignment.Center, // must vertically center when in grid
                 VerticalOptions = new LayoutOptions(LayoutAlignment.Center, false)
             };
-            cardTypeLabel.SetBinding(Label.TextProperty, bindingProperty);
-            return cardTypeLabel;
+            detailLabel.SetBinding(Label.TextProperty, bindingProperty);
+            return detailLabel;
         }
 
         /// <summary>
@@ -381,11 +381,10 @@ namespace FalconUI.UI.Controls
             // Spans all 5 columns, including the bound image column, so the divider is full width.
             Grid.SetColumnSpan(separator, 5);
 
-            var viewCell = new ViewCell
+            return new ViewCell
             {
                 View = cardInfo
             };
-            return viewCell;
         }
 
         /// <summary>
@@ -480,11 +479,10 @@ namespace FalconUI.UI.Controls
             // the cell edges.
             Grid.SetColumnSpan(separator, 4);
 
-            var viewCell = new ViewCell
+            return new ViewCell
             {
                 View = cardInfo
             };
-            return viewCell;
         }
         #endregion
     }
