@@ -19,12 +19,12 @@ namespace FalconUI.UI.Controls
 			BindableProperty.Create("ConditionId", typeof(int), typeof(CardListCondition), DEFAULT_CONDITION_ID, BindingMode.TwoWay, null,
 									(bindable, oldValue, newValue) =>
 									{
-										CardListCondition card = (CardListCondition)bindable;
+										CardListCondition conditionLabel = (CardListCondition)bindable;
 										// The cast assumes every id gives a ProductCondition. An
 										// unknown id is not handled here.
 										ProductCondition condition = (ProductCondition)Factory.ConditionUI.Get((int)newValue);
-										card.Text = condition.ShortName;
-										card.TextColor = condition.Color;
+										conditionLabel.Text = condition.ShortName;
+										conditionLabel.TextColor = condition.Color;
 									});
 		public int ConditionId
 		{

@@ -28,16 +28,16 @@ namespace FalconUI.UI.Controls
                                                                         BindingMode.TwoWay,
                                                                         null,
                                                                         (bindable, oldValue, newValue) => {
-                                                                            var thisClass = bindable as HelpLinkBox;
+                                                                            var helpLinkBox = bindable as HelpLinkBox;
                                                                             if ((bool)newValue)
                                                                             {
-                                                                                thisClass.columnLeftMargin.Width = new GridLength(10);
-                                                                                thisClass.columnLeftBar.Width = new GridLength(1);
+                                                                                helpLinkBox.columnLeftMargin.Width = new GridLength(10);
+                                                                                helpLinkBox.columnLeftBar.Width = new GridLength(1);
                                                                             }
                                                                             else
                                                                             {
-                                                                                thisClass.columnLeftMargin.Width = new GridLength(1, GridUnitType.Star);
-                                                                                thisClass.columnLeftBar.Width = new GridLength(0);
+                                                                                helpLinkBox.columnLeftMargin.Width = new GridLength(1, GridUnitType.Star);
+                                                                                helpLinkBox.columnLeftBar.Width = new GridLength(0);
                                                                             }
                                                                         });
 
@@ -53,14 +53,14 @@ namespace FalconUI.UI.Controls
                                                                         BindingMode.TwoWay,
                                                                         null,
                                                                         (bindable, oldValue, newValue) => {
-                                                                            var thisClass = bindable as HelpLinkBox;
+                                                                            var helpLinkBox = bindable as HelpLinkBox;
                                                                             if ((bool)newValue)
                                                                             {
-                                                                                thisClass.columnIcon.Width = new GridLength(40);
+                                                                                helpLinkBox.columnIcon.Width = new GridLength(40);
                                                                             }
                                                                             else
                                                                             {
-                                                                                thisClass.columnIcon.Width = new GridLength(0);
+                                                                                helpLinkBox.columnIcon.Width = new GridLength(0);
                                                                             }
                                                                         });
 
@@ -75,11 +75,11 @@ namespace FalconUI.UI.Controls
                                                                             // This callback only runs when the colour changes.
                                                                             // The initial colour of the labels comes from the
                                                                             // constructor reading the default through TextColor.
-                                                                            var thisClass = bindable as HelpLinkBox;
-                                                                            thisClass.labelHelpIcon.TextColor = (Color)newValue;
-                                                                            thisClass.labelTitle.TextColor = (Color)newValue;
-                                                                            thisClass.labelDetail.TextColor = (Color)newValue;
-                                                                            thisClass.labelLinkOut.TextColor = (Color)newValue;
+                                                                            var helpLinkBox = bindable as HelpLinkBox;
+                                                                            helpLinkBox.labelHelpIcon.TextColor = (Color)newValue;
+                                                                            helpLinkBox.labelTitle.TextColor = (Color)newValue;
+                                                                            helpLinkBox.labelDetail.TextColor = (Color)newValue;
+                                                                            helpLinkBox.labelLinkOut.TextColor = (Color)newValue;
                                                                         });
 
         private readonly ColumnDefinition columnLeftMargin;
@@ -203,7 +203,7 @@ namespace FalconUI.UI.Controls
             };
 
             // question mark icon background
-            var labelQuestionIconBackground = new NControlView
+            var questionIconBackground = new NControlView
             {
                 DrawingFunction = (canvas, rect) =>
                 {
@@ -274,8 +274,8 @@ namespace FalconUI.UI.Controls
             Grid.SetRowSpan(boxViewLeft, 4);
             // The circle is added before the icon so it renders behind it. Both span the title and
             // detail rows so the icon stays centred across them.
-            grid.Children.Add(labelQuestionIconBackground, 2, 1);
-            Grid.SetRowSpan(labelQuestionIconBackground, 2);
+            grid.Children.Add(questionIconBackground, 2, 1);
+            Grid.SetRowSpan(questionIconBackground, 2);
             grid.Children.Add(labelHelpIcon, 2, 1);
             Grid.SetRowSpan(labelHelpIcon, 2);
             grid.Children.Add(labelTitle, 3, 1);

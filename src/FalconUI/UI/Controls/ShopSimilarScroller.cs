@@ -63,7 +63,7 @@ namespace FalconUI.UI.Controls
                 // shown.
                 if (FuncRetrieveListAsync != null)
                 {
-                    printingIdList = await FuncRetrieveListAsync(card.PrintingId); ;
+                    printingIdList = await FuncRetrieveListAsync(card.PrintingId);
                 }
                 // A call for another card made during the fetch owns the strip now.
                 if (this.card != cardAsset) return;
@@ -188,7 +188,7 @@ namespace FalconUI.UI.Controls
             };
             price.SetBinding(Label.TextProperty, nameof(CardAsset.PriceDisplay));
 
-            Grid viewCell = new Grid
+            Grid itemGrid = new Grid
             {
                 WidthRequest = 150,
                 RowSpacing = 0,
@@ -205,22 +205,22 @@ namespace FalconUI.UI.Controls
             };
 
             // The faders are added before the image and labels so they are drawn underneath them.
-            viewCell.Children.Add(bottomFader, 0, 0);
-            viewCell.Children.Add(rightFader, 0, 2);
+            itemGrid.Children.Add(bottomFader, 0, 0);
+            itemGrid.Children.Add(rightFader, 0, 2);
             // Spans rows 2 to 5, the whole text area under the image.
             Grid.SetRowSpan(rightFader, 4);
 
-            viewCell.Children.Add(imgCard, 0, 0);
-            viewCell.Children.Add(name, 0, 2);
-            viewCell.Children.Add(setName, 0, 3);
-            viewCell.Children.Add(asLowAs, 0, 4);
-            viewCell.Children.Add(price, 0, 5);
+            itemGrid.Children.Add(imgCard, 0, 0);
+            itemGrid.Children.Add(name, 0, 2);
+            itemGrid.Children.Add(setName, 0, 3);
+            itemGrid.Children.Add(asLowAs, 0, 4);
+            itemGrid.Children.Add(price, 0, 5);
 
             var tapRecognizer = new TapGestureRecognizer();
             // The handler captures this item, so each cell reports its own card.
             tapRecognizer.Tapped += (s, e) => CardClicked?.Invoke(this, new CardAssetEventArgs(item, null));
-            viewCell.GestureRecognizers.Add(tapRecognizer);
-            return viewCell;
+            itemGrid.GestureRecognizers.Add(tapRecognizer);
+            return itemGrid;
         }
     }
 }
