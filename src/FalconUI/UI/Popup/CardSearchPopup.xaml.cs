@@ -126,11 +126,11 @@ namespace FalconUI.UI.Popup
                     {
                         // The sound plays only once the price lookup completes, and only if a
                         // quote came back.
-                        PricingService.FetchPriceForCard(addedCardAsset, true).ContinueWith(priceQuote =>
+                        PricingService.FetchPriceForCard(addedCardAsset, true).ContinueWith(priceTask =>
                         {
-                            if (priceQuote != null && priceQuote.Result != null)
+                            if (priceTask != null && priceTask.Result != null)
                             {
-                                Sound.PlayForPrice(priceQuote.Result.Price);
+                                Sound.PlayForPrice(priceTask.Result.Price);
                             }
                         });
                     }

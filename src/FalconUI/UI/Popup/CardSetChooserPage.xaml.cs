@@ -36,7 +36,7 @@ namespace FalconUI.UI.Popup
                 // runs back on it.
                 var mainThread = TaskScheduler.FromCurrentSynchronizationContext();
 
-                var task = CardAssetBuilder.LoadSimilarCards(selectedCard).ContinueWith(
+                CardAssetBuilder.LoadSimilarCards(selectedCard).ContinueWith(
                     (Task<System.Collections.Generic.List<CardAsset>> similarCards) =>
                     {
                         if (similarCards.IsFaulted)
@@ -48,10 +48,9 @@ namespace FalconUI.UI.Popup
                         // With no similar cards the list is left unset and no prices are fetched.
                         if (similarCards != null && similarCards.Result != null && similarCards.Result.Count > 0)
                         {
-                            // This card is the loop item, not the field.
-                            foreach (var card in similarCards.Result)
+                            foreach (var similarCard in similarCards.Result)
                             {
-                                cardList.Add(card);
+                                cardList.Add(similarCard);
                             }
 
                             listviewCards.CardList = cardList;

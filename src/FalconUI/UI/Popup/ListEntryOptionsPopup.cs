@@ -180,14 +180,14 @@ namespace FalconUI.UI.Popup
                 containerAccordion.Collapsed += (sender, e) =>
                 {
                     //fancy printing, condition, language label
-                    var cat = Settings.ListEntryOptions.First(en => en.CategoryId == game.Id);
+                    var savedOptions = Settings.ListEntryOptions.First(en => en.CategoryId == game.Id);
                     // For example, with the names "Normal", "Near Mint" and "English" the subtitle
                     // reads "Normal, Near Mint, English".
-                    string subtitleText = Factory.VariantUI.Get(cat.DefaultVariantId).Name;
+                    string subtitleText = Factory.VariantUI.Get(savedOptions.DefaultVariantId).Name;
                     subtitleText += ", ";
-                    subtitleText += Factory.ConditionUI.Get(cat.DefaultConditionId).Name;
+                    subtitleText += Factory.ConditionUI.Get(savedOptions.DefaultConditionId).Name;
                     subtitleText += ", ";
-                    subtitleText += Factory.LanguageUI.Get(cat.DefaultLanguageId).Name;
+                    subtitleText += Factory.LanguageUI.Get(savedOptions.DefaultLanguageId).Name;
                     containerAccordion.SubtitleText = subtitleText;
                     //gray to emphasize the active options
                     containerAccordion.BackgroundColor = (Color) Application.Current.Resources["TCGdarkGrey"];

@@ -81,8 +81,8 @@ namespace FalconUI.UI.Popup
             }
             else
             {
-                var uRI = new System.Uri(Utils.Settings.UrlSellerAdmin);
-                productURL = string.Format("https://{0}/admin/product/manage/{1}", uRI.Host, productId);
+                var adminUri = new System.Uri(Utils.Settings.UrlSellerAdmin);
+                productURL = string.Format("https://{0}/admin/product/manage/{1}", adminUri.Host, productId);
             }
             return productURL;
         }
