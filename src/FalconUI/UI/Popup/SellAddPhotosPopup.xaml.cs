@@ -125,7 +125,7 @@ namespace FalconUI.UI.Popup
         ///</summary>
         void ResetPhotoGridDisplay()
         {
-            string[] titles = new string[5]
+            string[] titles = new string[Listo.MAX_PHOTOS]
             {
                 "Main Photo",
                 "Back View",
@@ -142,7 +142,7 @@ namespace FalconUI.UI.Popup
             // Every rebuild clears and recreates all cells and their tap handlers, so no cell
             // keeps a stale index or photo.
             gridImages.Children.Clear();
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < Listo.MAX_PHOTOS; i++)
             {
                 // Photos is read at indexes 0 to 4, so the listing must always hold at least five
                 // slots; slots may be null and any null slot shows an empty placeholder.

@@ -66,14 +66,14 @@ namespace FalconUI.UI.Popup
             {
                 case Help.FirstSellTab:
                     // These cases have no braces, so every label in the switch shares one scope.
-                    // That is why the names must be unique, as label, label2 and label3.
-                    Label label = new Label
+                    // That is why the names must be unique, one per kind.
+                    Label sellTabLabel = new Label
                     {
                         Text = "Creating a listing to sell? Start here!",
                         FontSize = 16.0,
                         Margin = new Thickness(10, 5, 10, 0)
                     };
-                    CoachContent = label;
+                    CoachContent = sellTabLabel;
                     ArrowDirection = Direction.Up;
                     ArrowPlacement = Placement.Center;
                     CoachContainer.Margin = new Thickness(0, 122 + SafeArea.SafeInsets.Top, 0, 0);
@@ -83,13 +83,13 @@ namespace FalconUI.UI.Popup
                     CoachContainer.HeightRequest = 125;
                     break;
                 case Help.FirstScanToSell:
-                    Label label2 = new Label
+                    Label scanToSellLabel = new Label
                     {
                         Text = "Scan a card to sell it! Place it on plain paper within the frame.",
                         FontSize = 16.0,
                         Margin = new Thickness(10, 5, 10, 0)
                     };
-                    CoachContent = label2;
+                    CoachContent = scanToSellLabel;
                     ArrowDirection = Direction.Up;
                     ArrowPlacement = Placement.Start;
                     // The bottom offset is 140 plus the bottom inset. This is lower than the Scan
@@ -101,13 +101,13 @@ namespace FalconUI.UI.Popup
                     CoachContainer.HeightRequest = 130;
                     break;
                 case Help.WaitForActiveListing:
-                    Label label3 = new Label
+                    Label waitForListingLabel = new Label
                     {
                         Text = "It may take a few minutes for your new listing to appear.",
                         FontSize = 16.0,
                         Margin = new Thickness(10, 5, 10, 0)
                     };
-                    CoachContent = label3;
+                    CoachContent = waitForListingLabel;
                     ArrowDirection = Direction.Up;
                     ArrowPlacement = Placement.Center;
                     // Anchored to the top-right, 20 units in from the edge, and pushed down past
