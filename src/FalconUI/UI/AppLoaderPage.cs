@@ -331,7 +331,7 @@ namespace FalconUI.UI
                         // This happens on a background thread, update the UI on the main thread:
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            progressBar.Progress = (double)percent / 100.0;
+                            progressBar.Progress = percent / 100.0;
 
                             if (percent < 100)
                             {
