@@ -39,9 +39,9 @@ namespace Garsania.Android.Platform
         /// Removes all three map entries up front, so each callback runs at most once per download
         /// id.
         /// </summary>
-        protected override void OnHandleWork(Intent p0)
+        protected override void OnHandleWork(Intent intent)
         {
-            long downloadId = p0.GetLongExtra(DOWNLOAD_ID, -1);
+            long downloadId = intent.GetLongExtra(DOWNLOAD_ID, -1);
 
             if(downloadId >= 0)
             {
@@ -80,7 +80,7 @@ namespace Garsania.Android.Platform
                     });
                 }
 
-                if(p0.Action == ACTION_DOWNLOAD_COMPLETE)
+                if(intent.Action == ACTION_DOWNLOAD_COMPLETE)
                 {
                     if (action != null)
                     {
@@ -89,7 +89,7 @@ namespace Garsania.Android.Platform
                         Task.Run(async () => await action(destinationFile)).Wait();
                     }
                 }
-                else if(p0.Action == ACTION_DOWNLOAD_ERROR)
+                else if(intent.Action == ACTION_DOWNLOAD_ERROR)
                 {
                     if (errorAction != null)
                     {
