@@ -51,12 +51,12 @@ namespace Garsania.Android.Platform
         {
             base.OnElementPropertyChanged(sender, e);
 
-            if(Element is CustomPicker pickerCaret)
+            if(Element is CustomPicker customPicker)
             {
                 // Rebuilds the background only when border or background color changes.
                 if(e.PropertyName == CustomPicker.BorderColorProperty.PropertyName || e.PropertyName == VisualElement.BackgroundColorProperty.PropertyName)
                 {
-                    SetBackground(pickerCaret.BackgroundColor, pickerCaret.BorderColor);
+                    SetBackground(customPicker.BackgroundColor, customPicker.BorderColor);
                 }
             }
         }

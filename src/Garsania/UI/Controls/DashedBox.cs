@@ -33,12 +33,12 @@ namespace Garsania.UI.Controls
             {
                 DrawingFunction = (canvas, rect) =>
                 {
-                    var density = DashedBox.density * LINE_WIDTH;
-                    var pen = new NGraphics.Pen(new NGraphics.Color(LineColor.R, LineColor.G, LineColor.B, LineColor.A), density);
+                    var lineWidth = DashedBox.density * LINE_WIDTH;
+                    var pen = new NGraphics.Pen(new NGraphics.Color(LineColor.R, LineColor.G, LineColor.B, LineColor.A), lineWidth);
                     pen.DashPattern = new List<float> { (float)(DashedBox.density * LINE_DASH_LENGTH), (float)(DashedBox.density * LINE_DASH_SPACE) };
                     // The rect shrinks by one line width on each side so the centered stroke stays
                     // inside the bounds.
-                    rect.Inflate(new NGraphics.Size(-density, -density));
+                    rect.Inflate(new NGraphics.Size(-lineWidth, -lineWidth));
                     canvas.DrawRectangle(rect, pen, null);
                 }
             };

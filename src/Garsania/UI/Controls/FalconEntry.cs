@@ -191,8 +191,8 @@ namespace Garsania.UI.Controls
             if (IsError)
             {
                 var errFillBrush = new SolidBrush(new NGraphics.Color(ErrorFillColor.R, ErrorFillColor.G, ErrorFillColor.B, ErrorFillColor.A));
-                var errFillRect = density * 1;
-                var errRect = new Rectangle(rect.X + errFillRect, rect.Y + errFillRect, rect.Width - errFillRect * 2, rect.Height - errFillRect * 2);
+                var errInset = density * 1;
+                var errRect = new Rectangle(rect.X + errInset, rect.Y + errInset, rect.Width - errInset * 2, rect.Height - errInset * 2);
                 RoundedBorderButtonBase.DrawRoundedRectangle(canvas, errRect, errFillBrush, invisiblePen, 3);
             }
         }

@@ -60,13 +60,13 @@ namespace Garsania.UI.Controls
 			// With the wide bar, the left inset is 1.5 × CornerRadius (e.g. radius 8 at density 2
 			// gives 24 px). Without it, the left inset equals the border width, so all four
 			// borders match.
-			double cornerRadiusScaled = ShowWideBar
+			double leftInsetScaled = ShowWideBar
 				? RoundedBorderButtonBase.density * this.CornerRadius * WIDE_BORDER_FACTOR
 				: borderWidthScaled;
 			var interiorRect = new Rect(
-				rect.X + cornerRadiusScaled,
+				rect.X + leftInsetScaled,
 				rect.Y + borderWidthScaled,
-				rect.Width - cornerRadiusScaled - borderWidthScaled,
+				rect.Width - leftInsetScaled - borderWidthScaled,
 				rect.Height - borderWidthScaled * 2);
 			if (this.ShowWideBar)
 			{
