@@ -72,13 +72,13 @@ namespace Garsania.UI.Controls
                 // requests 300x150. With 300x100 it requests 200x100.
                 var aspectRatio = banner.Size.Width / banner.Size.Height; // width/height
 
-                var max = heightConstraint * aspectRatio;
+                var widthAtFullHeight = heightConstraint * aspectRatio;
 
-                var lowerBound = widthConstraint / aspectRatio;
+                var heightAtFullWidth = widthConstraint / aspectRatio;
 
-                return (max > widthConstraint)
-                    ? new SizeRequest(new Xamarin.Forms.Size(widthConstraint, lowerBound))
-                    : new SizeRequest(new Xamarin.Forms.Size(max, heightConstraint));
+                return (widthAtFullHeight > widthConstraint)
+                    ? new SizeRequest(new Xamarin.Forms.Size(widthConstraint, heightAtFullWidth))
+                    : new SizeRequest(new Xamarin.Forms.Size(widthAtFullHeight, heightConstraint));
             }
 
             return base.OnMeasure(widthConstraint, heightConstraint);

@@ -211,7 +211,7 @@ namespace Garsania.UI.Popup
             double xMax = 0;
             double yArrow = 0;
             double yMax = 0;
-            double yBody = 0;
+            double arrowEdge = 0;
             double arrowOffset = 0;
 
             switch (ArrowDirection)
@@ -226,7 +226,7 @@ namespace Garsania.UI.Popup
                         // starts at y = 20 and the tip reaches y = 0.
                         yArrow = ArrowDirection == Direction.Up ? density * 10 : 0;
                         yMax = rect.Height - (ArrowDirection == Direction.Down ? density * 10 : 0);
-                        yBody = ArrowDirection == Direction.Down ? yMax : yArrow;
+                        arrowEdge = ArrowDirection == Direction.Down ? yMax : yArrow;
                         arrowOffset = ArrowDirection == Direction.Up ? density * -10 : density * 10;
                     }
                     break;
@@ -238,9 +238,8 @@ namespace Garsania.UI.Popup
                         xMax = rect.Width - (ArrowDirection == Direction.Right ? density * 10 : 0);
                         yArrow = 0;
                         yMax = rect.Height;
-                        // For the side arrows, yBody holds the x coordinate of the arrowed edge,
-                        // even though it is named for y.
-                        yBody = ArrowDirection == Direction.Right ? xMax : x;
+                        // For the side arrows, arrowEdge holds the x coordinate of the arrowed edge.
+                        arrowEdge = ArrowDirection == Direction.Right ? xMax : x;
                         arrowOffset = ArrowDirection == Direction.Left ? density * -10 : density * 10;
                     }
                     break;
@@ -293,9 +292,9 @@ namespace Garsania.UI.Popup
                         // counts on exactly that order.
                         points.InsertRange(arrowInsert, new PathOp[]
                         {
-                            new LineTo(arrowStart, yBody),
-                            new LineTo(arrowStart + arrowAdjustment, yBody + arrowOffset),
-                            new LineTo(arrowStart + arrowAdjustment * 2, yBody)
+                            new LineTo(arrowStart, arrowEdge),
+                            new LineTo(arrowStart + arrowAdjustment, arrowEdge + arrowOffset),
+                            new LineTo(arrowStart + arrowAdjustment * 2, arrowEdge)
                         });
                     }
                     break;
@@ -323,9 +322,9 @@ namespace Garsania.UI.Popup
 
                         points.InsertRange(arrowInsert, new PathOp[]
                         {
-                            new LineTo(yBody, arrowStart),
-                            new LineTo(yBody + arrowOffset, arrowStart + arrowAdjustment),
-                            new LineTo(yBody, arrowStart + arrowAdjustment * 2),
+                            new LineTo(arrowEdge, arrowStart),
+                            new LineTo(arrowEdge + arrowOffset, arrowStart + arrowAdjustment),
+                            new LineTo(arrowEdge, arrowStart + arrowAdjustment * 2),
                         });
                     }
                     break;

@@ -168,13 +168,13 @@ namespace Garsania.UI.Popup
                 })
             };
             
-            // boxViewA fills the whole button row behind both buttons. boxViewB fills the 1-unit
-            // middle column to form a divider between Cancel and Ok.
-            BoxView boxViewA = new BoxView
+            // buttonRowBackground fills the whole button row behind both buttons. buttonDivider
+            // fills the 1-unit middle column to form a divider between Cancel and Ok.
+            BoxView buttonRowBackground = new BoxView
             {
                 Color = (Color)Xamarin.Forms.Application.Current.Resources["TCGnearWhite"]
             },
-            boxViewB = new BoxView
+            buttonDivider = new BoxView
             {
                 Color = (Color)Xamarin.Forms.Application.Current.Resources["TCGlightestGrey"],
             };
@@ -203,16 +203,16 @@ namespace Garsania.UI.Popup
                     { titleLabel, 0, 0 },
                     { entryLabel, 0, 1 },
                     { entry, 0, 2 },
-                    { boxViewA, 0, 3 },
+                    { buttonRowBackground, 0, 3 },
                     { cancelButton, 0, 3 },
-                    { boxViewB, 1, 3 },
+                    { buttonDivider, 1, 3 },
                     { okButton, 2, 3 }
                 }
             };
             Grid.SetColumnSpan(titleLabel, 3);
             Grid.SetColumnSpan(entryLabel, 3);
             Grid.SetColumnSpan(entry, 3);
-            Grid.SetColumnSpan(boxViewA, 3);
+            Grid.SetColumnSpan(buttonRowBackground, 3);
 
             Content = gridMessage;
         }
