@@ -44,9 +44,7 @@ namespace Garsania.Android.Platform
                 try
                 {
                     global::Android.Content.Context context = Application.Context;
-                    int appBuildVersion = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionCode;
-
-                    return appBuildVersion;
+                    return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionCode;
                 }
                 catch
                 {

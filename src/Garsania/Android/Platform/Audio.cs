@@ -50,7 +50,7 @@ namespace Garsania.Android.Platform
         /// </summary>
         public void PreloadAudioFile(string fileName)
         {
-            int unused = dictLoadedSounds.GetOrAdd(fileName, LoadAudioFile);
+            dictLoadedSounds.GetOrAdd(fileName, LoadAudioFile);
         }   
 
         public void PlayAudioFile(string fileName)

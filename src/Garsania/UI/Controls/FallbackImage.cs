@@ -66,7 +66,7 @@ namespace Garsania.UI.Controls
                 transformation.TopPercent = croppedImageSource.TopPercent;
                 transformation.RightPercent = croppedImageSource.RightPercent;
                 transformation.BottomPercent = croppedImageSource.BottomPercent;
-                Transformations = new List<ITransformation>() { transformation as ITransformation };
+                Transformations = new List<ITransformation>() { transformation };
                 Source = croppedImageSource.Uri;
                 ReloadImage();
             }

@@ -229,7 +229,7 @@ namespace Garsania.UI.Controls
       // CornerRadius is in device-independent units and is scaled to pixels here. For example, a
       // density of 2.0 and a radius of 8 give 16 pixels. The radius is not clamped, so the path
       // keeps its shape only while twice this value fits within both the width and the height.
-      double pointCornerRadius = (double)RoundedBorderButtonBase.density * (double)cornerRadius;
+      double pointCornerRadius = RoundedBorderButtonBase.density * cornerRadius;
       double rectX = rect.X;
       double rectY = rect.Y;
       double rectWidth = rect.Width;
@@ -416,7 +416,7 @@ namespace Garsania.UI.Controls
     /// </summary>
     protected virtual Thickness CalculateLabelPadding()
     {
-      return new Thickness((double)this.BorderWidth);
+      return new Thickness(this.BorderWidth);
     }
   }
 }

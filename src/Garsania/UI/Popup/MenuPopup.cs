@@ -95,7 +95,6 @@ namespace Garsania.UI.Popup
 				RoundedOutlineButton button = null;
 				foreach(var item in MenuItems)
 				{
-					var itemText = item;
 					var line = new ContentView {
 						BackgroundColor = (Color) Application.Current.Resources["TCGlightGrey"],
 						HeightRequest = 1,
@@ -109,10 +108,10 @@ namespace Garsania.UI.Popup
 						BorderColor = Color.Transparent,
 						ButtonFillColor = Color.Transparent,
 						TextColor = Color.Black,
-						Text = itemText,
+						Text = item,
 						FontSize = 18,
 						Command = new Command(async () => {
-							SelectedItem = itemText;
+							SelectedItem = item;
 							await Close();
 						})
 					};
