@@ -13,12 +13,12 @@ namespace Garsania.Android.Platform
     /// </summary>
     public class Audio : IAudio
     {
-        #region Native Methods
+        #region Fields
 
         private ConcurrentDictionary<string, int> dictLoadedSounds;
         private SoundPool soundPool;
 
-        #endregion //Native Methods 
+        #endregion //Fields
 
         #region Public Methods
         public Audio()
@@ -26,7 +26,7 @@ namespace Garsania.Android.Platform
             dictLoadedSounds = new ConcurrentDictionary<string, int>();
 
             //Info on SoundPool class: http://developer.android.com/reference/android/media/SoundPool.html
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+            if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Lollipop)
             {
                 soundPool = new SoundPool.Builder()
                             .SetMaxStreams(10)
