@@ -249,7 +249,7 @@ namespace FalconUI.UI.MainView
             optionsPanel.Add(new YouViewListItem()
             {
                 Name = "List Entry Options",
-                Icon = FontAwesomeLabel.FAClibboardList,
+                Icon = FontAwesomeLabel.FAClipboardList,
                 Action = new Command(async () => await OnListEntryOptionsClick())
             });
             optionsPanel.Add(new YouViewListItem()

@@ -28,7 +28,7 @@ namespace Garsania.UI.Controls
         public const string FAChevronUp = "\uf077";
         public const string FACircle = "\uf111";
         public const string FACircleONotch = "\uf1ce";
-        public const string FAClibboardList = "\uf46d";
+        public const string FAClipboardList = "\uf46d";
         public const string FAClipboard = "\uf328";
         public const string FACog = "\uf013";
         public const string FAEllipsisH = "\uf141";
