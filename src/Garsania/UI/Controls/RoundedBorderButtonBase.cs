@@ -45,11 +45,11 @@ namespace Garsania.UI.Controls
       null,
       (bindable, oldValue, newValue) =>
       {
-        var b = (RoundedBorderButtonBase)bindable;
+        var button = (RoundedBorderButtonBase)bindable;
         // Padding depends on the border metrics, so it is recomputed before the background is
         // redrawn.
-        b.LabelPadding = b.CalculateLabelPadding();
-        b.roundedRect.Invalidate();
+        button.LabelPadding = button.CalculateLabelPadding();
+        button.roundedRect.Invalidate();
       });
 
     public static BindableProperty BorderWidthProperty = BindableProperty
@@ -62,9 +62,9 @@ namespace Garsania.UI.Controls
       null,
       (bindable, oldValue, newValue) =>
       {
-        var b = (RoundedBorderButtonBase)bindable;
-        b.LabelPadding = b.CalculateLabelPadding();
-        b.roundedRect.Invalidate();
+        var button = (RoundedBorderButtonBase)bindable;
+        button.LabelPadding = button.CalculateLabelPadding();
+        button.roundedRect.Invalidate();
       });
 
     public static BindableProperty BorderColorProperty = BindableProperty
@@ -103,11 +103,11 @@ namespace Garsania.UI.Controls
       null,
       (bindable, oldValue, newValue) =>
       {
-        var b = (RoundedBorderButtonBase)bindable;
-        b.buttonIcon.Source = (ImageSource)newValue;
+        var button = (RoundedBorderButtonBase)bindable;
+        button.buttonIcon.Source = (ImageSource)newValue;
         // A null source hides the icon, so its 20-unit size and 4-unit right margin take no space
         // next to the text.
-        b.buttonIcon.IsVisible = newValue != null;
+        button.buttonIcon.IsVisible = newValue != null;
       });
 
     public static BindableProperty IsAnimateWaitProperty = BindableProperty
@@ -120,27 +120,27 @@ namespace Garsania.UI.Controls
       null,
       (bindable, oldValue, newValue) =>
       {
-        var b = (RoundedBorderButtonBase)bindable;
-        b.roundedRect.Invalidate();
+        var button = (RoundedBorderButtonBase)bindable;
+        button.roundedRect.Invalidate();
         if ((bool)newValue)
         {
           // Disabling the button while waiting blocks repeat taps until IsAnimateWait is cleared.
-          b.IsEnabled = false;
-          b.labelContainer.IsVisible = false;
-          b.animatedLabel.IsVisible = true;
+          button.IsEnabled = false;
+          button.labelContainer.IsVisible = false;
+          button.animatedLabel.IsVisible = true;
           // The spinner advances every 16 ms and turns 0 to 360 degrees over 2000 ms, so it makes
           // one linear turn every two seconds. It repeats until aborted by the same
           // "spinAnimation" name below.
-          b.animatedLabel.Animate("spinAnimation", b.spinAnimation, 16, 2000, repeat: () => true);
+          button.animatedLabel.Animate("spinAnimation", button.spinAnimation, 16, 2000, repeat: () => true);
         }
         else
         {
           // Leaving the wait state always re-enables the button, whatever IsEnabled was before the
           // wait began.
-          b.IsEnabled = true;
-          b.labelContainer.IsVisible = true;
-          b.animatedLabel.IsVisible = false;
-          b.animatedLabel.AbortAnimation("spinAnimation");
+          button.IsEnabled = true;
+          button.labelContainer.IsVisible = true;
+          button.animatedLabel.IsVisible = false;
+          button.animatedLabel.AbortAnimation("spinAnimation");
         }
       });
 

@@ -19,21 +19,19 @@ namespace Garsania.UI.Controls
 
 		static RoundedFillButton()
 		{
-			NGraphics.Color noColor = NGraphics.Colors.Black;
-
 			// Fully transparent, zero-width pen, so shapes drawn with it show only their fill and
 			// no stroke.
-			invisiblePen = new NGraphics.Pen(noColor.WithAlpha(0), 0);
+			invisiblePen = new NGraphics.Pen(NGraphics.Colors.Black.WithAlpha(0), 0);
 
 			ShowWideBarProperty = BindableProperty.Create("ShowWideBar", typeof(Boolean), typeof(RoundedFillButton), false, BindingMode.OneWay, null, (bindable, oldValue, newValue) =>
 			{
-				var rfb = (RoundedFillButton)bindable;
+				var button = (RoundedFillButton)bindable;
 
 				// The wide bar changes the left inset, so the label padding has to be recalculated
 				// along with the redraw.
-				rfb.LabelPadding = rfb.CalculateLabelPadding();
+				button.LabelPadding = button.CalculateLabelPadding();
 
-				rfb.roundedRect.Invalidate();
+				button.roundedRect.Invalidate();
 			});
 
 			BorderBrushProperty = BindableProperty.Create("BorderBrush", typeof(Brush), typeof(RoundedFillButton), null, BindingMode.TwoWay, null, (bindable, oldValue, newValue) =>
