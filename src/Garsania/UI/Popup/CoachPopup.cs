@@ -209,7 +209,7 @@ namespace Garsania.UI.Popup
 
             double x = 0;
             double xMax = 0;
-            double yArrow = 0;
+            double yMin = 0;
             double yMax = 0;
             double arrowEdge = 0;
             double arrowOffset = 0;
@@ -224,9 +224,9 @@ namespace Garsania.UI.Popup
                         // A 10 dp band on the arrow side is left outside the body so the arrow tip
                         // can be drawn there. For example, at density 2 with an Up arrow the body
                         // starts at y = 20 and the tip reaches y = 0.
-                        yArrow = ArrowDirection == Direction.Up ? density * 10 : 0;
+                        yMin = ArrowDirection == Direction.Up ? density * 10 : 0;
                         yMax = rect.Height - (ArrowDirection == Direction.Down ? density * 10 : 0);
-                        arrowEdge = ArrowDirection == Direction.Down ? yMax : yArrow;
+                        arrowEdge = ArrowDirection == Direction.Down ? yMax : yMin;
                         arrowOffset = ArrowDirection == Direction.Up ? density * -10 : density * 10;
                     }
                     break;
@@ -236,7 +236,7 @@ namespace Garsania.UI.Popup
                     {
                         x = ArrowDirection == Direction.Left ? density * 10 : 0;
                         xMax = rect.Width - (ArrowDirection == Direction.Right ? density * 10 : 0);
-                        yArrow = 0;
+                        yMin = 0;
                         yMax = rect.Height;
                         // For the side arrows, arrowEdge holds the x coordinate of the arrowed edge.
                         arrowEdge = ArrowDirection == Direction.Right ? xMax : x;
@@ -248,8 +248,8 @@ namespace Garsania.UI.Popup
             var points = new List<PathOp>();
 
             // Background
-            points.Add(new MoveTo(x, yArrow));
-            points.Add(new LineTo(xMax, yArrow));
+            points.Add(new MoveTo(x, yMin));
+            points.Add(new LineTo(xMax, yMin));
             points.Add(new LineTo(xMax, yMax));
             points.Add(new LineTo(x, yMax));
             points.Add(new ClosePath());

@@ -154,7 +154,7 @@ namespace Garsania.UI.Popup
 
             // The first row has zero height and acts as a placeholder. Row 1 is the header bar and
             // row 2 is the editor.
-            var rowEditor = new RowDefinition { Height = new GridLength(0) };
+            var topRow = new RowDefinition { Height = new GridLength(0) };
             var gridMessage = new Grid
             {
                 HorizontalOptions = new LayoutOptions(LayoutAlignment.Fill, true),
@@ -163,7 +163,7 @@ namespace Garsania.UI.Popup
                 ColumnSpacing = 0
             };
 
-            gridMessage.RowDefinitions.Add(rowEditor);
+            gridMessage.RowDefinitions.Add(topRow);
             gridMessage.RowDefinitions.Add(new RowDefinition { Height = new GridLength(44) });
             gridMessage.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
