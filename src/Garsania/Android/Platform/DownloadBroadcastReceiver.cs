@@ -26,7 +26,6 @@ namespace Garsania.Android.Platform
         // ignored.
         public override void OnReceive(Context context, Intent intent)
         {
-            Bundle extras = intent.Extras;
             DownloadManager manager = (DownloadManager)global::Android.App.Application.Context.GetSystemService(global::Android.Content.Context.DownloadService);
             // The default of 0 is not expected to be a registered id, so an intent missing the
             // extra is ignored.
