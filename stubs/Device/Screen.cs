@@ -192,7 +192,7 @@ namespace DeviceStandIn
 					Add("Search " + sb.Placeholder + ": " + sb.Text + "_", depth, sb.Placeholder, sb.AutomationId, lastLabel).Type = t => { sb.Text = t; ((ISearchBarController)sb).OnSearchButtonPressed(); };
 					return;
 				case Entry en:
-					Add((en.Placeholder ?? lastLabel ?? "Entry") + ": " + (en.IsPassword ? new string('*', (en.Text ?? "").Length) : en.Text) + "_", depth, en.Placeholder, en.AutomationId, lastLabel).Type = t => { en.Text = t; en.SendCompleted(); };
+					Add((en.Placeholder ?? lastLabel ?? "Entry") + ": " + (en.IsPassword ? new string('*', (en.Text ?? "").Length) : en.Text) + "_", depth, en.Placeholder, en.AutomationId, lastLabel).Type = t => { ((IVisualElementController)en).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true); en.Text = t; en.SendCompleted(); };
 					return;
 				case Editor ed:
 					Add((ed.Placeholder ?? lastLabel ?? "Editor") + ": " + ed.Text + "_", depth, ed.Placeholder, ed.AutomationId, lastLabel).Type = t => { ed.Text = t; ed.SendCompleted(); };

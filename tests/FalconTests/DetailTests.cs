@@ -21,7 +21,7 @@ namespace FalconTests
         public void AddManuallyFindsCardsByNameAndNothingForAnUnknownName()
         {
             var output = DeviceRun.Run(DeviceRun.NewData(), "back", "tap Add manually", "type Enter a card name ember",
-                "tap Tides of Frost", "type Enter a card name zzzz", "back", "back", "quit");
+                "tap Tides of Frost", "type Enter a card name zzzz", "tap falconentryButtonClear", "back", "back", "quit");
             var found = After(output, "type Enter a card name ember");
             Assert.Contains("- Ember Drake | Arcane: Dawn of Embers", found);
             Assert.Contains("- Ember Drake | Arcane: Tides of Frost", found);
@@ -29,6 +29,7 @@ namespace FalconTests
             var none = After(output, "type Enter a card name zzzz").Split("== CardSearchPopup (popup) ==")[1];
             Assert.Contains("Enter a card name: zzzz_", none);
             Assert.DoesNotContain("- ", none);
+            Assert.Contains("Enter a card name: _", After(output, "tap falconentryButtonClear"));
             Assert.Contains("- 1x | Ember Drake | Tides of Frost (EN) | NM | Mythic Rare | $26.50", After(output, "back", from: output.LastIndexOf("> back")));
         }
 
